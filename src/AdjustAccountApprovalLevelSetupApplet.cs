@@ -3,9 +3,7 @@ using System;
 using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.Core.Business;
-using Welririx.Business.Authentication;
 using Welririx.UI.Web.Controls;
-using Welririx.Business.Global;
 
 namespace Welririx.Billing
 {
@@ -382,7 +380,7 @@ namespace Welririx.Billing
             // result stays successful, so callers carry on.
             if (ServerApplication.Strings != null)
             {
-                result += ServerApplication.Strings.LoadLocalString(out sMsg, this, sMsgID);
+                result += ServerApplication.Strings.LoadLocalString(ref sMsg, this, sMsgID);
             }
             if (result.IsSuccess &&
                 sMsg != null && sMsg.Length > 0 )

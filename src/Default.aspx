@@ -1,0 +1,21 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="Welririx.Billing.StartPage" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title>Adjustments</title><link rel="stylesheet" href="Styles.css" /></head>
+<body>
+<form runat="server">
+  <h1>Adjustments</h1>
+  <asp:Literal ID="litMessage" runat="server" />
+  <p>Act as
+    <asp:DropDownList ID="ddActAs" runat="server" />
+    <button type="submit" name="actAs" value="1">Switch</button>
+  </p>
+  <h2>Accounts</h2>
+  <asp:Literal ID="litAccounts" runat="server" />
+  <h2>Setup</h2>
+  <ul>
+    <li><a href="Default.aspx?open=Welririx.Billing.AdjustAccountApprovalLevelSetupApplet">Approval levels setup</a></li>
+  </ul>
+</form>
+</body>
+</html>

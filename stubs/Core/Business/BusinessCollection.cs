@@ -1,0 +1,93 @@
+// Working replacement of the platform framework (stubs/, see README): collections of business components.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Mono.Data.Sqlite;
+using Welririx.Core.AccessControl;
+using Welririx.Core.Data;
+
+namespace Welririx.Core.Business
+{
+    /// <summary>What grids and lists read from a bound collection.</summary>
+    public interface IDataViewSource
+    {
+        DataView GetDataView();
+    }
+
+    /// <summary>
+    /// A loadable list of components of one type, sorted by a property set before Load.
+    /// </summary>
+    public abstract class BusinessCollection<T> : IEnumerable<T>, IDataViewSource, IBusinessObject where T : BusinessComponent, new()
+    {
+        readonly List<T> m_items = new List<T>();
+        string m_orderBy;
+
+        public Database Database { get; set; }
+        public WelririxUser User { get; set; }
+
+        public int Count { get { return m_items.Count; } }
+        public T this[int index] { get { return m_items[index]; } }
+
+        /// <summary>Sorts the next loads by the column of the named property.</summary>
+        public Result SetOrderBy(string propertyName, OrderByDirection direction)
+        {
+            ColumnMap map = BusinessComponent.MapOf(typeof(T)).FirstOrDefault(m => m.Property.Name == propertyName);
+            if (map == null)
+            {
+                return new Result(this, BusinessComponent.ResultCodes.DatabaseError, ResultSeverity.Error, "Unknown property " + propertyName);
+            }
+            m_orderBy = map.Column + (direction == OrderByDirection.Desc ? " DESC" : " ASC");
+            return Result.Success;
+        }
+
+        /// <summary>Loads every row of the table.</summary>
+        public virtual Result Load()
+        {
+            return LoadWhere(null);
+        }
+
+        protected Result LoadWhere(string whereSql, params object[] values)
+        {
+            m_items.Clear();
+            string sql = "SELECT * FROM " + BusinessComponent.TableOf(typeof(T))
+                + (whereSql != null ? " WHERE " + whereSql : "")
+                + (m_orderBy != null ? " ORDER BY " + m_orderBy : "");
+            try
+            {
+                foreach (DataRow row in Database.Query(sql, values).Rows)
+                {
+                    T item = new T { Database = Database, User = User };
+                    item.Fill(row);
+                    m_items.Add(item);
+                }
+            }
+            catch (SqliteException e)
+            {
+                return new Result(this, BusinessComponent.ResultCodes.DatabaseError, ResultSeverity.Error, e.Message);
+            }
+            return m_items.Count == 0 ? Result.NoDataFound(this, "No " + typeof(T).Name + " found") : Result.Success;
+        }
+
+        /// <summary>The items as a table whose columns are the mapped property names.</summary>
+        public DataView GetDataView()
+        {
+            List<ColumnMap> map = BusinessComponent.MapOf(typeof(T));
+            DataTable table = new DataTable(typeof(T).Name);
+            foreach (ColumnMap m in map)
+            {
+                Type t = Nullable.GetUnderlyingType(m.Property.PropertyType) ?? m.Property.PropertyType;
+                table.Columns.Add(m.Property.Name, t.IsEnum ? typeof(int) : t);
+            }
+            foreach (T item in m_items)
+            {
+                table.Rows.Add(map.Select(m => m.Property.GetValue(item, null) ?? (object)DBNull.Value).ToArray());
+            }
+            return table.DefaultView;
+        }
+
+        public IEnumerator<T> GetEnumerator() { return m_items.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return m_items.GetEnumerator(); }
+    }
+}

@@ -1,0 +1,168 @@
+// Working replacement of the platform framework (stubs/, see README): grid columns and the grid's state
+// as the applet reads it.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.Linq;
+using Welririx.Core;
+
+namespace Welririx.UI.Web.Controls
+{
+    /// <summary>A column of a grid: its id, the data column it shows and how.</summary>
+    public class GridColumn
+    {
+        public GridColumn()
+        {
+        }
+
+        public GridColumn(string id, string header)
+        {
+            ID = id;
+            DataField = id;
+            Header = header;
+        }
+
+        public string ID { get; set; }
+        /// <summary>The column of the data view shown; the id when not set.</summary>
+        public string DataField { get; set; }
+        public string Header { get; set; }
+        public bool Editable { get; set; }
+        public bool Hidden { get; set; }
+
+        public string Field { get { return string.IsNullOrEmpty(DataField) ? ID : DataField; } }
+    }
+
+    /// <summary>
+    /// The state of one grid: its rows (a view of the bound data), and what the user posted: added and
+    /// updated rows, the keys of rows marked for deletion and the selected rows.
+    /// </summary>
+    public class GridState
+    {
+        readonly Func<DataView> m_source;
+
+        public GridState(string id, string keyColumn, IEnumerable<GridColumn> columns, Func<DataView> source)
+        {
+            ID = id;
+            KeyColumn = keyColumn;
+            Columns = columns.ToList();
+            m_source = source;
+            AddedRows = new List<GridRow>();
+            UpdatedRows = new List<GridRow>();
+            DeletedKeys = new List<int>();
+            SelectedRows = new List<GridRow>();
+        }
+
+        public string ID { get; private set; }
+        /// <summary>The id of the column that holds each row's key.</summary>
+        public string KeyColumn { get; private set; }
+        public List<GridColumn> Columns { get; private set; }
+        /// <summary>The rows shown, as last read from the bound data.</summary>
+        public DataView Data { get; private set; }
+
+        public List<GridRow> AddedRows { get; private set; }
+        public List<GridRow> UpdatedRows { get; private set; }
+        public List<int> DeletedKeys { get; private set; }
+        public List<GridRow> SelectedRows { get; private set; }
+
+        /// <summary>Reads the bound data again; with <paramref name="clear"/> the posted edits are dropped too.</summary>
+        public Result Refresh(bool clear)
+        {
+            Data = m_source();
+            if (clear)
+            {
+                AddedRows.Clear();
+                UpdatedRows.Clear();
+                DeletedKeys.Clear();
+                SelectedRows.Clear();
+            }
+            return Result.Success;
+        }
+
+        GridColumn Key { get { return Columns.FirstOrDefault(c => c.ID == KeyColumn); } }
+
+        object Stored(int row, GridColumn column)
+        {
+            return Data != null && row < Data.Count && Data.Table.Columns.Contains(column.Field) ? Data[row][column.Field] : null;
+        }
+
+        /// <summary>The name of a posted field of this grid.</summary>
+        public string FieldName(string part, int row, GridColumn column)
+        {
+            return ID + "$" + part + "$" + row + (column != null ? "$" + column.ID : "");
+        }
+
+        /// <summary>
+        /// Reads a posted form: each shown row's editable cells (<c>id$r$row$column</c>), the new rows
+        /// (<c>id$n$row$column</c>), the rows marked for deletion (<c>id$d$row</c>) and the selected rows
+        /// (<c>id$s$row</c>). A shown row whose posted values differ from the stored ones is an updated row.
+        /// </summary>
+        public void ReadPost(NameValueCollection form)
+        {
+            AddedRows.Clear();
+            UpdatedRows.Clear();
+            DeletedKeys.Clear();
+            SelectedRows.Clear();
+            for (int r = 0; Data != null && r < Data.Count; r++)
+            {
+                GridRow row = new GridRow(r);
+                bool changed = false;
+                foreach (GridColumn column in Columns)
+                {
+                    string posted = column.Editable && column.ID != KeyColumn ? form[FieldName("r", r, column)] : null;
+                    object stored = Stored(r, column);
+                    if (posted != null && posted != Convert.ToString(stored, System.Globalization.CultureInfo.InvariantCulture))
+                    {
+                        changed = true;
+                        row.Cells.Add(new GridCell(column, posted));
+                    }
+                    else
+                    {
+                        row.Cells.Add(new GridCell(column, stored));
+                    }
+                }
+                if (changed) UpdatedRows.Add(row);
+                if (form[FieldName("s", r, null)] != null) SelectedRows.Add(row);
+                if (form[FieldName("d", r, null)] != null && Key != null) DeletedKeys.Add(Converter.CastToInt(Stored(r, Key)));
+            }
+            for (int n = 0; ; n++)
+            {
+                List<GridColumn> editable = Columns.Where(c => c.Editable && c.ID != KeyColumn).ToList();
+                if (editable.All(c => form[FieldName("n", n, c)] == null)) break;
+                if (editable.All(c => (form[FieldName("n", n, c)] ?? "").Trim().Length == 0)) continue;
+                GridRow row = new GridRow(-1);
+                foreach (GridColumn column in editable)
+                {
+                    row.Cells.Add(new GridCell(column, form[FieldName("n", n, column)] ?? ""));
+                }
+                AddedRows.Add(row);
+            }
+        }
+
+        /// <summary>A row: its cells in column order.</summary>
+        public class GridRow
+        {
+            public GridRow(int index)
+            {
+                Index = index;
+                Cells = new List<GridCell>();
+            }
+
+            /// <summary>The row's position in the shown data; -1 for an added row.</summary>
+            public int Index { get; private set; }
+            public List<GridCell> Cells { get; private set; }
+        }
+
+        public class GridCell
+        {
+            public GridCell(GridColumn column, object value)
+            {
+                Column = column;
+                Value = value;
+            }
+
+            public GridColumn Column { get; private set; }
+            public object Value { get; set; }
+        }
+    }
+}
