@@ -183,9 +183,8 @@ namespace Welririx.Billing
 			BuildEffectiveOnlyWhereClause(ref dbWhere);
 			dbWhere.Add(new IDOperativeByCommonID("Billing", m_OBJ_LineItemSetup + ".TypeIndicator", ComparisonOperator.Equal, i_AdjTypeIndicator));	
 				
-			// ToString is called directly on the state value, so the state must hold a value
-			// before this runs.
-			string strAdjustmentTypeCode = GetStateValue(m_STATE_AdjustmentTypeCode).ToString();
+			// The state holds no code when the window was opened without one.
+			string strAdjustmentTypeCode = Converter.CastToString(GetStateValue(m_STATE_AdjustmentTypeCode));
 			if (strAdjustmentTypeCode != null && strAdjustmentTypeCode.Length > 0)
 			{
 				dbWhere.Add(new IDOperativeByCommonID("Billing", m_OBJ_LineItemSetup + ".Code", ComparisonOperator.Like, strAdjustmentTypeCode));

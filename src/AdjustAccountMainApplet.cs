@@ -6,9 +6,7 @@ using Welririx.Core.Data;
 using Welririx.Core.Business;
 using Welririx.Core.AccessControl;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Monikers;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Expressions;
 using Welririx.UI.Web.Events;
 using Welririx.Resources;
 using Welririx.Billing;
@@ -545,7 +543,7 @@ namespace Welririx.Billing
             {
                 ServerApplication.LogEntry("OnAdjustByChange", result);
                 result = Result.Success;
-                result += SystemPopupSearch(" Welririx.Billing.Adjustment", "Adjustment.AdjustedBy.EmployeeID");
+                result += SystemPopupSearch("Welririx.Billing.Adjustment", "Adjustment.AdjustedBy.EmployeeID");
             }
 
             return result;

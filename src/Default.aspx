@@ -15,6 +15,7 @@
   <h2>Setup</h2>
   <ul>
     <li><a href="Default.aspx?open=Welririx.Billing.AdjustAccountApprovalLevelSetupApplet">Approval levels setup</a></li>
+    <li><a href="Default.aspx?open=Welririx.Billing.AdjustAccountAdjustmentTypePopupApplet&amp;arg=">Adjustment type search</a></li>
   </ul>
 </form>
 </body>

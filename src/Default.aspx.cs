@@ -29,14 +29,18 @@ namespace Welririx.Billing
             string open = Request.QueryString["open"];
             if (open != null)
             {
+                // The applet's InitView gets the arg values: numbers as int, other text as string.
+                string[] args = Request.QueryString.GetValues("arg") ?? new string[0];
+                int number;
                 VisualApplet applet;
-                Result result = app.OpenApplet(open, null, out applet);
+                Result result = app.OpenApplet(open, null, out applet, Array.ConvertAll(args, a => int.TryParse(a, out number) ? (object)number : a));
                 if (applet != null)
                 {
-                    Response.Redirect(applet.ViewUrl + "?wid=" + applet.WindowID, true);
+                    app.Navigation = null;
+                    Response.Redirect(applet.Address, true);
                     return;
                 }
-                Show(result.IsSuccess ? new Result(this, 0L, ResultSeverity.Notification, "Nothing to open.") : result);
+                Show(result.IsSuccess ? new Result(this, 0L, ResultSeverity.Notification, "Nothing opened.") : result);
             }
 
             ddActAs.Items.Clear();
@@ -47,10 +51,11 @@ namespace Welririx.Billing
                 ddActAs.Items.Add(item);
             }
 
-            StringBuilder html = new StringBuilder("<table class=\"w-grid\"><tr><th>Account</th><th>Name</th></tr>");
+            StringBuilder html = new StringBuilder("<table class=\"w-grid\"><tr><th>Account</th><th>Name</th><th></th></tr>");
             foreach (DataRow row in app.Database.Query("SELECT ACCOUNTKEY, ACCOUNTNUMBER, NAME FROM ACCOUNT ORDER BY ACCOUNTNUMBER").Rows)
             {
-                html.AppendFormat("<tr><td>{0}</td><td>{1}</td></tr>", HttpUtility.HtmlEncode(row["ACCOUNTNUMBER"]), HttpUtility.HtmlEncode(row["NAME"]));
+                html.AppendFormat("<tr><td>{0}</td><td>{1}</td><td><a href=\"Default.aspx?open=Welririx.Billing.AdjustAccountMainApplet&amp;arg={2}\">Adjust account</a></td></tr>",
+                    HttpUtility.HtmlEncode(row["ACCOUNTNUMBER"]), HttpUtility.HtmlEncode(row["NAME"]), row["ACCOUNTKEY"]);
             }
             litAccounts.Text = html.Append("</table>").ToString();
         }

@@ -32,7 +32,7 @@ namespace Welririx.Billing.Tests
             PageDriver page = OpenSetup();
 
             Assert.True(page.LoadResult.IsSuccess);
-            Assert.Equal(new[] { "Clerk", "Supervisor", "Manager" }, Names(page));
+            Assert.Equal(new[] { "Clerk", "Supervisor", "Manager", "Director" }, Names(page));
         }
 
         [Fact]
@@ -41,10 +41,10 @@ namespace Welririx.Billing.Tests
             PageDriver page = OpenSetup();
 
             var result = page.Post("OnAddApprovalLevelClick",
-                "gridApprovalLevel$n$0$gcName", "Director", "gridApprovalLevel$n$0$gcDescription", "Billing director", "gridApprovalLevel$n$0$gcOrder", "4");
+                "gridApprovalLevel$n$0$gcName", "Executive", "gridApprovalLevel$n$0$gcDescription", "Chief financial officer", "gridApprovalLevel$n$0$gcOrder", "5");
 
             Assert.True(result.IsSuccess);
-            Assert.Equal(new[] { "Clerk", "Supervisor", "Manager", "Director" }, StoredNames(page));
+            Assert.Equal(new[] { "Clerk", "Supervisor", "Manager", "Director", "Executive" }, StoredNames(page));
             Assert.Equal(StoredNames(page), Names(page));
         }
 
@@ -55,7 +55,7 @@ namespace Welririx.Billing.Tests
 
             page.Post("OnChangeApprovalLevelClick", "gridApprovalLevel$r$0$gcName", "Senior clerk", "gridApprovalLevel$r$0$gcOrder", "5");
 
-            Assert.Equal(new[] { "Supervisor", "Manager", "Senior clerk" }, StoredNames(page));
+            Assert.Equal(new[] { "Supervisor", "Manager", "Director", "Senior clerk" }, StoredNames(page));
             Assert.Equal(StoredNames(page), Names(page));
         }
 
@@ -64,9 +64,9 @@ namespace Welririx.Billing.Tests
         {
             PageDriver page = OpenSetup();
 
-            page.Post("OnDeleteApprovalLevelClick", "gridApprovalLevel$d$1", "on");
+            page.Post("OnDeleteApprovalLevelClick", "gridApprovalLevel$d$3", "on");
 
-            Assert.Equal(new[] { "Clerk", "Manager" }, StoredNames(page));
+            Assert.Equal(new[] { "Clerk", "Supervisor", "Manager" }, StoredNames(page));
             Assert.Equal(StoredNames(page), Names(page));
         }
 
@@ -75,7 +75,7 @@ namespace Welririx.Billing.Tests
         {
             PageDriver page = OpenSetup();
 
-            var added = page.Post("OnAddApprovalLevelClick", "gridApprovalLevel$n$0$gcName", "Director", "gridApprovalLevel$n$0$gcOrder", "2");
+            var added = page.Post("OnAddApprovalLevelClick", "gridApprovalLevel$n$0$gcName", "Executive", "gridApprovalLevel$n$0$gcOrder", "2");
             Assert.True(added.IsSuccess);
             Assert.Contains("own name and order", Assert.Single(page.TakeMessages()));
 
@@ -83,7 +83,7 @@ namespace Welririx.Billing.Tests
             Assert.True(changed.IsSuccess);
             Assert.Contains("own name and order", Assert.Single(page.TakeMessages()));
 
-            Assert.Equal(new[] { "Clerk", "Supervisor", "Manager" }, StoredNames(page));
+            Assert.Equal(new[] { "Clerk", "Supervisor", "Manager", "Director" }, StoredNames(page));
         }
     }
 }

@@ -19,4 +19,46 @@ INSERT INTO ACCOUNT (ACCOUNTKEY, ACCOUNTNUMBER, NAME) VALUES
 INSERT INTO APPROVALLEVELSETUP (APPROVALLEVELSETUPKEY, NAME, DESCRIPTION, LEVELORDER) VALUES
     (1, 'Clerk', 'Customer service clerk', 1),
     (2, 'Supervisor', 'Billing supervisor', 2),
-    (3, 'Manager', 'Billing manager', 3);
+    (3, 'Manager', 'Billing manager', 3),
+    (4, 'Director', 'Finance director', 4);
+
+INSERT INTO BILLINGSETTING (NAME, VALUE) VALUES ('AdvancedApproval', 'N');
+
+INSERT INTO BILLTYPE (BILLTYPEKEY, BILLTYPE, DESCRIPTION, STATUS, BILLINGFAMILY) VALUES
+    (1, 'NONE', 'No bill type', 'INACTIVE', ''),
+    (2, 'RES', 'Residential', 'ACTIVE', 'UTILITY'),
+    (3, 'COM', 'Commercial', 'ACTIVE', 'UTILITY'),
+    (4, 'MISC', 'Miscellaneous', 'ACTIVE', 'UTILITY'),
+    (5, 'OLD', 'Retired residential', 'INACTIVE', 'UTILITY');
+
+INSERT INTO LINEITEMSETUP (LINEITEMSETUPKEY, LINEITEM, DESCRIPTION, DESIGNATION, TYPEINDICATOR, EFFECTIVEDATE, EXPIREDATE) VALUES
+    (1, 'NONE', 'No line item', 'None', 0, NULL, NULL),
+    (10, 'CRCOURT', 'Courtesy credit', 'CR', 3, '2020-01-01', NULL),
+    (11, 'DRCORR', 'Billing correction debit', 'DR', 3, '2020-01-01', NULL),
+    (12, 'CRLATE', 'Late fee reversal', 'CR', 3, NULL, NULL),
+    (13, 'CRCOM', 'Commercial credit', 'CR', 3, '2020-01-01', NULL),
+    (14, 'WATER', 'Water usage', 'None', 1, '2020-01-01', NULL),
+    (15, 'DRCORR', 'Commercial correction debit', 'DR', 3, '2020-01-01', NULL),
+    (16, 'CRSVC', 'Service credit (no designation)', 'None', 3, '2020-01-01', NULL);
+
+INSERT INTO BILLTYPELINEITEMSETUP (BILLTYPEKEY, LINEITEMSETUPKEY) VALUES
+    (2, 10), (2, 11), (2, 12), (2, 14), (2, 16),
+    (3, 10), (3, 11), (3, 13), (3, 14), (3, 15), (3, 16);
+
+-- Clerk up to 100, Supervisor up to 500, Manager up to 5000; the late fee reversal has no links.
+INSERT INTO APPROVALLINK (LINEITEMSETUPKEY, APPROVALLEVELSETUPKEY, AMOUNT) VALUES
+    (10, 1, 100), (10, 2, 500), (10, 3, 5000),
+    (11, 1, 100), (11, 2, 500), (11, 3, 5000),
+    (13, 1, 200), (13, 2, 1000), (13, 3, 10000),
+    (15, 1, 200), (15, 2, 1000), (15, 3, 10000),
+    (16, 1, 100), (16, 2, 500), (16, 3, 5000);
+
+INSERT INTO ADJUSTMENTREASON (CODE, DESCRIPTION) VALUES
+    ('CS', 'Customer service'),
+    ('ME', 'Meter reading error'),
+    ('BE', 'Billing error');
+
+INSERT INTO APPROVALPRIORITY (CODE, DESCRIPTION) VALUES
+    ('HIGH', 'High'),
+    ('NORMAL', 'Normal'),
+    ('LOW', 'Low');

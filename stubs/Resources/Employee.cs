@@ -1,5 +1,6 @@
 // Working replacement of the platform framework (stubs/, see README): the employee component.
 using System;
+using System.Data;
 using Welririx.Core;
 using Welririx.Core.Business;
 
@@ -13,6 +14,7 @@ namespace Welririx.Resources
         Result Clear();
         Result LoadByKey();
         Result LoadByID();
+        Result CopyFrom(IEmployee other);
     }
 
     [Table("EMPLOYEE")]
@@ -27,10 +29,26 @@ namespace Welririx.Resources
         [Column("NAME")]
         public string Name { get; set; }
 
-        /// <summary>Loads the employee by its (case-insensitive) employee ID.</summary>
+        /// <summary>
+        /// Loads the employee by its employee ID (any case), else the one employee whose ID starts with it;
+        /// several such employees give ResultCodes.MultipleFound.
+        /// </summary>
         public Result LoadByID()
         {
-            return LoadWhere("UPPER(EMPLOYEEID) = UPPER(@p0)", EmployeeID);
+            Result exact = LoadWhere("UPPER(EMPLOYEEID) = UPPER(@p0)", EmployeeID);
+            if (!exact.IsNoDataFound || string.IsNullOrEmpty(EmployeeID)) return exact;
+            DataTable matches = Database.Query("SELECT * FROM EMPLOYEE WHERE EMPLOYEEID LIKE @p0", EmployeeID + "%");
+            if (matches.Rows.Count > 1)
+            {
+                return new Result(this, ResultCodes.MultipleFound, ResultSeverity.Warning, "More than one employee ID starts with " + EmployeeID);
+            }
+            if (matches.Rows.Count == 1) Fill(matches.Rows[0]);
+            return matches.Rows.Count == 1 ? Result.Success : exact;
+        }
+
+        public Result CopyFrom(IEmployee other)
+        {
+            return CopyMapped(other);
         }
     }
 }

@@ -16,10 +16,17 @@ namespace Welririx.Core.Business
         DataView GetDataView();
     }
 
+    /// <summary>A collection that loads what query objects select.</summary>
+    public interface ISearchableCollection
+    {
+        Type ItemType { get; }
+        Result Load(DBOperativeCollection where);
+    }
+
     /// <summary>
     /// A loadable list of components of one type, sorted by a property set before Load.
     /// </summary>
-    public abstract class BusinessCollection<T> : IEnumerable<T>, IDataViewSource, IBusinessObject where T : BusinessComponent, new()
+    public abstract class BusinessCollection<T> : IEnumerable<T>, IDataViewSource, IBusinessObject, ISearchableCollection where T : BusinessComponent, new()
     {
         readonly List<T> m_items = new List<T>();
         string m_orderBy;
@@ -28,12 +35,13 @@ namespace Welririx.Core.Business
         public WelririxUser User { get; set; }
 
         public int Count { get { return m_items.Count; } }
+        public Type ItemType { get { return typeof(T); } }
         public T this[int index] { get { return m_items[index]; } }
 
         /// <summary>Sorts the next loads by the column of the named property.</summary>
         public Result SetOrderBy(string propertyName, OrderByDirection direction)
         {
-            ColumnMap map = BusinessComponent.MapOf(typeof(T)).FirstOrDefault(m => m.Property.Name == propertyName);
+            ColumnMap map = BusinessComponent.MapOf(typeof(T)).FirstOrDefault(m => m.Name == propertyName);
             if (map == null)
             {
                 return new Result(this, BusinessComponent.ResultCodes.DatabaseError, ResultSeverity.Error, "Unknown property " + propertyName);
@@ -46,6 +54,23 @@ namespace Welririx.Core.Business
         public virtual Result Load()
         {
             return LoadWhere(null);
+        }
+
+        /// <summary>Loads the rows the query objects select; a common id names a property of the item (<c>LineItemSetup.Code</c>).</summary>
+        public Result Load(DBOperativeCollection where)
+        {
+            List<object> values = new List<object>();
+            string sql = where.RenderWhere(ColumnOf, values);
+            return LoadWhere(sql.Length > 0 ? sql : null, values.ToArray());
+        }
+
+        /// <summary>The column of the property named by the last part of a common id.</summary>
+        protected virtual string ColumnOf(string commonID)
+        {
+            string property = commonID.Substring(commonID.LastIndexOf('.') + 1);
+            ColumnMap map = BusinessComponent.MapOf(typeof(T)).FirstOrDefault(m => m.Name == property);
+            if (map == null) throw new ArgumentException("No column for " + commonID);
+            return map.Column;
         }
 
         protected Result LoadWhere(string whereSql, params object[] values)
@@ -78,7 +103,7 @@ namespace Welririx.Core.Business
             foreach (ColumnMap m in map)
             {
                 Type t = Nullable.GetUnderlyingType(m.Property.PropertyType) ?? m.Property.PropertyType;
-                table.Columns.Add(m.Property.Name, t.IsEnum ? typeof(int) : t);
+                table.Columns.Add(m.Name, t.IsEnum ? typeof(int) : t);
             }
             foreach (T item in m_items)
             {
@@ -89,5 +114,10 @@ namespace Welririx.Core.Business
 
         public IEnumerator<T> GetEnumerator() { return m_items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return m_items.GetEnumerator(); }
+    }
+
+    /// <summary>A collection of any component class, for searches.</summary>
+    public class ComponentSearch<T> : BusinessCollection<T> where T : BusinessComponent, new()
+    {
     }
 }

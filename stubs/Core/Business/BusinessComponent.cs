@@ -35,6 +35,9 @@ namespace Welririx.Core.Business
         public PropertyInfo Property;
         public string Column;
         public bool Key;
+
+        /// <summary>The property's name (without the interface of an explicit implementation).</summary>
+        public string Name { get { return Property.Name.Substring(Property.Name.LastIndexOf('.') + 1); } }
     }
 
     /// <summary>
@@ -53,6 +56,8 @@ namespace Welririx.Core.Business
             /// <summary>An update broke a unique rule of the table.</summary>
             public const long DuplicateOnUpdate = 6011L;
             public const long NotLoaded = 6012L;
+            /// <summary>What identifies one row matches several.</summary>
+            public const long MultipleFound = 2016L;
         }
 
         static readonly Dictionary<Type, List<ColumnMap>> s_maps = new Dictionary<Type, List<ColumnMap>>();
@@ -73,7 +78,7 @@ namespace Welririx.Core.Business
                 if (!s_maps.TryGetValue(type, out map))
                 {
                     map = new List<ColumnMap>();
-                    foreach (PropertyInfo p in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                    foreach (PropertyInfo p in type.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
                     {
                         ColumnAttribute c = (ColumnAttribute)Attribute.GetCustomAttribute(p, typeof(ColumnAttribute), true);
                         if (c != null) map.Add(new ColumnMap { Property = p, Column = c.Name, Key = c.Key });
@@ -95,7 +100,9 @@ namespace Welririx.Core.Business
         protected ColumnMap KeyMap { get { return Map.First(m => m.Key); } }
 
         /// <summary>The value of the key property.</summary>
-        protected int KeyValue { get { return Converter.CastToInt(KeyMap.Property.GetValue(this, null)); } }
+        protected object KeyValue { get { return KeyMap.Property.GetValue(this, null); } }
+
+        bool HasKey { get { return KeyValue is string ? ((string)KeyValue).Length > 0 : Converter.CastToInt(KeyValue) > 0; } }
 
         /// <summary>Sets every mapped property to its null default: the component is then ready to be added.</summary>
         public virtual Result Clear()
@@ -104,12 +111,25 @@ namespace Welririx.Core.Business
             return Result.Success;
         }
 
+        /// <summary>True while the base sets the mapped properties (clear, fill, copy), so that setters can tell it from a user's change.</summary>
+        protected bool Filling { get; private set; }
+
+        void SetAll(Func<ColumnMap, object> valueOf)
+        {
+            Filling = true;
+            try
+            {
+                foreach (ColumnMap m in Map) m.Property.SetValue(this, valueOf(m), null);
+            }
+            finally
+            {
+                Filling = false;
+            }
+        }
+
         void SetDefaults()
         {
-            foreach (ColumnMap m in Map)
-            {
-                m.Property.SetValue(this, DefaultOf(m.Property.PropertyType), null);
-            }
+            SetAll(m => DefaultOf(m.Property.PropertyType));
         }
 
         public virtual Result LoadByKey()
@@ -139,13 +159,7 @@ namespace Welririx.Core.Business
         /// <summary>Copies the mapped columns of a row into the properties.</summary>
         public virtual void Fill(DataRow row)
         {
-            foreach (ColumnMap m in Map)
-            {
-                if (row.Table.Columns.Contains(m.Column))
-                {
-                    m.Property.SetValue(this, FromDbValue(row[m.Column], m.Property.PropertyType), null);
-                }
-            }
+            SetAll(m => row.Table.Columns.Contains(m.Column) ? FromDbValue(row[m.Column], m.Property.PropertyType) : m.Property.GetValue(this, null));
         }
 
         public virtual Result Add()
@@ -156,7 +170,7 @@ namespace Welririx.Core.Business
             try
             {
                 long key = Database.Insert(sql, columns.Select(m => m.Property.GetValue(this, null)).ToArray());
-                KeyMap.Property.SetValue(this, Convert.ChangeType(key, KeyMap.Property.PropertyType), null);
+                if (KeyMap.Property.PropertyType == typeof(int)) KeyMap.Property.SetValue(this, (int)key, null);
                 return Result.Success;
             }
             catch (SqliteException e)
@@ -167,7 +181,7 @@ namespace Welririx.Core.Business
 
         public virtual Result Update()
         {
-            if (KeyValue <= 0)
+            if (!HasKey)
             {
                 return new Result(this, ResultCodes.NotLoaded, ResultSeverity.Error, GetType().Name + " has no key to update");
             }
@@ -197,6 +211,17 @@ namespace Welririx.Core.Business
             {
                 return DatabaseFailure(e, ResultCodes.DatabaseError);
             }
+        }
+
+        /// <summary>Copies the mapped properties of another component of the same class.</summary>
+        protected Result CopyMapped(object other)
+        {
+            if (other == null || other.GetType() != GetType())
+            {
+                return new Result(this, ResultCodes.NotLoaded, ResultSeverity.Error, "Nothing to copy into " + GetType().Name);
+            }
+            SetAll(m => m.Property.GetValue(other, null));
+            return Result.Success;
         }
 
         Result DatabaseFailure(SqliteException e, long duplicateCode)

@@ -22,7 +22,6 @@ namespace Welririx.Core.Business
     {
         public static Type FindType(string fullName)
         {
-            fullName = fullName.Trim();
             Type type = AppDomain.CurrentDomain.GetAssemblies()
                 .Select(a => a.GetType(fullName, false))
                 .FirstOrDefault(t => t != null);

@@ -108,6 +108,20 @@ namespace Welririx.UI.Web
             return ComponentFactory.Create(moniker, Database, user);
         }
 
+        /// <summary>A component of the class named like the interface, for the current user.</summary>
+        public T NewComponent<T>() where T : class
+        {
+            return ComponentFactory.Create<T>(Database, CurrentUser);
+        }
+
+        public DateTime GetDateToday()
+        {
+            return DateTime.Today;
+        }
+
+        /// <summary>Where the browser goes next (an opened applet's page, or back after a close); null to stay.</summary>
+        public string Navigation { get; set; }
+
         /// <summary>
         /// Creates an applet by class name, gives it a window id, runs SetDefaultValues and then the public
         /// InitView whose parameters fit the arguments. An applet that sets no view page opens nothing.
@@ -127,12 +141,20 @@ namespace Welririx.UI.Web
             {
                 m_applets[created.WindowID] = created;
                 applet = created;
+                Navigation = created.Address;
             }
             else if (!result.IsSuccess)
             {
                 LogEntry("OpenApplet " + className, result);
             }
             return result;
+        }
+
+        /// <summary>Drops a closed applet; the browser returns to its parent, or to the start page.</summary>
+        public void CloseApplet(VisualApplet applet)
+        {
+            m_applets.Remove(applet.WindowID);
+            Navigation = applet.ParentApplet != null ? applet.ParentApplet.Address : "~/Default.aspx";
         }
 
         public VisualApplet GetApplet(string windowID)

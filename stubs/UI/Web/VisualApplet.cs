@@ -3,12 +3,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
 using Welririx.UI.Web.Controls;
+using Welririx.UI.Web.Events;
 
 namespace Welririx.UI.Web
 {
@@ -17,6 +19,7 @@ namespace Welririx.UI.Web
     {
         readonly VisualApplet m_applet;
         readonly Dictionary<string, object> m_components = new Dictionary<string, object>();
+        readonly List<string> m_order = new List<string>();
 
         public ComponentList(VisualApplet applet)
         {
@@ -30,9 +33,19 @@ namespace Welririx.UI.Web
             {
                 return new Result(this, 1L, ResultSeverity.Error, "No component " + moniker);
             }
-            m_components[id] = component;
+            Put(id, component);
             return Result.Success;
         }
+
+        /// <summary>Keeps an object made elsewhere under the id.</summary>
+        public void Put(string id, object component)
+        {
+            if (!m_components.ContainsKey(id)) m_order.Add(id);
+            m_components[id] = component;
+        }
+
+        /// <summary>The id of the first component added, or null.</summary>
+        public string FirstID { get { return m_order.FirstOrDefault(); } }
 
         public object GetByID(string id)
         {
@@ -41,15 +54,37 @@ namespace Welririx.UI.Web
         }
     }
 
+    /// <summary>The applet's side of its page: the commands queued for the next rendering.</summary>
+    public class AppletView
+    {
+        readonly List<PageCommand> m_commands = new List<PageCommand>();
+
+        public List<PageCommand> Commands { get { return m_commands; } }
+
+        public Result AddCommand(PageCommand command)
+        {
+            m_commands.Add(command);
+            return Result.Success;
+        }
+    }
+
     /// <summary>
     /// An applet lives in the session under a window id. Opening it runs SetDefaultValues and InitView; its
     /// page then runs the first load once, posts control values, raises the applet's handlers by name and
-    /// shows the queued commands.
+    /// shows the queued commands. Controls are views of the applet's control values; a control bound to a
+    /// component path (<c>Adjustment.Amount</c>: CompList id, then properties) writes posted values into the
+    /// component and shows the component's value after each handler. Control ids are matched without their
+    /// decoration (the part up to the last '$').
     /// </summary>
     public abstract class VisualApplet
     {
         readonly Dictionary<string, object> m_controlValues = new Dictionary<string, object>();
-        readonly List<PageCommand> m_commands = new List<PageCommand>();
+        readonly Dictionary<string, object> m_controls = new Dictionary<string, object>();
+        readonly Dictionary<string, string> m_bindings = new Dictionary<string, string>();
+        readonly HashSet<string> m_required = new HashSet<string>();
+        readonly Dictionary<string, object> m_state = new Dictionary<string, object>();
+        readonly AppletView m_view = new AppletView();
+        EventDelegate m_onClose;
         bool m_loaded;
 
         public string WindowID { get; private set; }
@@ -59,17 +94,30 @@ namespace Welririx.UI.Web
 
         public WelririxUser CurrentUser { get { return ServerApplication.CurrentUser; } }
 
-        protected abstract string PageUrl { get; }
+        /// <summary>The applet's page; a shared base without a page of its own has none.</summary>
+        protected virtual string PageUrl { get { return null; } }
 
         /// <summary>The folder of the pages, relative to the web root.</summary>
         protected string PagePath { get { return "~"; } }
 
-        /// <summary>The page that shows this applet, set by SetViewPage.</summary>
+        /// <summary>The page that shows this applet, set by SetViewPage or OpenModalWindow.</summary>
         public string ViewUrl { get; private set; }
         public string TabTitle { get; private set; }
 
+        /// <summary>Where the browser shows this applet: its page with its window id; a user control (.ascx) shows in the host page.</summary>
+        public string Address
+        {
+            get { return (ViewUrl.EndsWith(".ascx", StringComparison.OrdinalIgnoreCase) ? "~/AppletHost.aspx" : ViewUrl) + "?wid=" + WindowID; }
+        }
+
+        /// <summary>The id of the control that raised the current event (a box whose lookup button was pressed), or null.</summary>
+        public string EventSource { get; set; }
+
+        /// <summary>The applet's page: the commands queued for it.</summary>
+        public AppletView Page { get { return m_view; } }
+
         /// <summary>The commands queued for the page since it last rendered.</summary>
-        public List<PageCommand> Commands { get { return m_commands; } }
+        public List<PageCommand> Commands { get { return m_view.Commands; } }
 
         internal void Attach(ServerApplication application, string windowID, VisualApplet parent)
         {
@@ -113,34 +161,63 @@ namespace Welririx.UI.Web
 
         #region The page's side
 
-        /// <summary>The first load of the view: InitialLoad runs once, then the grids read their data.</summary>
+        static string KeyOf(string controlID)
+        {
+            return controlID == null ? null : controlID.Substring(controlID.LastIndexOf('$') + 1);
+        }
+
+        /// <summary>A control of the page makes itself known: its binding to a component path and whether it must be filled.</summary>
+        public void RegisterControl(string controlID, object control, string binding, bool required, object initialValue)
+        {
+            string key = KeyOf(controlID);
+            m_controls[key] = control;
+            if (!string.IsNullOrEmpty(binding)) m_bindings[key] = binding;
+            if (required) m_required.Add(key);
+            if (!m_controlValues.ContainsKey(key)) m_controlValues[key] = initialValue;
+        }
+
+        /// <summary>The first load of the view runs InitialLoad once and the grids read their data; every load shows the bound values.</summary>
         public Result LoadView()
         {
-            if (m_loaded) return Result.Success;
-            m_loaded = true;
-            Result result = InitialLoad();
-            foreach (GridState grid in m_controlValues.Values.OfType<GridState>())
+            Result result = Result.Success;
+            if (!m_loaded)
             {
-                grid.Refresh(true);
+                m_loaded = true;
+                result = Invoke(GetType().GetMethod("InitialLoad", BindingFlags.NonPublic | BindingFlags.Instance), new object[0]);
+                foreach (GridState grid in m_controlValues.Values.OfType<GridState>())
+                {
+                    grid.Refresh(true);
+                }
             }
+            ShowBoundValues();
             return Show(result);
+        }
+
+        /// <summary>A value the user posted: kept as the control's value and written into the bound component.</summary>
+        public void PostValue(string controlID, object value)
+        {
+            string key = KeyOf(controlID);
+            m_controlValues[key] = value;
+            string path;
+            if (m_bindings.TryGetValue(key, out path)) WritePath(path, value);
         }
 
         /// <summary>Calls the public handler of that name whose parameters fit the arguments; a failure is shown.</summary>
         public Result RaiseEvent(string handler, params object[] args)
         {
             MethodInfo method = FindMethod(handler, args);
-            if (method == null)
-            {
-                return Show(new Result(this, 1L, ResultSeverity.Error, GetType().Name + " has no handler " + handler));
-            }
-            return Show(Invoke(method, args));
+            Result result = method == null
+                ? new Result(this, 1L, ResultSeverity.Error, GetType().Name + " has no handler " + handler)
+                : Invoke(method, args);
+            ShowBoundValues();
+            return Show(result);
         }
 
         /// <summary>Makes a grid of the page known: its state is its control value, its rows come from the bound component.</summary>
         public GridState RegisterGrid(string id, string componentId, string keyColumn, IEnumerable<GridColumn> columns)
         {
-            GridState grid = m_controlValues.TryGetValue(id, out object existing) ? existing as GridState : null;
+            object existing;
+            GridState grid = m_controlValues.TryGetValue(id, out existing) ? existing as GridState : null;
             if (grid == null)
             {
                 grid = new GridState(id, keyColumn, columns, () => DataOf(componentId));
@@ -155,10 +232,94 @@ namespace Welririx.UI.Web
             return source != null ? source.GetDataView() : null;
         }
 
+        /// <summary>Whether the bound component of the control exists in this applet.</summary>
+        public bool HasBoundComponent(string binding)
+        {
+            return binding != null && CompList.GetByID(binding.Split('.')[0]) != null;
+        }
+
+        void ShowBoundValues()
+        {
+            foreach (KeyValuePair<string, string> binding in m_bindings)
+            {
+                if (HasBoundComponent(binding.Value)) m_controlValues[binding.Key] = Format(ReadPath(binding.Value));
+            }
+        }
+
+        /// <summary>A public property of the object's class, or of one of its interfaces.</summary>
+        static PropertyInfo PropertyOf(object target, string name)
+        {
+            Type type = target.GetType();
+            return type.GetProperty(name) ?? type.GetInterfaces().Select(i => i.GetProperty(name)).FirstOrDefault(p => p != null);
+        }
+
+        /// <summary>The value at a component path, or null where a part of the path is missing.</summary>
+        public object ReadPath(string path)
+        {
+            string[] parts = path.Split('.');
+            object value = CompList.GetByID(parts[0]);
+            for (int i = 1; value != null && i < parts.Length; i++)
+            {
+                PropertyInfo property = PropertyOf(value, parts[i]);
+                value = property != null ? property.GetValue(value, null) : null;
+            }
+            return value;
+        }
+
+        void WritePath(string path, object value)
+        {
+            string[] parts = path.Split('.');
+            object target = CompList.GetByID(parts[0]);
+            for (int i = 1; target != null && i < parts.Length - 1; i++)
+            {
+                PropertyInfo step = PropertyOf(target, parts[i]);
+                target = step != null ? step.GetValue(target, null) : null;
+            }
+            PropertyInfo property = target != null && parts.Length > 1 ? PropertyOf(target, parts[parts.Length - 1]) : null;
+            if (property != null && property.CanWrite)
+            {
+                property.SetValue(target, Parse(value, property.PropertyType), null);
+            }
+        }
+
+        static object Parse(object value, Type type)
+        {
+            if (value == null || type.IsInstanceOfType(value)) return value;
+            string text = Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (type == typeof(string)) return text;
+            if (type == typeof(int)) return Converter.CastToInt(text);
+            if (type == typeof(decimal)) return Converter.ConvertToDecimal(text);
+            if (type == typeof(bool)) return text == "on" || text.Equals("true", StringComparison.OrdinalIgnoreCase);
+            if (type == typeof(DateTime))
+            {
+                DateTime d;
+                return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : NullDefault.DateTimeDefault;
+            }
+            return BusinessComponent.FromDbValue(text, type);
+        }
+
+        /// <summary>How a value shows in a control.</summary>
+        public static string Format(object value)
+        {
+            if (value == null || value is DBNull) return NullDefault.StringDefault;
+            if (value is decimal) return ((decimal)value).ToString("0.00", CultureInfo.InvariantCulture);
+            if (value is DateTime) return (DateTime)value == NullDefault.DateTimeDefault ? "" : ((DateTime)value).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        static int Depth(Type type)
+        {
+            int depth = 0;
+            for (; type != null; type = type.BaseType) depth++;
+            return depth;
+        }
+
+        /// <summary>The public method of that name for the arguments; of methods hidden with new, the most derived one.</summary>
         MethodInfo FindMethod(string name, object[] args)
         {
             return GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                 .Where(m => m.Name == name && m.GetParameters().Length == args.Length)
+                .OrderByDescending(m => Depth(m.DeclaringType))
                 .FirstOrDefault(m => m.GetParameters().Select((p, i) => args[i] == null ? !p.ParameterType.IsValueType : p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok));
         }
 
@@ -170,17 +331,17 @@ namespace Welririx.UI.Web
             }
             catch (TargetInvocationException e)
             {
-                Result failure = new Result(this, 1L, ResultSeverity.Fatal, e.InnerException.Message);
                 ServerApplication.LogEntry(GetType().Name + "." + method.Name, new Result(this, 1L, ResultSeverity.Fatal, e.InnerException.ToString()));
-                return failure;
+                return new Result(this, 1L, ResultSeverity.Fatal, e.InnerException.Message);
             }
         }
 
-        Result Show(Result result)
+        /// <summary>Queues a failed result's message for the page.</summary>
+        public Result Show(Result result)
         {
             if (!result.IsSuccess)
             {
-                m_commands.Add(new CmdShowMessageBox(result.Message ?? result.ToString(), CmdShowMessageBox.MessageBoxType.Error));
+                Commands.Add(new CmdShowMessageBox(result.Message ?? result.ToString(), CmdShowMessageBox.MessageBoxType.Error));
             }
             return result;
         }
@@ -192,6 +353,11 @@ namespace Welririx.UI.Web
         public object NewComponent(string moniker, WelririxUser user)
         {
             return ServerApplication.NewComponent(moniker, user);
+        }
+
+        public T NewComponent<T>(WelririxUser user) where T : class
+        {
+            return ComponentFactory.Create<T>(ServerApplication.Database, user);
         }
 
         public Result SetViewPage(string url)
@@ -206,19 +372,187 @@ namespace Welririx.UI.Web
             return Result.Success;
         }
 
+        /// <summary>Shows the applet in a window of its own; the size is the browser's business here.</summary>
+        public Result OpenModalWindow(string url, int width, int height, string title)
+        {
+            ViewUrl = url;
+            TabTitle = title;
+            return Result.Success;
+        }
+
+        /// <summary>Opens a child applet by class name with InitView's arguments; its CloseModalView calls <paramref name="onClose"/>.</summary>
+        public Result CallChildApplet(string appletClassName, EventDelegate onClose, params object[] initViewArgs)
+        {
+            VisualApplet child;
+            Result result = ServerApplication.OpenApplet(appletClassName, this, out child, initViewArgs);
+            if (child != null) child.m_onClose = onClose;
+            return result;
+        }
+
+        /// <summary>Closes this applet: its state is cleaned up, the browser returns to the parent, whose callback gets the values.</summary>
+        public Result CloseModalView(bool refreshParent, params object[] values)
+        {
+            CleanUpStateSettings();
+            ServerApplication.CloseApplet(this);
+            if (ParentApplet != null && m_onClose != null)
+            {
+                ParentApplet.Show(m_onClose(values));
+            }
+            return Result.Success;
+        }
+
+        public void SaveStateValue(string key, object value)
+        {
+            m_state[key] = value;
+        }
+
+        public object GetStateValue(string key)
+        {
+            object value;
+            return m_state.TryGetValue(key, out value) ? value : null;
+        }
+
+        public void ClearStateValue(string key)
+        {
+            m_state.Remove(key);
+        }
+
+        /// <summary>The text of the key in this applet's string table; the key itself when there is none.</summary>
+        public string LoadLocalString(string key, params object[] formatArgs)
+        {
+            string text = ServerApplication.Strings.Find(this, key) ?? key;
+            return formatArgs.Length > 0 ? string.Format(text, formatArgs) : text;
+        }
+
+        /// <summary>The id under which the page knows a control.</summary>
+        public string GetDecoratedName(string controlID)
+        {
+            return "w" + WindowID + "$" + controlID;
+        }
+
         /// <summary>The value of a control of the page: its text, or for a grid its GridState; null when there is none.</summary>
         public object GetControlValue(string controlID)
         {
             object value;
-            return m_controlValues.TryGetValue(controlID, out value) ? value : null;
+            return m_controlValues.TryGetValue(KeyOf(controlID), out value) ? value : null;
+        }
+
+        /// <summary>Sets a control's value, as if the user had typed it: a bound control writes it into its component too.</summary>
+        public Result SetControlValue(string controlID, object value)
+        {
+            string key = KeyOf(controlID);
+            string path;
+            if (m_bindings.TryGetValue(key, out path) && HasBoundComponent(path)) WritePath(path, value);
+            m_controlValues[key] = value is string ? value : Format(value);
+            return Result.Success;
+        }
+
+        string KeyContaining(string part)
+        {
+            return m_controlValues.Keys.FirstOrDefault(k => k.Contains(part));
+        }
+
+        public object GetControlValueContaining(string idPart)
+        {
+            string key = KeyContaining(idPart);
+            return key != null ? m_controlValues[key] : null;
+        }
+
+        public Result SetControlValueContaining(string idPart, object value)
+        {
+            string key = KeyContaining(idPart);
+            return key != null ? SetControlValue(key, value) : Result.Success;
+        }
+
+        /// <summary>The control of the page with that id, or null.</summary>
+        public object FindControl(string controlID)
+        {
+            object control;
+            return m_controls.TryGetValue(KeyOf(controlID), out control) ? control : null;
+        }
+
+        /// <summary>Required-field validation: every required control must have a value; each empty one gets a message.</summary>
+        public bool ValidatePageControls()
+        {
+            bool valid = true;
+            foreach (string key in m_required)
+            {
+                if (Format(GetControlValue(key)).Trim().Length == 0)
+                {
+                    valid = false;
+                    Page.AddCommand(new CmdSetValidationMsg(key, ServerApplication.Strings.Find(typeof(VisualApplet), "Required") ?? "Required"));
+                }
+            }
+            return valid;
         }
 
         public Result OpenMessageBox(string text)
         {
-            m_commands.Add(new CmdShowMessageBox(text));
-            return Result.Success;
+            return Page.AddCommand(new CmdShowMessageBox(text));
+        }
+
+        /// <summary>The grids of the page.</summary>
+        protected IEnumerable<GridState> Grids { get { return m_controlValues.Values.OfType<GridState>(); } }
+
+        /// <summary>Reads the bound data of every grid of the page again.</summary>
+        protected void RefreshGrids()
+        {
+            foreach (GridState grid in Grids) grid.Refresh(true);
+        }
+
+        const string GenericSearch = "Welririx.Search.GenericSearchApplet";
+
+        /// <summary>
+        /// Opens the generic search window for the component bound to the control that raised the event
+        /// (the path's last property is searched for the control's text); it closes with [GridState].
+        /// </summary>
+        public Result OpenGenericSearchWindow(EventDelegate onClose, bool modal, bool multiSelect, string title = null)
+        {
+            string path;
+            if (EventSource == null || !m_bindings.TryGetValue(KeyOf(EventSource), out path))
+            {
+                return new Result(this, 1L, ResultSeverity.Error, "The search has no bound control to search for");
+            }
+            return OpenSearchFor(path, onClose, title);
+        }
+
+        Result OpenSearchFor(string path, EventDelegate onClose, string title)
+        {
+            int dot = path.LastIndexOf('.');
+            object owner = dot > 0 ? ReadPath(path.Substring(0, dot)) : null;
+            if (owner == null)
+            {
+                return new Result(this, 1L, ResultSeverity.Error, "Nothing to search at " + path);
+            }
+            return CallChildApplet(GenericSearch, onClose, owner.GetType().FullName, path.Substring(dot + 1), Format(ReadPath(path)), title ?? "Search");
+        }
+
+        /// <summary>Opens a search for the property at the path of the component; the chosen row's value is written there.</summary>
+        public Result SystemPopupSearch(string componentMoniker, string propertyPath)
+        {
+            object root = CompList.GetByID(propertyPath.Split('.')[0]);
+            Type type = ComponentFactory.FindType(componentMoniker);
+            if (root == null || type == null || !type.IsInstanceOfType(root))
+            {
+                return new Result(this, 1L, ResultSeverity.Error, "No component " + componentMoniker + " for " + propertyPath);
+            }
+            string field = propertyPath.Substring(propertyPath.LastIndexOf('.') + 1);
+            return OpenSearchFor(propertyPath, args =>
+            {
+                GridState chosen = args.Length > 0 ? args[0] as GridState : null;
+                if (chosen != null && chosen.SelectedRows.Count > 0)
+                {
+                    WritePath(propertyPath, chosen.SelectedRows[0].Cells.GetByInternalColumnID(field).Value);
+                }
+                return Result.Success;
+            }, null);
         }
 
         #endregion
+    }
+
+    /// <summary>An applet opened by another one (or by the start page) in a window of its own.</summary>
+    public abstract class ChildVisualApplet : VisualApplet
+    {
     }
 }

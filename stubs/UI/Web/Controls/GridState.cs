@@ -24,6 +24,8 @@ namespace Welririx.UI.Web.Controls
         }
 
         public string ID { get; set; }
+        /// <summary>Sets the id where markup cannot carry it (an id with dots, such as LineItemSetup.Code).</summary>
+        public string ColumnName { get { return ID; } set { ID = value; } }
         /// <summary>The column of the data view shown; the id when not set.</summary>
         public string DataField { get; set; }
         public string Header { get; set; }
@@ -65,10 +67,14 @@ namespace Welririx.UI.Web.Controls
         public List<int> DeletedKeys { get; private set; }
         public List<GridRow> SelectedRows { get; private set; }
 
-        /// <summary>Reads the bound data again; with <paramref name="clear"/> the posted edits are dropped too.</summary>
+        /// <summary>Reads the bound data again; with <paramref name="clear"/> the posted edits are dropped too. A grid without declared columns shows every data column.</summary>
         public Result Refresh(bool clear)
         {
             Data = m_source();
+            if (Columns.Count == 0 && Data != null)
+            {
+                foreach (DataColumn column in Data.Table.Columns) Columns.Add(new GridColumn(column.ColumnName, column.ColumnName));
+            }
             if (clear)
             {
                 AddedRows.Clear();
@@ -95,7 +101,7 @@ namespace Welririx.UI.Web.Controls
         /// <summary>
         /// Reads a posted form: each shown row's editable cells (<c>id$r$row$column</c>), the new rows
         /// (<c>id$n$row$column</c>), the rows marked for deletion (<c>id$d$row</c>) and the selected rows
-        /// (<c>id$s$row</c>). A shown row whose posted values differ from the stored ones is an updated row.
+        /// (<c>id$sel</c>: their numbers). A shown row whose posted values differ from the stored ones is an updated row.
         /// </summary>
         public void ReadPost(NameValueCollection form)
         {
@@ -103,6 +109,7 @@ namespace Welririx.UI.Web.Controls
             UpdatedRows.Clear();
             DeletedKeys.Clear();
             SelectedRows.Clear();
+            HashSet<string> selected = new HashSet<string>((form[ID + "$sel"] ?? "").Split(','));
             for (int r = 0; Data != null && r < Data.Count; r++)
             {
                 GridRow row = new GridRow(r);
@@ -122,7 +129,7 @@ namespace Welririx.UI.Web.Controls
                     }
                 }
                 if (changed) UpdatedRows.Add(row);
-                if (form[FieldName("s", r, null)] != null) SelectedRows.Add(row);
+                if (selected.Contains(r.ToString())) SelectedRows.Add(row);
                 if (form[FieldName("d", r, null)] != null && Key != null) DeletedKeys.Add(Converter.CastToInt(Stored(r, Key)));
             }
             for (int n = 0; ; n++)
@@ -145,12 +152,26 @@ namespace Welririx.UI.Web.Controls
             public GridRow(int index)
             {
                 Index = index;
-                Cells = new List<GridCell>();
+                Cells = new GridCellCollection();
             }
 
             /// <summary>The row's position in the shown data; -1 for an added row.</summary>
             public int Index { get; private set; }
-            public List<GridCell> Cells { get; private set; }
+            public GridCellCollection Cells { get; private set; }
+        }
+
+        /// <summary>The cells of a row, also found by column: its id, or its data column (the internal column id).</summary>
+        public class GridCellCollection : List<GridCell>
+        {
+            public GridCell this[string columnID]
+            {
+                get { return this.FirstOrDefault(c => c.Column.ID == columnID) ?? GetByInternalColumnID(columnID); }
+            }
+
+            public GridCell GetByInternalColumnID(string field)
+            {
+                return this.FirstOrDefault(c => c.Column.Field == field) ?? this.FirstOrDefault(c => c.Column.ID == field);
+            }
         }
 
         public class GridCell

@@ -11,12 +11,32 @@ namespace Welririx.UI.Web.Controls
     /// <summary>
     /// A page of an applet. It finds its applet by the window id in the query string (<c>wid</c>); a GET
     /// runs the applet's first load, a POST hands the posted values to the applet and raises the handler
-    /// named by the button pressed (<c>__wevent</c>). The header, the title and the queued commands are shown
+    /// named by the button pressed (<c>__wbutton</c>) or by a changed box (<c>__wevent</c>, with its source <c>__wsource</c>). The header, the title and the queued commands are shown
     /// above the form's controls.
     /// </summary>
     public class Page : System.Web.UI.Page
     {
         public string HeaderTitle { get; set; }
+
+        readonly Dictionary<string, string> m_validation = new Dictionary<string, string>();
+        readonly HashSet<string> m_focus = new HashSet<string>();
+
+        static string KeyOf(string controlID)
+        {
+            return controlID.Substring(controlID.LastIndexOf('$') + 1);
+        }
+
+        /// <summary>The validation message the applet queued for the control, or null.</summary>
+        public string ValidationMessageOf(string controlID)
+        {
+            string message;
+            return m_validation.TryGetValue(KeyOf(controlID), out message) ? message : null;
+        }
+
+        public bool HasFocus(string controlID)
+        {
+            return m_focus.Contains(KeyOf(controlID));
+        }
 
         /// <summary>The applet this page shows.</summary>
         public VisualApplet Applet { get; private set; }
@@ -39,6 +59,11 @@ namespace Welririx.UI.Web.Controls
                 Response.Redirect("~/Default.aspx", true);
                 return;
             }
+            if (Applet.ViewUrl.EndsWith(".ascx", StringComparison.OrdinalIgnoreCase))
+            {
+                // The applet's view is a user control: this page hosts it.
+                ((Control)Form ?? this).Controls.Add(LoadControl(Applet.ViewUrl));
+            }
             foreach (IAppletControl control in AppletControls(this)) control.Attach(Applet);
         }
 
@@ -48,24 +73,37 @@ namespace Welririx.UI.Web.Controls
             if (Request.HttpMethod == "POST")
             {
                 foreach (IAppletControl control in AppletControls(this)) control.ReadPost(Applet, Request.Form);
-                string handler = Request.Form["__wevent"];
+                string handler = string.IsNullOrEmpty(Request.Form["__wevent"]) ? Request.Form["__wbutton"] : Request.Form["__wevent"];
+                Applet.EventSource = Request.Form["__wsource"];
                 if (!string.IsNullOrEmpty(handler)) Applet.RaiseEvent(handler);
             }
             else
             {
                 Applet.LoadView();
             }
+            string next = ServerApplication.Current.Navigation;
+            ServerApplication.Current.Navigation = null;
+            if (next != null) Response.Redirect(next, true);
         }
 
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
             StringBuilder top = new StringBuilder();
+            top.Append("<script>function wPost(e, h, s) { var f = e.form; f.__wevent.value = h; f.__wsource.value = s || e.name; f.submit(); }</script>");
+            top.Append("<input type=\"hidden\" name=\"__wevent\" /><input type=\"hidden\" name=\"__wsource\" />");
             top.Append("<div class=\"w-header\"><a href=\"Default.aspx\">Start page</a></div>");
             top.AppendFormat("<h1>{0}</h1>", HttpUtility.HtmlEncode(HeaderTitle ?? Applet.TabTitle));
-            foreach (CmdShowMessageBox box in Applet.Commands.OfType<CmdShowMessageBox>())
+            foreach (PageCommand command in Applet.Commands)
             {
-                top.AppendFormat("<div class=\"w-message w-{0}\">{1}</div>", box.Type.ToString().ToLowerInvariant(), HttpUtility.HtmlEncode(box.Text));
+                CmdShowMessageBox box = command as CmdShowMessageBox;
+                CmdSetValidationMsg validation = command as CmdSetValidationMsg;
+                if (box != null)
+                    top.AppendFormat("<div class=\"w-message w-{0}\">{1}</div>", box.Type.ToString().ToLowerInvariant(), HttpUtility.HtmlEncode(box.Text));
+                else if (validation != null)
+                    m_validation[KeyOf(validation.ControlID)] = validation.Message;
+                else if (command is CmdSetFocus)
+                    m_focus.Add(KeyOf(((CmdSetFocus)command).ControlID));
             }
             Applet.Commands.Clear();
             Control host = (Control)Form ?? this;

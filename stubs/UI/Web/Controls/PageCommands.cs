@@ -30,3 +30,30 @@ namespace Welririx.UI.Web.Controls
         public MessageBoxType Type { get; private set; }
     }
 }
+
+namespace Welririx.UI.Web.Controls
+{
+    /// <summary>Puts the cursor in a control.</summary>
+    public class CmdSetFocus : PageCommand
+    {
+        public CmdSetFocus(string controlID)
+        {
+            ControlID = controlID;
+        }
+
+        public string ControlID { get; private set; }
+    }
+
+    /// <summary>Shows a validation message at a control.</summary>
+    public class CmdSetValidationMsg : PageCommand
+    {
+        public CmdSetValidationMsg(string controlID, string message)
+        {
+            ControlID = controlID;
+            Message = message;
+        }
+
+        public string ControlID { get; private set; }
+        public string Message { get; private set; }
+    }
+}

@@ -1,0 +1,327 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Welririx.Core;
+using Welririx.Core.Business;
+using Welririx.Resources;
+
+namespace Welririx.Billing
+{
+    /// <summary>The status of an adjustment or of an approval request; stored as its one-letter code.</summary>
+    public enum ApprovalStatus
+    {
+        None = 0,
+        PendingApproval = 'P',
+        Submitted = 'S',
+        Approved = 'A'
+    }
+
+    /// <summary>Comments typed with an adjustment or an approval.</summary>
+    public class Comments
+    {
+        public Comments()
+        {
+            Text = NullDefault.StringDefault;
+        }
+
+        public string Text { get; set; }
+
+        public Result CopyFrom(Comments other)
+        {
+            Text = other.Text;
+            return Result.Success;
+        }
+    }
+
+    /// <summary>An approval level an adjustment needs (key 1 and below: none).</summary>
+    public class ApprovalLevel
+    {
+        public ApprovalLevel()
+        {
+            ApprovalLevelName = NullDefault.StringDefault;
+        }
+
+        public int ApprovalLevelKey { get; set; }
+        public string ApprovalLevelName { get; set; }
+    }
+
+    /// <summary>The component base of adjustments and approvals: sub-components made on first use, status codes.</summary>
+    public abstract class BillingComponent : BusinessComponent
+    {
+        /// <summary>The sub-component in the field, made on first use; it works on this component's database.</summary>
+        protected T Sub<T>(ref T field) where T : BusinessComponent, new()
+        {
+            if (field == null) field = new T();
+            field.Database = Database;
+            field.User = User;
+            return field;
+        }
+
+        protected static string CodeOf(ApprovalStatus status)
+        {
+            return status == ApprovalStatus.None ? NullDefault.StringDefault : ((char)status).ToString();
+        }
+
+        protected static ApprovalStatus StatusOf(string code)
+        {
+            return string.IsNullOrEmpty(code) ? ApprovalStatus.None : (ApprovalStatus)code[0];
+        }
+    }
+
+    /// <summary>The approval requests attached to an adjustment before it is saved.</summary>
+    public class AdjustmentApprovalList : IEnumerable<IAdjustmentApproval>
+    {
+        readonly List<IAdjustmentApproval> m_items = new List<IAdjustmentApproval>();
+
+        public Result Add(IAdjustmentApproval approval)
+        {
+            m_items.Add(approval);
+            return Result.Success;
+        }
+
+        public IEnumerator<IAdjustmentApproval> GetEnumerator() { return m_items.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return m_items.GetEnumerator(); }
+    }
+
+    public interface IAdjustment
+    {
+        int AdjustmentKey { get; set; }
+        IAccount Account { get; }
+        IBillType BillType { get; }
+        ILineItemSetup AdjustmentTypeSetup { get; }
+        decimal Amount { get; set; }
+        decimal ApprovalAmount { get; set; }
+        DateTime AdjustmentDateTime { get; set; }
+        IEmployee AdjustedBy { get; }
+        IEmployee StatusBy { get; }
+        ApprovalStatus Status { get; set; }
+        bool IsFullyPaid { get; set; }
+        IAdjustmentReason Reason { get; }
+        IApprovalPriority Priority { get; }
+        Comments Comments { get; }
+        ApprovalLevel ApprovalLevel { get; }
+        ApprovalLevel TargetLevel { get; }
+        bool IsParentAdjustment { get; }
+        bool IsAdvancedApprovalRequired { get; }
+        AdjustmentApprovalList AdustmentApprovals { get; }
+        IAdvancedApproval GetAdvanceApprovalInstance();
+        Result Add(bool validate);
+        Result CopyFrom(IAdjustment other);
+    }
+
+    /// <summary>An adjustment of an account: stored in ADJUSTMENT with the keys and codes of its parts.</summary>
+    [Table("ADJUSTMENT")]
+    public class Adjustment : BillingComponent, IAdjustment
+    {
+        Account m_account;
+        BillType m_billType;
+        LineItemSetup m_typeSetup;
+        Employee m_adjustedBy;
+        Employee m_statusBy;
+        AdjustmentReason m_reason;
+        ApprovalPriority m_priority;
+        readonly Comments m_comments = new Comments();
+        readonly ApprovalLevel m_approvalLevel = new ApprovalLevel();
+        readonly ApprovalLevel m_targetLevel = new ApprovalLevel();
+        readonly AdjustmentApprovalList m_approvals = new AdjustmentApprovalList();
+        AdvancedApproval m_advancedApproval;
+
+        [Column("ADJUSTMENTKEY", Key = true)]
+        public int AdjustmentKey { get; set; }
+
+        public IAccount Account { get { return Sub(ref m_account); } }
+        public IBillType BillType { get { return Sub(ref m_billType); } }
+        public ILineItemSetup AdjustmentTypeSetup { get { return Sub(ref m_typeSetup); } }
+        public IEmployee AdjustedBy { get { return Sub(ref m_adjustedBy); } }
+        public IEmployee StatusBy { get { return Sub(ref m_statusBy); } }
+        public IAdjustmentReason Reason { get { return Sub(ref m_reason); } }
+        public IApprovalPriority Priority { get { return Sub(ref m_priority); } }
+        public Comments Comments { get { return m_comments; } }
+        public ApprovalLevel ApprovalLevel { get { return m_approvalLevel; } }
+        public ApprovalLevel TargetLevel { get { return m_targetLevel; } }
+        public AdjustmentApprovalList AdustmentApprovals { get { return m_approvals; } }
+
+        [Column("ACCOUNTKEY")]
+        int AccountKeyColumn { get { return Account.AccountKey; } set { Account.AccountKey = value; } }
+
+        [Column("BILLTYPEKEY")]
+        int BillTypeKeyColumn { get { return BillType.BillTypeKey; } set { BillType.BillTypeKey = value; } }
+
+        [Column("LINEITEMSETUPKEY")]
+        int TypeSetupKeyColumn { get { return AdjustmentTypeSetup.LineItemSetupKey; } set { AdjustmentTypeSetup.LineItemSetupKey = value; } }
+
+        [Column("AMOUNT")]
+        public decimal Amount { get; set; }
+
+        [Column("APPROVALAMOUNT")]
+        public decimal ApprovalAmount { get; set; }
+
+        [Column("ADJUSTMENTDATETIME")]
+        public DateTime AdjustmentDateTime { get; set; }
+
+        [Column("ADJUSTEDBY")]
+        string AdjustedByColumn { get { return AdjustedBy.EmployeeID; } set { AdjustedBy.EmployeeID = value; } }
+
+        [Column("STATUSBY")]
+        string StatusByColumn { get { return StatusBy.EmployeeID; } set { StatusBy.EmployeeID = value; } }
+
+        public ApprovalStatus Status { get; set; }
+
+        [Column("STATUS")]
+        string StatusColumn { get { return CodeOf(Status); } set { Status = StatusOf(value); } }
+
+        [Column("ISFULLYPAID")]
+        public bool IsFullyPaid { get; set; }
+
+        [Column("REASONCODE")]
+        string ReasonColumn { get { return Reason.Code; } set { Reason.Code = value; } }
+
+        [Column("PRIORITYCODE")]
+        string PriorityColumn { get { return Priority.Code; } set { Priority.Code = value; } }
+
+        [Column("COMMENTS")]
+        string CommentsColumn { get { return Comments.Text; } set { Comments.Text = value ?? NullDefault.StringDefault; } }
+
+        [Column("APPROVALLEVELKEY")]
+        int ApprovalLevelColumn { get { return ApprovalLevel.ApprovalLevelKey; } set { ApprovalLevel.ApprovalLevelKey = value; } }
+
+        [Column("ISPARENTADJUSTMENT")]
+        public bool IsParentAdjustment { get; set; }
+
+        /// <summary>Whether the billing setting turns advanced approval on.</summary>
+        public bool IsAdvancedApprovalRequired
+        {
+            get { return BillingSettings.Get(Database, BillingSettings.AdvancedApproval) == "Y"; }
+        }
+
+        /// <summary>The advanced approval of this adjustment (the same one each time), or null when it is off.</summary>
+        public IAdvancedApproval GetAdvanceApprovalInstance()
+        {
+            if (!IsAdvancedApprovalRequired) return null;
+            return m_advancedApproval ?? (m_advancedApproval = new AdvancedApproval(this));
+        }
+
+        /// <summary>Saves the adjustment as a new row.</summary>
+        public Result Add(bool validate)
+        {
+            return base.Add();
+        }
+
+        public Result CopyFrom(IAdjustment other)
+        {
+            return CopyMapped(other);
+        }
+    }
+
+    public interface IAdvancedApproval
+    {
+        Result Submit(bool evaluate);
+        Result Add();
+    }
+
+    /// <summary>
+    /// Advanced approval: the approval amount alone decides the level that must approve, the lowest one
+    /// whose approval link for the adjustment type covers it. Up to the first level nobody else approves.
+    /// </summary>
+    public class AdvancedApproval : IAdvancedApproval
+    {
+        readonly Adjustment m_adjustment;
+
+        public AdvancedApproval(Adjustment adjustment)
+        {
+            m_adjustment = adjustment;
+        }
+
+        /// <summary>Sets the adjustment's target (and required) approval level from its approval amount.</summary>
+        public Result Submit(bool evaluate)
+        {
+            ApprovalLinkCollection links = new ApprovalLinkCollection { Database = m_adjustment.Database, User = m_adjustment.User };
+            links.LineItemSetup = m_adjustment.AdjustmentTypeSetup.LineItemSetupKey;
+            Result result = links.SetOrderBy("Amount", Core.Data.OrderByDirection.Asc) + links.Load();
+            if (!result.IsSuccess) return result;
+            ApprovalLink link = ((IEnumerable<ApprovalLink>)links).FirstOrDefault(l => l.Amount >= Math.Abs(m_adjustment.ApprovalAmount));
+            if (link == null && links.Count > 0)
+            {
+                return new Result(this, 1L, ResultSeverity.Error, "No approval level may approve " + Math.Abs(m_adjustment.ApprovalAmount).ToString("C"));
+            }
+            int key = link != null ? link.ApprovalLevelSetupKey : NullDefault.IntDefault;
+            string name = link != null ? link.ApprovalLevel.Name : NullDefault.StringDefault;
+            m_adjustment.TargetLevel.ApprovalLevelKey = m_adjustment.ApprovalLevel.ApprovalLevelKey = key;
+            m_adjustment.TargetLevel.ApprovalLevelName = m_adjustment.ApprovalLevel.ApprovalLevelName = name;
+            return Result.Success;
+        }
+
+        /// <summary>Saves the adjustment: approved when no level above the first must approve it, else pending with its approval requests.</summary>
+        public Result Add()
+        {
+            bool pending = m_adjustment.TargetLevel.ApprovalLevelKey > 1;
+            m_adjustment.Status = pending ? ApprovalStatus.PendingApproval : ApprovalStatus.Approved;
+            Result result = m_adjustment.Add(true);
+            foreach (AdjustmentApproval approval in m_adjustment.AdustmentApprovals.OfType<AdjustmentApproval>())
+            {
+                if (!pending || !result.IsSuccess) break;
+                approval.Adjustment.AdjustmentKey = m_adjustment.AdjustmentKey;
+                result += approval.Add();
+            }
+            return result;
+        }
+    }
+
+    public interface IAdjustmentApproval
+    {
+        int AdjustmentApprovalKey { get; set; }
+        IAdjustment Adjustment { get; }
+        ApprovalStatus Status { get; set; }
+        IEmployee SubmittedBy { get; }
+        DateTime SubmissionDateTime { get; set; }
+        Comments SubmissionComments { get; }
+        Result AddAdjustmentApprovalSubmission();
+    }
+
+    /// <summary>A request to approve an adjustment (table ADJUSTMENTAPPROVAL).</summary>
+    [Table("ADJUSTMENTAPPROVAL")]
+    public class AdjustmentApproval : BillingComponent, IAdjustmentApproval
+    {
+        Adjustment m_adjustment;
+        Employee m_submittedBy;
+        readonly Comments m_submissionComments = new Comments();
+
+        [Column("ADJUSTMENTAPPROVALKEY", Key = true)]
+        public int AdjustmentApprovalKey { get; set; }
+
+        public IAdjustment Adjustment { get { return Sub(ref m_adjustment); } }
+
+        [Column("ADJUSTMENTKEY")]
+        int AdjustmentKeyColumn { get { return Adjustment.AdjustmentKey; } set { Adjustment.AdjustmentKey = value; } }
+
+        public ApprovalStatus Status { get; set; }
+
+        [Column("STATUS")]
+        string StatusColumn { get { return CodeOf(Status); } set { Status = StatusOf(value); } }
+
+        public IEmployee SubmittedBy { get { return Sub(ref m_submittedBy); } }
+
+        [Column("SUBMITTEDBY")]
+        string SubmittedByColumn { get { return SubmittedBy.EmployeeID; } set { SubmittedBy.EmployeeID = value; } }
+
+        [Column("SUBMISSIONDATETIME")]
+        public DateTime SubmissionDateTime { get; set; }
+
+        public Comments SubmissionComments { get { return m_submissionComments; } }
+
+        [Column("SUBMISSIONCOMMENTS")]
+        string SubmissionCommentsColumn { get { return SubmissionComments.Text; } set { SubmissionComments.Text = value ?? NullDefault.StringDefault; } }
+
+        /// <summary>Saves the pending adjustment and this request for its approval.</summary>
+        public Result AddAdjustmentApprovalSubmission()
+        {
+            Result result = Adjustment.Add(true);
+            if (result.IsSuccess)
+            {
+                result += Add();
+            }
+            return result;
+        }
+    }
+}

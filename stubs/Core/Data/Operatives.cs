@@ -1,0 +1,138 @@
+// Working replacement of the platform framework (stubs/, see README): query objects that render to a SQL
+// WHERE / ORDER BY with parameters.
+using System;
+using System.Collections.Generic;
+
+namespace Welririx.Core.Data
+{
+    public enum ComparisonOperator
+    {
+        Equal,
+        IsEqual = Equal,
+        EqualTo = Equal,
+        IsEqualTo = Equal,
+        Like,
+        LessThanEqual,
+        GreaterThan,
+        /// <summary>IS NULL: the value is ignored.</summary>
+        Is,
+        IsNull = Is
+    }
+
+    public enum Concatinator
+    {
+        AND,
+        OR,
+        And = AND,
+        Or = OR
+    }
+
+    /// <summary>Turns a common id (<c>LineItemSetup.Code</c>) into the SQL expression of the query that runs.</summary>
+    public delegate string CommonIDResolver(string commonID);
+
+    /// <summary>A part of a WHERE or ORDER BY.</summary>
+    public abstract class DBOperative
+    {
+        /// <summary>How the part joins the parts before it.</summary>
+        public Concatinator Join { get; protected set; }
+
+        internal abstract string RenderWhere(CommonIDResolver resolve, List<object> values);
+    }
+
+    /// <summary>A condition on (or a sort by) the column that a common id names.</summary>
+    public class IDOperativeByCommonID : DBOperative
+    {
+        public IDOperativeByCommonID(string subsystem, string commonID, ComparisonOperator comparison, object value)
+        {
+            CommonID = commonID;
+            Comparison = comparison;
+            Value = value;
+        }
+
+        public IDOperativeByCommonID(string subsystem, string commonID, OrderByDirection direction)
+        {
+            CommonID = commonID;
+            OrderBy = direction;
+        }
+
+        public string CommonID { get; private set; }
+        public ComparisonOperator Comparison { get; private set; }
+        public object Value { get; private set; }
+        /// <summary>Set for a sort; a sort renders no condition.</summary>
+        public OrderByDirection? OrderBy { get; private set; }
+
+        internal override string RenderWhere(CommonIDResolver resolve, List<object> values)
+        {
+            if (OrderBy.HasValue) return null;
+            string column = resolve(CommonID);
+            if (Comparison == ComparisonOperator.Is) return column + " IS NULL";
+            object value = Value is Enum ? Convert.ToInt64(Value) : Value;
+            string parameter = "@p" + values.Count;
+            values.Add(value);
+            switch (Comparison)
+            {
+                case ComparisonOperator.Like:
+                    // A prefix match unless the value carries its own wildcards.
+                    string text = Convert.ToString(value);
+                    if (text.IndexOf('%') < 0) values[values.Count - 1] = text + "%";
+                    return column + " LIKE " + parameter;
+                case ComparisonOperator.LessThanEqual: return column + " <= " + parameter;
+                case ComparisonOperator.GreaterThan: return column + " > " + parameter;
+                default: return column + " = " + parameter;
+            }
+        }
+    }
+
+    /// <summary>A bracketed group: its parts joined by the inner concatenator, the group joined by the outer one.</summary>
+    public class IDOpNestCollection : DBOperative
+    {
+        readonly DBOperativeCollection m_inner;
+        readonly Concatinator m_innerJoin;
+
+        public IDOpNestCollection(DBOperativeCollection inner, Concatinator innerJoin, Concatinator outerJoin)
+        {
+            m_inner = inner;
+            m_innerJoin = innerJoin;
+            Join = outerJoin;
+        }
+
+        internal override string RenderWhere(CommonIDResolver resolve, List<object> values)
+        {
+            string inner = m_inner.Render(resolve, values, m_innerJoin);
+            return inner.Length > 0 ? "(" + inner + ")" : null;
+        }
+    }
+
+    /// <summary>The parts of a query's WHERE (and ORDER BY), joined by AND unless a part says otherwise.</summary>
+    public class DBOperativeCollection
+    {
+        readonly List<DBOperative> m_items = new List<DBOperative>();
+
+        public int Count { get { return m_items.Count; } }
+
+        public void Add(DBOperative operative)
+        {
+            m_items.Add(operative);
+        }
+
+        internal string Render(CommonIDResolver resolve, List<object> values, Concatinator join)
+        {
+            string sql = "";
+            foreach (DBOperative item in m_items)
+            {
+                string part = item.RenderWhere(resolve, values);
+                if (part == null) continue;
+                Concatinator itemJoin = item is IDOpNestCollection ? item.Join : join;
+                sql += (sql.Length > 0 ? (itemJoin == Concatinator.OR ? " OR " : " AND ") : "") + part;
+            }
+            return sql;
+        }
+
+        /// <summary>The WHERE condition (without the keyword); empty when there is none. Values are appended as @pN.</summary>
+        public string RenderWhere(CommonIDResolver resolve, List<object> values)
+        {
+            return Render(resolve, values, Concatinator.AND);
+        }
+
+    }
+}
