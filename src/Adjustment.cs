@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Welririx.Core;
 using Welririx.Core.Business;
@@ -14,7 +15,8 @@ namespace Welririx.Billing
         None = 0,
         PendingApproval = 'P',
         Submitted = 'S',
-        Approved = 'A'
+        Approved = 'A',
+        Cancelled = 'C'
     }
 
     /// <summary>Comments typed with an adjustment or an approval.</summary>
@@ -107,12 +109,14 @@ namespace Welririx.Billing
         AdjustmentApprovalList AdustmentApprovals { get; }
         IAdvancedApproval GetAdvanceApprovalInstance();
         Result Add(bool validate);
+        Result Update();
         Result CopyFrom(IAdjustment other);
+        Result GetSubmittedPendingAdjustments(ref Welririx.Core.Data.Paging.DataTablePager pager, Welririx.Core.Data.DBOperativeCollection whereAccount, Welririx.Core.Data.DBOperativeCollection whereDeposit);
     }
 
     /// <summary>An adjustment of an account: stored in ADJUSTMENT with the keys and codes of its parts.</summary>
     [Table("ADJUSTMENT")]
-    public class Adjustment : BillingComponent, IAdjustment
+    public partial class Adjustment : BillingComponent, IAdjustment
     {
         Account m_account;
         BillType m_billType;
@@ -212,6 +216,29 @@ namespace Welririx.Billing
         {
             return CopyMapped(other);
         }
+
+        /// <summary>A loaded adjustment also loads its account, bill type, reason, priority and adjuster.</summary>
+        public override void Fill(DataRow row)
+        {
+            base.Fill(row);
+            if (Account.AccountKey > 0) Account.LoadByKey();
+            if (BillType.BillTypeKey > 0) BillType.LoadByKey();
+            if (Reason.Code.Length > 0) Reason.LoadByKey();
+            if (Priority.Code.Length > 0) Priority.LoadByKey();
+            if (AdjustedBy.EmployeeID.Length > 0) AdjustedBy.LoadByID();
+        }
+    }
+
+    public interface IDepositAdjustment : IAdjustment
+    {
+        int DepositAdjustmentKey { get; set; }
+    }
+
+    /// <summary>An adjustment of a deposit (table DEPOSITADJUSTMENT, of the same columns as ADJUSTMENT).</summary>
+    [Table("DEPOSITADJUSTMENT")]
+    public class DepositAdjustment : Adjustment, IDepositAdjustment
+    {
+        public int DepositAdjustmentKey { get { return AdjustmentKey; } set { AdjustmentKey = value; } }
     }
 
     public interface IAdvancedApproval
@@ -276,7 +303,9 @@ namespace Welririx.Billing
         IEmployee SubmittedBy { get; }
         DateTime SubmissionDateTime { get; set; }
         Comments SubmissionComments { get; }
+        Result LoadByKey();
         Result AddAdjustmentApprovalSubmission();
+        Result CancelPendingAdjustment();
     }
 
     /// <summary>A request to approve an adjustment (table ADJUSTMENTAPPROVAL).</summary>
@@ -290,7 +319,20 @@ namespace Welririx.Billing
         [Column("ADJUSTMENTAPPROVALKEY", Key = true)]
         public int AdjustmentApprovalKey { get; set; }
 
-        public IAdjustment Adjustment { get { return Sub(ref m_adjustment); } }
+        public IAdjustment Adjustment
+        {
+            get
+            {
+                if (m_adjustment == null) m_adjustment = CreateAdjustment();
+                return Sub(ref m_adjustment);
+            }
+        }
+
+        /// <summary>The adjustment the request is for: an account adjustment here.</summary>
+        protected virtual Adjustment CreateAdjustment()
+        {
+            return new Adjustment();
+        }
 
         [Column("ADJUSTMENTKEY")]
         int AdjustmentKeyColumn { get { return Adjustment.AdjustmentKey; } set { Adjustment.AdjustmentKey = value; } }
@@ -313,6 +355,23 @@ namespace Welririx.Billing
         [Column("SUBMISSIONCOMMENTS")]
         string SubmissionCommentsColumn { get { return SubmissionComments.Text; } set { SubmissionComments.Text = value ?? NullDefault.StringDefault; } }
 
+        /// <summary>A loaded request also loads its adjustment and submitter.</summary>
+        public override void Fill(DataRow row)
+        {
+            base.Fill(row);
+            ((Adjustment)Adjustment).LoadByKey();
+            if (SubmittedBy.EmployeeID.Length > 0) SubmittedBy.LoadByID();
+        }
+
+        /// <summary>Takes the request and its adjustment out of the approval flow.</summary>
+        public Result CancelPendingAdjustment()
+        {
+            Status = ApprovalStatus.Cancelled;
+            Adjustment.Status = ApprovalStatus.Cancelled;
+            Result result = Update();
+            return result.IsSuccess ? result + Adjustment.Update() : result;
+        }
+
         /// <summary>Saves the pending adjustment and this request for its approval.</summary>
         public Result AddAdjustmentApprovalSubmission()
         {
@@ -322,6 +381,32 @@ namespace Welririx.Billing
                 result += Add();
             }
             return result;
+        }
+    }
+
+    public interface IDepositAdjustmentApproval : IAdjustmentApproval
+    {
+        int DepositAdjustmentApprovalKey { get; set; }
+        IDepositAdjustment DepositAdjustment { get; }
+        Result CancelPendingDepositAdjustment();
+    }
+
+    /// <summary>A request to approve a deposit adjustment (table DEPOSITADJUSTMENTAPPROVAL, of the same columns as ADJUSTMENTAPPROVAL).</summary>
+    [Table("DEPOSITADJUSTMENTAPPROVAL")]
+    public class DepositAdjustmentApproval : AdjustmentApproval, IDepositAdjustmentApproval
+    {
+        public int DepositAdjustmentApprovalKey { get { return AdjustmentApprovalKey; } set { AdjustmentApprovalKey = value; } }
+
+        public IDepositAdjustment DepositAdjustment { get { return (IDepositAdjustment)Adjustment; } }
+
+        protected override Adjustment CreateAdjustment()
+        {
+            return new DepositAdjustment();
+        }
+
+        public Result CancelPendingDepositAdjustment()
+        {
+            return CancelPendingAdjustment();
         }
     }
 }

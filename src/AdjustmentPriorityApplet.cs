@@ -3,7 +3,6 @@ namespace Welririx.Billing
 	#region Using Directives
 	using Welririx.Core.Business;
 	using Welririx.Core;
-	using Welririx.Core.Diagnostics;
 	using Welririx.UI.Web.Controls;
 	#endregion
 
@@ -45,7 +44,7 @@ namespace Welririx.Billing
 		{
 			// Whatever is in ebPriority when save is clicked is passed back as the modal's return
 			// value; nothing here checks it.
-			Result result = this.CloseModalView(this.GetControlValue("ebPriority"));
+			Result result = this.CloseModalView(true, this.GetControlValue("ebPriority"));
 			return result;
 		}
         #endregion

@@ -71,6 +71,9 @@ namespace Welririx.Billing
         [Column("NAME")]
         public string Name { get; set; }
 
+        [Column("BILLINGCYCLE")]
+        public string BillingCycle { get; set; }
+
         public Result CopyFrom(IAccount other)
         {
             return CopyMapped(other);

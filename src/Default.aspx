@@ -12,6 +12,10 @@
   </p>
   <h2>Accounts</h2>
   <asp:Literal ID="litAccounts" runat="server" />
+  <h2>To-do lists</h2>
+  <ul>
+    <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsListApplet">My submitted adjustments pending approval</a></li>
+  </ul>
   <h2>Setup</h2>
   <ul>
     <li><a href="Default.aspx?open=Welririx.Billing.AdjustAccountApprovalLevelSetupApplet">Approval levels setup</a></li>

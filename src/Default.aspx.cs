@@ -27,6 +27,19 @@ namespace Welririx.Billing
                 Show(app.SignInAs(ddActAs.SelectedValue));
             }
             string open = Request.QueryString["open"];
+            string todo = Request.QueryString["todo"];
+            if (todo != null)
+            {
+                VisualApplet list;
+                Result opened = app.OpenHosted(todo, "~/ToDoList.aspx", out list);
+                if (list != null)
+                {
+                    app.Navigation = null;
+                    Response.Redirect(list.Address, true);
+                    return;
+                }
+                Show(opened);
+            }
             if (open != null)
             {
                 // The applet's InitView gets the arg values: numbers as int, other text as string.

@@ -8,8 +8,14 @@ using Welririx.Resources;
 
 namespace Welririx.Core.AccessControl
 {
+    /// <summary>A user whose access can be checked.</summary>
+    public interface IAccessUser
+    {
+        bool HasAccess(string privilege);
+    }
+
     /// <summary>The signed-in user of a session.</summary>
-    public class WelririxUser
+    public class WelririxUser : IAccessUser
     {
         readonly Database m_database;
 
@@ -37,6 +43,12 @@ namespace Welririx.Core.AccessControl
         {
             return m_database.Scalar("SELECT COUNT(*) FROM EMPLOYEEPRIVILEGE WHERE EMPLOYEEKEY = @p0 AND UPPER(PRIVILEGE) = UPPER(@p1)",
                 Employee.EmployeeKey, privilege) is long count && count > 0;
+        }
+
+        /// <summary>Whether the employee holds the numbered access right (stored as its number).</summary>
+        public bool HasAccess(int accessID)
+        {
+            return HasAccess(accessID.ToString());
         }
 
         /// <summary>Licence server stand-in: no server licence is ever purchased here.</summary>

@@ -78,10 +78,14 @@ namespace Welririx.Core.Business
                 if (!s_maps.TryGetValue(type, out map))
                 {
                     map = new List<ColumnMap>();
-                    foreach (PropertyInfo p in type.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+                    // Each class of the hierarchy on its own, so that the private properties of base classes count.
+                    for (Type level = type; level != null; level = level.BaseType)
                     {
-                        ColumnAttribute c = (ColumnAttribute)Attribute.GetCustomAttribute(p, typeof(ColumnAttribute), true);
-                        if (c != null) map.Add(new ColumnMap { Property = p, Column = c.Name, Key = c.Key });
+                        foreach (PropertyInfo p in level.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                        {
+                            ColumnAttribute c = (ColumnAttribute)Attribute.GetCustomAttribute(p, typeof(ColumnAttribute), true);
+                            if (c != null) map.Add(new ColumnMap { Property = p, Column = c.Name, Key = c.Key });
+                        }
                     }
                     s_maps[type] = map;
                 }
@@ -130,6 +134,13 @@ namespace Welririx.Core.Business
         void SetDefaults()
         {
             SetAll(m => DefaultOf(m.Property.PropertyType));
+        }
+
+        /// <summary>Sets the key property to the value (read as its type) and loads the row.</summary>
+        public Result LoadByKeyValue(object key)
+        {
+            KeyMap.Property.SetValue(this, FromDbValue(key, KeyMap.Property.PropertyType), null);
+            return LoadByKey();
         }
 
         public virtual Result LoadByKey()

@@ -83,6 +83,28 @@ namespace Welririx.Core.Data
         }
     }
 
+    /// <summary>
+    /// SQL text of the caller's, put into the query as it is: in a WHERE after the parts before it (the
+    /// text brings its own AND), in an ORDER BY with the direction (the text brings its own comma).
+    /// </summary>
+    public class IDOpFreeForm : DBOperative
+    {
+        public IDOpFreeForm(string sql)
+        {
+            Sql = sql;
+        }
+
+        public string Sql { get; private set; }
+        /// <summary>Set for a sort.</summary>
+        public OrderByDirection? OrderBy { get; set; }
+        public bool IsCaseInsensitive { get; set; }
+
+        internal override string RenderWhere(CommonIDResolver resolve, List<object> values)
+        {
+            return OrderBy.HasValue ? null : Sql;
+        }
+    }
+
     /// <summary>A bracketed group: its parts joined by the inner concatenator, the group joined by the outer one.</summary>
     public class IDOpNestCollection : DBOperative
     {
@@ -123,7 +145,24 @@ namespace Welririx.Core.Data
                 string part = item.RenderWhere(resolve, values);
                 if (part == null) continue;
                 Concatinator itemJoin = item is IDOpNestCollection ? item.Join : join;
-                sql += (sql.Length > 0 ? (itemJoin == Concatinator.OR ? " OR " : " AND ") : "") + part;
+                if (item is IDOpFreeForm) sql += (sql.Length > 0 ? " " : "") + part;
+                else sql += (sql.Length > 0 ? (itemJoin == Concatinator.OR ? " OR " : " AND ") : "") + part;
+            }
+            return sql;
+        }
+
+        /// <summary>The ORDER BY list (without the keyword) of the sorts; empty when there is none.</summary>
+        public string RenderOrderBy(CommonIDResolver resolve)
+        {
+            string sql = "";
+            foreach (DBOperative item in m_items)
+            {
+                IDOperativeByCommonID byID = item as IDOperativeByCommonID;
+                IDOpFreeForm free = item as IDOpFreeForm;
+                if (byID != null && byID.OrderBy.HasValue)
+                    sql += (sql.Length > 0 ? ", " : "") + resolve(byID.CommonID) + (byID.OrderBy == OrderByDirection.Desc ? " DESC" : " ASC");
+                else if (free != null && free.OrderBy.HasValue)
+                    sql += free.Sql + (free.IsCaseInsensitive ? " COLLATE NOCASE" : "") + (free.OrderBy == OrderByDirection.Desc ? " DESC" : " ASC");
             }
             return sql;
         }
@@ -134,5 +173,22 @@ namespace Welririx.Core.Data
             return Render(resolve, values, Concatinator.AND);
         }
 
+    }
+}
+
+namespace Welririx.Core.Data.Provider.Dialect
+{
+    /// <summary>The SQL dialect of the database (SQLite).</summary>
+    public class Dialect
+    {
+        static readonly Dialect s_current = new Dialect();
+
+        public static Dialect Current { get { return s_current; } }
+
+        /// <summary>A case-insensitive equality of an expression and an SQL value.</summary>
+        public string RenderUpperExpression(string expression, string value)
+        {
+            return "UPPER(" + expression + ") = UPPER(" + value + ")";
+        }
     }
 }

@@ -128,6 +128,17 @@ namespace Welririx.UI.Web
         /// </summary>
         public Result OpenApplet(string className, VisualApplet parent, out VisualApplet applet, params object[] initViewArgs)
         {
+            return Open(className, parent, null, out applet, initViewArgs);
+        }
+
+        /// <summary>Opens an applet that has no page of its own (a to-do list) in the host page given.</summary>
+        public Result OpenHosted(string className, string hostUrl, out VisualApplet applet)
+        {
+            return Open(className, null, hostUrl, out applet);
+        }
+
+        Result Open(string className, VisualApplet parent, string hostUrl, out VisualApplet applet, params object[] initViewArgs)
+        {
             applet = null;
             Type type = ComponentFactory.FindType(className);
             if (type == null || !typeof(VisualApplet).IsAssignableFrom(type))
@@ -137,6 +148,7 @@ namespace Welririx.UI.Web
             VisualApplet created = (VisualApplet)Activator.CreateInstance(type);
             created.Attach(this, (++m_lastWindow).ToString(), parent);
             Result result = created.Start(initViewArgs);
+            if (result.IsSuccess && created.ViewUrl == null && hostUrl != null) created.SetViewPage(hostUrl);
             if (result.IsSuccess && created.ViewUrl != null)
             {
                 m_applets[created.WindowID] = created;

@@ -412,6 +412,13 @@ namespace Welririx.UI.Web
             return m_state.TryGetValue(key, out value) ? value : null;
         }
 
+        /// <summary>The state value as a T, or T's default when there is none.</summary>
+        public T GetStateValue<T>(string key)
+        {
+            object value = GetStateValue(key);
+            return value is T ? (T)value : default(T);
+        }
+
         public void ClearStateValue(string key)
         {
             m_state.Remove(key);
@@ -471,6 +478,12 @@ namespace Welririx.UI.Web
             return m_controls.TryGetValue(KeyOf(controlID), out control) ? control : null;
         }
 
+        /// <summary>The control of the page with that id if it is a T, or null.</summary>
+        public T FindControl<T>(string controlID) where T : class
+        {
+            return FindControl(controlID) as T;
+        }
+
         /// <summary>Required-field validation: every required control must have a value; each empty one gets a message.</summary>
         public bool ValidatePageControls()
         {
@@ -489,6 +502,11 @@ namespace Welririx.UI.Web
         public Result OpenMessageBox(string text)
         {
             return Page.AddCommand(new CmdShowMessageBox(text));
+        }
+
+        public Result OpenMessageBox(string text, CmdShowMessageBox.MessageBoxType type)
+        {
+            return Page.AddCommand(new CmdShowMessageBox(text, type));
         }
 
         /// <summary>The grids of the page.</summary>

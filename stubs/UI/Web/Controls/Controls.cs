@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data;
 using System.Globalization;
 using System.Web;
 using System.Web.UI;
@@ -68,6 +69,12 @@ namespace Welririx.UI.Web.Controls
     /// <summary>A labelled text box. OnChange names the applet handler raised when the user changes it.</summary>
     public class EditBox : ValueControl
     {
+        /// <summary>How a value is formatted.</summary>
+        public enum TextFormats
+        {
+            None, Integer, Number, Decimal, Currency, Date, DateTimeCustom, Timestamp
+        }
+
         public string Caption { get; set; }
         public string OnChange { get; set; }
         /// <summary>The handler of the lookup button beside the box; the box is the event's source.</summary>
@@ -76,6 +83,12 @@ namespace Welririx.UI.Web.Controls
         public bool IsRequired { get; set; }
 
         protected override bool Required { get { return IsRequired; } }
+
+        /// <summary>A read-only box shows what the applet sets; nothing the browser posts for it is taken.</summary>
+        public override void ReadPost(VisualApplet applet, NameValueCollection form)
+        {
+            if (!ReadOnly) base.ReadPost(applet, form);
+        }
 
         protected override void Render(HtmlTextWriter writer)
         {
@@ -153,6 +166,8 @@ namespace Welririx.UI.Web.Controls
 
         public string Caption { get; set; }
 
+        public string SelectedValue { get { return Text; } set { Text = value; } }
+
         protected override object InitialValue { get { return m_items.Count > 0 ? m_items[0].Value : NullDefault.StringDefault; } }
 
         protected override void Render(HtmlTextWriter writer)
@@ -194,10 +209,12 @@ namespace Welririx.UI.Web.Controls
     {
         public string Src { get; set; }
 
-        protected override void OnInit(EventArgs e)
+        /// <summary>Loads the user control the applet swapped in (its control value), else Src.</summary>
+        public void Load(VisualApplet applet)
         {
-            base.OnInit(e);
-            if (!string.IsNullOrEmpty(Src)) Controls.Add(Page.LoadControl(Src));
+            string swapped = applet != null ? applet.GetControlValue(ID) as string : null;
+            string url = string.IsNullOrEmpty(swapped) ? Src : swapped;
+            if (!string.IsNullOrEmpty(url)) Controls.Add(Page.LoadControl(url));
         }
     }
 
@@ -243,14 +260,17 @@ namespace Welririx.UI.Web.Controls
     }
 
     /// <summary>
-    /// A grid bound to a component of the applet (Component: its CompList id). With Editable, the editable
-    /// columns are input boxes; AllowAdd shows a blank row to add, AllowDelete a mark to delete each row.
+    /// A grid bound to a component of the applet (Component: its CompList id), or showing the data added to
+    /// it. With Editable, the editable columns are input boxes; AllowAdd shows a blank row to add,
+    /// AllowDelete a mark to delete each row. A grid of query pages shows page buttons, sortable headers and
+    /// zoom links (posted as __wpage, __wsort and __wzoom = row:column).
     /// </summary>
     [ParseChildren(true, "Columns"), PersistChildren(false)]
     public class Grid : Control, IAppletControl
     {
         readonly List<GridColumn> m_columns = new List<GridColumn>();
         GridState m_state;
+        DataTable m_data;
 
         [PersistenceMode(PersistenceMode.InnerDefaultProperty)]
         public List<GridColumn> Columns { get { return m_columns; } }
@@ -258,15 +278,28 @@ namespace Welririx.UI.Web.Controls
         public string Component { get; set; }
         /// <summary>Rows can be chosen: Single (radio buttons) or Multiple (check boxes).</summary>
         public string Selection { get; set; }
+        public bool MultiSelect { get { return Selection == "Multiple"; } set { Selection = value ? "Multiple" : "Single"; } }
         /// <summary>The id of the column holding each row's key.</summary>
         public string KeyColumn { get; set; }
         public bool Editable { get; set; }
         public bool AllowAdd { get; set; }
         public bool AllowDelete { get; set; }
+        /// <summary>The column the rows are first sorted by.</summary>
+        public string SortColumn { get; set; }
+        public bool SortAscending { get; set; }
+
+        /// <summary>Shows the rows of the table instead of a bound component's.</summary>
+        public Result AddData(DataTable data)
+        {
+            m_data = data;
+            return m_state != null ? m_state.AddData(data) : Result.Success;
+        }
 
         public void Attach(VisualApplet applet)
         {
             m_state = applet.RegisterGrid(ID, Component, KeyColumn, m_columns);
+            if (m_state.Selection == null) m_state.Selection = Selection;
+            if (m_data != null) m_state.AddData(m_data);
         }
 
         public void ReadPost(VisualApplet applet, NameValueCollection form)
@@ -281,27 +314,35 @@ namespace Welririx.UI.Web.Controls
 
         protected override void Render(HtmlTextWriter writer)
         {
+            bool paged = m_state.Data != null && m_state.Data.Table is Welririx.Core.Data.Paging.DataTablePager;
             writer.Write("<table class=\"w-grid\" id=\"{0}\"><tr>", ID);
-            if (Selection != null) writer.Write("<th></th>");
+            if (m_state.Selection != null) writer.Write("<th></th>");
             foreach (GridColumn column in m_state.Columns)
             {
-                if (!column.Hidden) writer.Write("<th>{0}</th>", HttpUtility.HtmlEncode(column.Header ?? column.ID));
+                if (column.Hidden) continue;
+                string header = HttpUtility.HtmlEncode(column.Header ?? column.ID);
+                writer.Write(paged && column.SortMethod != GridColumnSortMethod.None
+                    ? "<th title=\"{1}\"><button type=\"submit\" class=\"w-link\" name=\"__wsort\" value=\"{2}\">{0}</button></th>" : "<th title=\"{1}\">{0}</th>",
+                    header, HttpUtility.HtmlAttributeEncode(column.ToolTip ?? ""), HttpUtility.HtmlAttributeEncode(column.ID));
             }
             if (AllowDelete) writer.Write("<th>Delete</th>");
             writer.Write("</tr>");
             for (int r = 0; m_state.Data != null && r < m_state.Data.Count; r++)
             {
                 writer.Write("<tr>");
-                if (Selection != null)
-                    writer.Write("<td><input type=\"{0}\" name=\"{1}$sel\" value=\"{2}\" /></td>", Selection == "Single" ? "radio" : "checkbox", ID, r);
+                if (m_state.Selection != null)
+                    writer.Write("<td><input type=\"{0}\" name=\"{1}$sel\" value=\"{2}\" /></td>", m_state.Selection == "Single" ? "radio" : "checkbox", ID, r);
                 foreach (GridColumn column in m_state.Columns)
                 {
                     if (column.Hidden) continue;
                     object value = m_state.Data.Table.Columns.Contains(column.Field) ? m_state.Data[r][column.Field] : null;
+                    string shown = column.ShowAsHTML ? column.Display(value) : HttpUtility.HtmlEncode(column.Display(value));
                     if (Editable && column.Editable && column.ID != m_state.KeyColumn)
                         writer.Write("<td><input name=\"{0}\" value=\"{1}\" /></td>", m_state.FieldName("r", r, column), HttpUtility.HtmlAttributeEncode(Text(value)));
+                    else if (column.Zoomable && shown.Length > 0)
+                        writer.Write("<td><button type=\"submit\" class=\"w-link\" name=\"__wzoom\" value=\"{0}:{1}\">{2}</button></td>", r, HttpUtility.HtmlAttributeEncode(column.ID), shown);
                     else
-                        writer.Write("<td>{0}</td>", HttpUtility.HtmlEncode(Text(value)));
+                        writer.Write("<td>{0}</td>", shown);
                 }
                 if (AllowDelete) writer.Write("<td><input type=\"checkbox\" name=\"{0}\" /></td>", m_state.FieldName("d", r, null));
                 writer.Write("</tr>");
@@ -318,6 +359,14 @@ namespace Welririx.UI.Web.Controls
                 writer.Write("</tr>");
             }
             writer.Write("</table>");
+            if (paged)
+            {
+                Welririx.Core.Data.Paging.DataTablePager pager = (Welririx.Core.Data.Paging.DataTablePager)m_state.Data.Table;
+                writer.Write("<div class=\"w-pager\">Page {0} of {1} ({2} rows) ", pager.PageIndex + 1, pager.PageCount, pager.TotalCount);
+                if (pager.PageIndex > 0) writer.Write("<button type=\"submit\" name=\"__wpage\" value=\"{0}\">Previous</button> ", pager.PageIndex - 1);
+                if (pager.PageIndex + 1 < pager.PageCount) writer.Write("<button type=\"submit\" name=\"__wpage\" value=\"{0}\">Next</button>", pager.PageIndex + 1);
+                writer.Write("</div>");
+            }
         }
     }
 }

@@ -9,6 +9,22 @@ using Welririx.Core;
 
 namespace Welririx.UI.Web.Controls
 {
+    /// <summary>The kind of data a grid column holds.</summary>
+    public enum DataType
+    {
+        Text, String, Integer, Numeric, Decimal, Money, Date, DateTime, Boolean, Key, Data
+    }
+
+    public enum GridColumnSortMethod
+    {
+        /// <summary>The query sorts (by SortProviderAs).</summary>
+        Server,
+        ServerSideSorting = Server,
+        /// <summary>The rows shown are sorted.</summary>
+        Client,
+        None
+    }
+
     /// <summary>A column of a grid: its id, the data column it shows and how.</summary>
     public class GridColumn
     {
@@ -31,8 +47,47 @@ namespace Welririx.UI.Web.Controls
         public string Header { get; set; }
         public bool Editable { get; set; }
         public bool Hidden { get; set; }
+        public bool HideAlways { get { return Hidden; } set { Hidden = value; } }
+        public string ToolTip { get; set; }
+        public System.Web.UI.WebControls.Unit Width { get; set; }
+        public DataType DataType { get; set; }
+        public EditBox.TextFormats Format { get; set; }
+        public int DecimalPlaces { get; set; }
+        public bool UseHTMLEditor { get; set; }
+        public bool ShowAsHTML { get; set; }
+        /// <summary>The common id the query sorts this column by.</summary>
+        public string SortProviderAs { get; set; }
+        public GridColumnSortMethod SortMethod { get; set; }
+        /// <summary>The applet a click on the cell opens, with the value of the ZoomColumn cell.</summary>
+        public string Zoom { get; set; }
+        public string ZoomColumn { get; set; }
+        /// <summary>The access right the user needs for the zoom; 0 for none.</summary>
+        public int ZoomAccessID { get; set; }
+        /// <summary>When set, the applet's ZoomToDoListGrid opens the zoom instead.</summary>
+        public string ZoomRule { get; set; }
 
         public string Field { get { return string.IsNullOrEmpty(DataField) ? ID : DataField; } }
+
+        public bool Zoomable { get { return !string.IsNullOrEmpty(Zoom) || !string.IsNullOrEmpty(ZoomRule); } }
+
+        /// <summary>How a value of this column shows.</summary>
+        public string Display(object value)
+        {
+            if (value == null || value is DBNull) return "";
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            switch (Format)
+            {
+                case EditBox.TextFormats.Currency: return Converter.ConvertToDecimal(value).ToString("C", culture);
+                case EditBox.TextFormats.Decimal: return Converter.ConvertToDecimal(value).ToString("N" + DecimalPlaces, culture);
+                case EditBox.TextFormats.Date:
+                case EditBox.TextFormats.DateTimeCustom:
+                case EditBox.TextFormats.Timestamp:
+                    DateTime date = value is DateTime ? (DateTime)value : DateTime.MinValue;
+                    if (!(value is DateTime) && !DateTime.TryParse(Convert.ToString(value), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date)) return Convert.ToString(value);
+                    return Format == EditBox.TextFormats.Date ? date.ToString("d", culture) : date.ToString("g", culture);
+                default: return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
     }
 
     /// <summary>
@@ -55,12 +110,36 @@ namespace Welririx.UI.Web.Controls
             SelectedRows = new List<GridRow>();
         }
 
+        DataTable m_added;
+
         public string ID { get; private set; }
         /// <summary>The id of the column that holds each row's key.</summary>
         public string KeyColumn { get; private set; }
+        public string PrimaryColumn { get { return KeyColumn; } }
         public List<GridColumn> Columns { get; private set; }
-        /// <summary>The rows shown, as last read from the bound data.</summary>
+        /// <summary>The rows shown, as last read from the bound data (or the data added).</summary>
         public DataView Data { get; private set; }
+        /// <summary>Rows can be chosen: Single or Multiple; null for none.</summary>
+        public string Selection { get; set; }
+        /// <summary>The key of the row last chosen (a zoomed or selected row).</summary>
+        public object SelectedKey { get; set; }
+        /// <summary>The column that held the key of the last zoom.</summary>
+        public string LastZoomColumn { get; set; }
+
+        /// <summary>Shows the rows of the table (a query's page) instead of the bound component's.</summary>
+        public Result AddData(DataTable data)
+        {
+            m_added = data;
+            Data = data.DefaultView;
+            return Result.Success;
+        }
+
+        public Result ClearSelections()
+        {
+            SelectedRows.Clear();
+            SelectedKey = null;
+            return Result.Success;
+        }
 
         public List<GridRow> AddedRows { get; private set; }
         public List<GridRow> UpdatedRows { get; private set; }
@@ -70,7 +149,7 @@ namespace Welririx.UI.Web.Controls
         /// <summary>Reads the bound data again; with <paramref name="clear"/> the posted edits are dropped too. A grid without declared columns shows every data column.</summary>
         public Result Refresh(bool clear)
         {
-            Data = m_source();
+            Data = m_added != null ? m_added.DefaultView : m_source();
             if (Columns.Count == 0 && Data != null)
             {
                 foreach (DataColumn column in Data.Table.Columns) Columns.Add(new GridColumn(column.ColumnName, column.ColumnName));
@@ -109,6 +188,7 @@ namespace Welririx.UI.Web.Controls
             UpdatedRows.Clear();
             DeletedKeys.Clear();
             SelectedRows.Clear();
+            SelectedKey = null;
             HashSet<string> selected = new HashSet<string>((form[ID + "$sel"] ?? "").Split(','));
             for (int r = 0; Data != null && r < Data.Count; r++)
             {
@@ -129,7 +209,11 @@ namespace Welririx.UI.Web.Controls
                     }
                 }
                 if (changed) UpdatedRows.Add(row);
-                if (selected.Contains(r.ToString())) SelectedRows.Add(row);
+                if (selected.Contains(r.ToString()))
+                {
+                    SelectedRows.Add(row);
+                    if (Key != null) SelectedKey = Stored(r, Key);
+                }
                 if (form[FieldName("d", r, null)] != null && Key != null) DeletedKeys.Add(Converter.CastToInt(Stored(r, Key)));
             }
             for (int n = 0; ; n++)

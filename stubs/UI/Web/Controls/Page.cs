@@ -64,7 +64,17 @@ namespace Welririx.UI.Web.Controls
                 // The applet's view is a user control: this page hosts it.
                 ((Control)Form ?? this).Controls.Add(LoadControl(Applet.ViewUrl));
             }
+            LoadContainers(this);
             foreach (IAppletControl control in AppletControls(this)) control.Attach(Applet);
+        }
+
+        void LoadContainers(Control parent)
+        {
+            foreach (Control child in parent.Controls.Cast<Control>().ToList())
+            {
+                if (child is UserControlContainer) ((UserControlContainer)child).Load(Applet);
+                LoadContainers(child);
+            }
         }
 
         protected override void OnLoad(EventArgs e)
@@ -73,9 +83,8 @@ namespace Welririx.UI.Web.Controls
             if (Request.HttpMethod == "POST")
             {
                 foreach (IAppletControl control in AppletControls(this)) control.ReadPost(Applet, Request.Form);
-                string handler = string.IsNullOrEmpty(Request.Form["__wevent"]) ? Request.Form["__wbutton"] : Request.Form["__wevent"];
                 Applet.EventSource = Request.Form["__wsource"];
-                if (!string.IsNullOrEmpty(handler)) Applet.RaiseEvent(handler);
+                HandlePost();
             }
             else
             {
@@ -84,6 +93,13 @@ namespace Welririx.UI.Web.Controls
             string next = ServerApplication.Current.Navigation;
             ServerApplication.Current.Navigation = null;
             if (next != null) Response.Redirect(next, true);
+        }
+
+        /// <summary>Raises the handler named by the button pressed or the box changed.</summary>
+        protected virtual void HandlePost()
+        {
+            string handler = string.IsNullOrEmpty(Request.Form["__wevent"]) ? Request.Form["__wbutton"] : Request.Form["__wevent"];
+            if (!string.IsNullOrEmpty(handler)) Applet.RaiseEvent(handler);
         }
 
         protected override void OnPreRender(EventArgs e)
