@@ -16,7 +16,10 @@ namespace Welririx.Billing
         PendingApproval = 'P',
         Submitted = 'S',
         Approved = 'A',
-        Cancelled = 'C'
+        Rejected = 'R',
+        Cancelled = 'C',
+        ADJUSTMENT_STATUS_APPROVED = Approved,
+        ADJUSTMENT_STATUS_REJECTED = Rejected
     }
 
     /// <summary>Comments typed with an adjustment or an approval.</summary>
@@ -112,6 +115,7 @@ namespace Welririx.Billing
         Result Update();
         Result CopyFrom(IAdjustment other);
         Result GetSubmittedPendingAdjustments(ref Welririx.Core.Data.Paging.DataTablePager pager, Welririx.Core.Data.DBOperativeCollection whereAccount, Welririx.Core.Data.DBOperativeCollection whereDeposit);
+        Result GetForReviewAdjustments(ref Welririx.Core.Data.Paging.DataTablePager pager, Welririx.Core.Data.DBOperativeCollection whereAccount, Welririx.Core.Data.DBOperativeCollection whereDeposit, bool loadAll);
     }
 
     /// <summary>An adjustment of an account: stored in ADJUSTMENT with the keys and codes of its parts.</summary>
@@ -306,6 +310,8 @@ namespace Welririx.Billing
         Result LoadByKey();
         Result AddAdjustmentApprovalSubmission();
         Result CancelPendingAdjustment();
+        Result ApprovePendingAdjustment();
+        Result RejectPendingAdjustment();
     }
 
     /// <summary>A request to approve an adjustment (table ADJUSTMENTAPPROVAL).</summary>
@@ -363,6 +369,49 @@ namespace Welririx.Billing
             if (SubmittedBy.EmployeeID.Length > 0) SubmittedBy.LoadByID();
         }
 
+        [Column("APPROVEDBY")]
+        public string ApprovedBy { get; set; }
+
+        [Column("APPROVALDATETIME")]
+        public DateTime ApprovalDateTime { get; set; }
+
+        [Column("REJECTEDBY")]
+        public string RejectedBy { get; set; }
+
+        [Column("REJECTIONDATETIME")]
+        public DateTime RejectionDateTime { get; set; }
+
+        /// <summary>Records the decision, who made it and when, on the request and its adjustment.</summary>
+        Result Decide(ApprovalStatus decision)
+        {
+            string employeeID = User.Employee.EmployeeID;
+            Status = decision;
+            if (decision == ApprovalStatus.Approved)
+            {
+                ApprovedBy = employeeID;
+                ApprovalDateTime = DateTime.Now;
+            }
+            else
+            {
+                RejectedBy = employeeID;
+                RejectionDateTime = DateTime.Now;
+            }
+            Adjustment.Status = decision;
+            Adjustment.StatusBy.EmployeeID = employeeID;
+            Result result = Update();
+            return result.IsSuccess ? result + Adjustment.Update() : result;
+        }
+
+        public Result ApprovePendingAdjustment()
+        {
+            return Decide(ApprovalStatus.Approved);
+        }
+
+        public Result RejectPendingAdjustment()
+        {
+            return Decide(ApprovalStatus.Rejected);
+        }
+
         /// <summary>Takes the request and its adjustment out of the approval flow.</summary>
         public Result CancelPendingAdjustment()
         {
@@ -389,6 +438,8 @@ namespace Welririx.Billing
         int DepositAdjustmentApprovalKey { get; set; }
         IDepositAdjustment DepositAdjustment { get; }
         Result CancelPendingDepositAdjustment();
+        Result ApprovePendingDepositAdjustment();
+        Result RejectPendingDepositAdjustment();
     }
 
     /// <summary>A request to approve a deposit adjustment (table DEPOSITADJUSTMENTAPPROVAL, of the same columns as ADJUSTMENTAPPROVAL).</summary>
@@ -408,5 +459,45 @@ namespace Welririx.Billing
         {
             return CancelPendingAdjustment();
         }
+
+        public Result ApprovePendingDepositAdjustment()
+        {
+            return ApprovePendingAdjustment();
+        }
+
+        public Result RejectPendingDepositAdjustment()
+        {
+            return RejectPendingAdjustment();
+        }
+    }
+
+    public interface IAdjustmentApprovalCollection
+    {
+        Result GetApprovalAmount(int lineItemSetupKey, int approvalLevelSetupKey, ref decimal amount);
+    }
+
+    /// <summary>Approval requests of one kind; the amounts their reviewers may approve.</summary>
+    public abstract class ApprovalRequestCollection<T> : BusinessCollection<T> where T : AdjustmentApproval, new()
+    {
+        /// <summary>The amount the level may approve for the adjustment type (its approval link); untouched when there is none.</summary>
+        public Result GetApprovalAmount(int lineItemSetupKey, int approvalLevelSetupKey, ref decimal amount)
+        {
+            object limit = Database.Scalar("SELECT AMOUNT FROM APPROVALLINK WHERE LINEITEMSETUPKEY = @p0 AND APPROVALLEVELSETUPKEY = @p1", lineItemSetupKey, approvalLevelSetupKey);
+            if (limit != null) amount = Converter.ConvertToDecimal(limit);
+            return Result.Success;
+        }
+    }
+
+    public class AdjustmentApprovalCollection : ApprovalRequestCollection<AdjustmentApproval>, IAdjustmentApprovalCollection
+    {
+    }
+
+    public interface IDepositAdjustmentApprovalCollection
+    {
+        Result GetApprovalAmount(int lineItemSetupKey, int approvalLevelSetupKey, ref decimal amount);
+    }
+
+    public class DepositAdjustmentApprovalCollection : ApprovalRequestCollection<DepositAdjustmentApproval>, IDepositAdjustmentApprovalCollection
+    {
     }
 }

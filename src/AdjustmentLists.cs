@@ -34,15 +34,25 @@ namespace Welririx.Billing
                 "LEFT JOIN BILLTYPE BT ON BT.BILLTYPEKEY = A.BILLTYPEKEY ";
         }
 
-        /// <summary>The column of the list query that a common id of the adjustment (or its request) names.</summary>
+        static readonly string[] s_roots = { "AdjustmentApproval.", "DepositAdjustmentApproval.", "Adjustment.", "DepositAdjustment." };
+
+        /// <summary>The column of the list query that a common id of the adjustment (or of its request) names.</summary>
         static string WhereColumn(string commonID)
         {
-            string id = commonID.Substring(commonID.IndexOf('.') + 1);
+            string id = commonID;
+            foreach (string root in s_roots)
+            {
+                if (id.StartsWith(root)) id = id.Substring(root.Length);
+            }
             switch (id)
             {
                 case "Priority": return "A.PRIORITYCODE";
                 case "Account.BillingCycle": return "ACC.BILLINGCYCLE";
                 case "AdjustmentTypeSetup.Code": return "LINEITEMSETUP3.LINEITEM";
+                case "AdjustmentTypeSetup.LineItemSetupKey": return "A.LINEITEMSETUPKEY";
+                case "Amount": return "A.AMOUNT";
+                case "AdjustmentKey":
+                case "DepositAdjustmentKey": return "A.ADJUSTMENTKEY";
                 default: throw new ArgumentException("No list column for " + commonID);
             }
         }
@@ -88,6 +98,18 @@ namespace Welririx.Billing
         {
             List<object> values = new List<object> { User.Employee.EmployeeID };
             string condition = "R.STATUS = 'S' AND R.SUBMITTEDBY = @p0";
+            return GetApprovalList(ref pager, condition, whereAccount, condition, whereDeposit, values);
+        }
+
+        /// <summary>
+        /// The requests, account and deposit, that others submitted and that wait for a decision, as far
+        /// as the conditions allow (the reviewer's preferences and approval band; load-all widens the band,
+        /// which the conditions carry).
+        /// </summary>
+        public Result GetForReviewAdjustments(ref DataTablePager pager, DBOperativeCollection whereAccount, DBOperativeCollection whereDeposit, bool loadAll)
+        {
+            List<object> values = new List<object> { User.Employee.EmployeeID };
+            string condition = "R.STATUS IN ('S', 'E') AND R.SUBMITTEDBY <> @p0";
             return GetApprovalList(ref pager, condition, whereAccount, condition, whereDeposit, values);
         }
     }

@@ -11,7 +11,6 @@ namespace Welririx.Billing
     using Welririx.Core.Data;
     using Welririx.Core.Data.Paging;
     using Welririx.Core.Data.Provider.Dialect;
-    using Welririx.Core.Language;
     using Welririx.UI.Web;
     using Welririx.UI.Web.Controls;
     using Welririx.UI.Web.Events;

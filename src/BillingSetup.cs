@@ -162,16 +162,33 @@ namespace Welririx.Billing
         }
     }
 
-    public interface ILineItemSetupCollection
+    public interface ILineItemSetupCollection : System.Collections.IEnumerable
     {
         int Count { get; }
         object this[int index] { get; }
         Result Load(DBOperativeCollection where);
+        Result LoadAdjustmentTypeLineItemSetup();
+        Result GetLineItemSetup(string code, string status, LineItemSetupTypeIndicator typeIndicator);
     }
 
     public class LineItemSetupCollection : BusinessCollection<LineItemSetup>, ILineItemSetupCollection
     {
         object ILineItemSetupCollection.this[int index] { get { return this[index]; } }
+
+        /// <summary>Every adjustment type.</summary>
+        public Result LoadAdjustmentTypeLineItemSetup()
+        {
+            return LoadWhere("TYPEINDICATOR = @p0", (int)LineItemSetupTypeIndicator.Adjustment);
+        }
+
+        /// <summary>The setups of the kind with the code (any when empty); "ACTIVE" keeps the effective ones.</summary>
+        public Result GetLineItemSetup(string code, string status, LineItemSetupTypeIndicator typeIndicator)
+        {
+            string today = DateTime.Today.ToString("yyyy-MM-dd");
+            return LoadWhere("TYPEINDICATOR = @p0 AND (@p1 = '' OR UPPER(LINEITEM) = UPPER(@p1))"
+                + (status == "ACTIVE" ? " AND (EFFECTIVEDATE IS NULL OR EFFECTIVEDATE <= @p2) AND (EXPIREDATE IS NULL OR EXPIREDATE > @p2)" : ""),
+                (int)typeIndicator, code ?? "", today);
+        }
     }
 
     public interface IBillTypeLineItemSetup

@@ -15,6 +15,7 @@
   <h2>To-do lists</h2>
   <ul>
     <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsListApplet">My submitted adjustments pending approval</a></li>
+    <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet">Adjustments to review</a></li>
   </ul>
   <h2>Setup</h2>
   <ul>

@@ -12,8 +12,14 @@ namespace Welririx.Core.Data
         EqualTo = Equal,
         IsEqualTo = Equal,
         Like,
+        LessThan,
+        IsLTValue = LessThan,
         LessThanEqual,
+        IsLTEqualToValue = LessThanEqual,
         GreaterThan,
+        IsGTValue = GreaterThan,
+        GreaterThanEqual,
+        IsGTEqualToValue = GreaterThanEqual,
         /// <summary>IS NULL: the value is ignored.</summary>
         Is,
         IsNull = Is
@@ -76,8 +82,10 @@ namespace Welririx.Core.Data
                     string text = Convert.ToString(value);
                     if (text.IndexOf('%') < 0) values[values.Count - 1] = text + "%";
                     return column + " LIKE " + parameter;
+                case ComparisonOperator.LessThan: return column + " < " + parameter;
                 case ComparisonOperator.LessThanEqual: return column + " <= " + parameter;
                 case ComparisonOperator.GreaterThan: return column + " > " + parameter;
+                case ComparisonOperator.GreaterThanEqual: return column + " >= " + parameter;
                 default: return column + " = " + parameter;
             }
         }

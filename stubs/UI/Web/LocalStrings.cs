@@ -47,6 +47,12 @@ namespace Welririx.UI.Web
             return null;
         }
 
+        /// <summary>The owner's text for the key; the key itself when there is none.</summary>
+        public string LoadLocalString(string key, object owner)
+        {
+            return Find(owner, key) ?? key;
+        }
+
         /// <summary>Sets <paramref name="text"/> to the owner's text for the key; a missing text leaves it as it was and gives NoDataFound.</summary>
         public Result LoadLocalString(ref string text, object owner, string key)
         {

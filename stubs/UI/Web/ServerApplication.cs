@@ -114,6 +114,11 @@ namespace Welririx.UI.Web
             return ComponentFactory.Create<T>(Database, CurrentUser);
         }
 
+        public T NewComponent<T>(WelririxUser user) where T : class
+        {
+            return ComponentFactory.Create<T>(Database, user);
+        }
+
         public DateTime GetDateToday()
         {
             return DateTime.Today;
