@@ -112,6 +112,7 @@ namespace Welririx.Billing
         AdjustmentApprovalList AdustmentApprovals { get; }
         IAdvancedApproval GetAdvanceApprovalInstance();
         Result Add(bool validate);
+        Result Load();
         Result Update();
         Result CopyFrom(IAdjustment other);
         Result GetSubmittedPendingAdjustments(ref Welririx.Core.Data.Paging.DataTablePager pager, Welririx.Core.Data.DBOperativeCollection whereAccount, Welririx.Core.Data.DBOperativeCollection whereDeposit);
@@ -216,6 +217,12 @@ namespace Welririx.Billing
             return base.Add();
         }
 
+        /// <summary>Reads the adjustment again by its key.</summary>
+        public Result Load()
+        {
+            return LoadByKey();
+        }
+
         public Result CopyFrom(IAdjustment other)
         {
             return CopyMapped(other);
@@ -307,6 +314,8 @@ namespace Welririx.Billing
         IEmployee SubmittedBy { get; }
         DateTime SubmissionDateTime { get; set; }
         Comments SubmissionComments { get; }
+        Comments ApprovalComments { get; }
+        Comments RejectionComments { get; }
         Result LoadByKey();
         Result AddAdjustmentApprovalSubmission();
         Result CancelPendingAdjustment();
@@ -368,6 +377,18 @@ namespace Welririx.Billing
             ((Adjustment)Adjustment).LoadByKey();
             if (SubmittedBy.EmployeeID.Length > 0) SubmittedBy.LoadByID();
         }
+
+        readonly Comments m_approvalComments = new Comments();
+        readonly Comments m_rejectionComments = new Comments();
+
+        public Comments ApprovalComments { get { return m_approvalComments; } }
+        public Comments RejectionComments { get { return m_rejectionComments; } }
+
+        [Column("APPROVALCOMMENTS")]
+        string ApprovalCommentsColumn { get { return ApprovalComments.Text; } set { ApprovalComments.Text = value ?? NullDefault.StringDefault; } }
+
+        [Column("REJECTIONCOMMENTS")]
+        string RejectionCommentsColumn { get { return RejectionComments.Text; } set { RejectionComments.Text = value ?? NullDefault.StringDefault; } }
 
         [Column("APPROVEDBY")]
         public string ApprovedBy { get; set; }
@@ -499,5 +520,30 @@ namespace Welririx.Billing
 
     public class DepositAdjustmentApprovalCollection : ApprovalRequestCollection<DepositAdjustmentApproval>, IDepositAdjustmentApprovalCollection
     {
+    }
+
+    public interface IAdjustmentCollection : IEnumerable
+    {
+        int Count { get; }
+        Result Add(IAdjustment adjustment);
+    }
+
+    /// <summary>Adjustments kept together: a package's parent and children.</summary>
+    public class AdjustmentCollection : IAdjustmentCollection, IBusinessObject
+    {
+        readonly List<IAdjustment> m_items = new List<IAdjustment>();
+
+        public Welririx.Core.Data.Database Database { get; set; }
+        public Welririx.Core.AccessControl.WelririxUser User { get; set; }
+
+        public int Count { get { return m_items.Count; } }
+
+        public Result Add(IAdjustment adjustment)
+        {
+            m_items.Add(adjustment);
+            return Result.Success;
+        }
+
+        public IEnumerator GetEnumerator() { return m_items.GetEnumerator(); }
     }
 }

@@ -3,45 +3,11 @@ namespace Welririx.Billing
 	using System;
 	using System.ComponentModel;
 
-	using Welririx.Core;
-	using Welririx.Core.Base;
-	using Welririx.Core.Business;
-	using Welririx.Core.Data;
-	using Welririx.Core.Data.Domain;
-	using Welririx.Core.Diagnostics;
-	using Welririx.Core.Exception;
-	using Welririx.Core.External;
-	using Welririx.Core.Formatting;
-	using Welririx.Core.Formatting.EI;
-	using Welririx.Core.Logging;
-	using Welririx.Core.Query;
-	using Welririx.Core.Query.Data;
-	using Welririx.Core.Query.Data.External;
-	using Welririx.Core.SystemConfig;
-	using Welririx.Core.SystemConfig.LookupTable;
-	using Core;
 
-	using Welririx.UI.Web.Controls;
-	using Welririx.UI.Web.Controls.Main;
-	using Welririx.UI.Web.Controls.ComboBoxS;
-	using Welririx.UI.Web.Controls.Pieces;
-	using Welririx.UI.Web.Controls.TableAdjust;
-	using Welririx.UI.Web.Controls.FindObject;
-	using Welririx.UI.Web.Controls.InfoViewer;
-	using Welririx.UI.Web.Controls.InfoViewerS;
-	using Welririx.UI.Web.Controls.DocumentHandling;
-	using Welririx.UI.Web.Controls.GLS;
-	using Welririx.UI.Web.Controls.GLS.PieceS;
-	using Welririx.UI.Web.Controls.TAO;
-	using Welririx.UI.Web.Controls.UserLibrary;
 
-	using Welririx.FormsService.Client;
-	using Welririx.Client;
-	using Welririx.Core.Runtime;
 
 	using System.Xml.Schema;
 
-    using Welririx.UI.Web.Controls.DynamicRendererServer;
 
     /// <summary>
     /// Code-behind for approving or rejecting a pending adjustment; InfoViewerPage is the base, and

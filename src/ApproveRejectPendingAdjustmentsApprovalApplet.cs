@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Business.Basic;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 

@@ -189,7 +189,7 @@ namespace Welririx.Billing
             // with true signals acceptance to the opener.
             Welririx.Core.Result Result = Welririx.Core.Result.Success;
 
-            IAdjustmentApproval adjustmentApproval = (IAdjustmentApproval)this.CompList.GetByID(this.m_OBJ_AdjustmentApproval);
+            IAdjustmentApproval adjustmentApproval = (IAdjustmentApproval)this.CompList.GetByID(m_OBJ_AdjustmentApproval);
 
             Result += this.CloseModalView(true, adjustmentApproval);
 

@@ -9,12 +9,6 @@ namespace Welririx.UI.Web
     /// <summary>An applet whose view is a user control swapped into a container of its host's page.</summary>
     public abstract class ContainedVisualApplet : VisualApplet
     {
-        /// <summary>Shows the user control in the container (a UserControlContainer of the host page).</summary>
-        public Result SwapView(string containerID, string url)
-        {
-            return SetControlValue(containerID, url);
-        }
-
         /// <summary>Keeps what the applet holds in fields; called after each request.</summary>
         protected virtual void SaveStateSettings()
         {

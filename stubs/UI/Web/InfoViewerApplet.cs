@@ -2,6 +2,7 @@
 using System;
 using Welririx.Core;
 using Welririx.Core.Business;
+using Welririx.UI.Web.Controls;
 
 namespace Welririx.UI.Web
 {
@@ -12,6 +13,72 @@ namespace Welririx.UI.Web
     public abstract class InfoViewerApplet : ChildVisualApplet
     {
         protected const string STATE_ComponentName = "InfoViewerComponentName";
+        const string STATE_InitVal = "InfoViewerInitVal";
+        const string STATE_GridName = "InfoViewerGridName";
+        const string STATE_ZoomColumn = "LastZoomColumn";
+
+        /// <summary>Whether the viewer's window is to be shown again after stepping.</summary>
+        public bool PerformToWindow { get; set; }
+
+        /// <summary>Shows the applet in a window of its own, without a title.</summary>
+        public Result OpenWindow(string url, int width, int height)
+        {
+            return OpenModalWindow(url, width, height, null);
+        }
+
+        /// <summary>Clears what the user typed; the viewer decides what.</summary>
+        public virtual Result DefaultClearRule()
+        {
+            return Result.Success;
+        }
+
+        /// <summary>Shows the record with that key (the component named in "InfoViewerComponentName"); null shows nothing new.</summary>
+        public virtual Result InfoNextButtonClicked(object value, bool windowClosed)
+        {
+            return value == null || NullDefault.StringDefault.Equals(value) ? Result.Success : LoadRecord(value);
+        }
+
+        public virtual Result InfoPreviousButtonClicked(object value, bool windowClosed)
+        {
+            return value == null || NullDefault.StringDefault.Equals(value) ? Result.Success : LoadRecord(value);
+        }
+
+        /// <summary>
+        /// The key of the row beside the one shown, in the grid of the list the viewer was opened from
+        /// ("InfoViewerGridName", its column "LastZoomColumn", the shown key "InfoViewerInitVal"); null at either end.
+        /// </summary>
+        object Neighbour(int step)
+        {
+            GridState grid = ParentApplet != null ? ParentApplet.GetControlValue(GetStateValue(STATE_GridName) as string ?? "") as GridState : null;
+            string column = GetStateValue(STATE_ZoomColumn) as string;
+            object current = GetStateValue(STATE_InitVal);
+            if (grid == null || grid.Data == null || column == null || current == null || !grid.Data.Table.Columns.Contains(column)) return null;
+            for (int r = 0; r < grid.Data.Count; r++)
+            {
+                if (Equals(Convert.ToString(grid.Data[r][column]), Convert.ToString(current)))
+                {
+                    int next = r + step;
+                    return next >= 0 && next < grid.Data.Count ? grid.Data[next][column] : null;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The Next button: shows the next row of the list.</summary>
+        public Result OnInfoNextClick()
+        {
+            object next = Neighbour(1);
+            if (next != null) SaveStateValue(STATE_InitVal, next);
+            return InfoNextButtonClicked(next, false);
+        }
+
+        /// <summary>The Previous button: shows the previous row of the list.</summary>
+        public Result OnInfoPreviousClick()
+        {
+            object previous = Neighbour(-1);
+            if (previous != null) SaveStateValue(STATE_InitVal, previous);
+            return InfoPreviousButtonClicked(previous, false);
+        }
 
         /// <summary>Loads the record of the component with that CompList id by its key and opens the viewer.</summary>
         protected Result ShowRecord(string componentID, object key, string title)

@@ -124,6 +124,9 @@ namespace Welririx.UI.Web
             return DateTime.Today;
         }
 
+        /// <summary>The applet whose page is being handled in this request.</summary>
+        public VisualApplet ActiveApplet { get; set; }
+
         /// <summary>Where the browser goes next (an opened applet's page, or back after a close); null to stay.</summary>
         public string Navigation { get; set; }
 

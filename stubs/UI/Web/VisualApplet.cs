@@ -37,6 +37,13 @@ namespace Welririx.UI.Web
             return Result.Success;
         }
 
+        /// <summary>Keeps a component made by the applet under the id.</summary>
+        public Result Add(object component, string id)
+        {
+            Put(id, component);
+            return Result.Success;
+        }
+
         /// <summary>Keeps an object made elsewhere under the id.</summary>
         public void Put(string id, object component)
         {
@@ -54,18 +61,54 @@ namespace Welririx.UI.Web
         }
     }
 
-    /// <summary>The applet's side of its page: the commands queued for the next rendering.</summary>
+    /// <summary>
+    /// The applet's side of its page: the commands queued for the next rendering. Commands that set a
+    /// control's value or attribute take effect on the applet's control state at once.
+    /// </summary>
     public class AppletView
     {
+        readonly VisualApplet m_applet;
         readonly List<PageCommand> m_commands = new List<PageCommand>();
+
+        public AppletView(VisualApplet applet)
+        {
+            m_applet = applet;
+        }
 
         public List<PageCommand> Commands { get { return m_commands; } }
 
         public Result AddCommand(PageCommand command)
         {
             m_commands.Add(command);
+            CmdSetControlValue value = command as CmdSetControlValue;
+            CmdSetControlAttribute attribute = command as CmdSetControlAttribute;
+            CmdSetInternalButtonDisabled button = command as CmdSetInternalButtonDisabled;
+            if (value != null) return m_applet.SetControlValue(value.ControlID, value.Value);
+            if (attribute != null) return m_applet.SetControlAttribute(attribute.ControlID, attribute.Attribute, attribute.Value);
+            if (button != null) return m_applet.SetControlAttribute(button.ButtonID, "disabled", button.Disabled);
             return Result.Success;
         }
+    }
+
+    /// <summary>The page (or test driver) that shows an applet's controls and can swap user controls into its containers.</summary>
+    public interface IViewHost
+    {
+        void SwapView(string containerID, string url);
+    }
+
+    /// <summary>The view being worked on in this request: its control values and the control that raised the event.</summary>
+    public class ViewContext
+    {
+        readonly VisualApplet m_applet;
+
+        public ViewContext(VisualApplet applet)
+        {
+            m_applet = applet;
+        }
+
+        public System.Collections.IDictionary ControlValues { get { return m_applet.ControlValues; } }
+
+        public string SourceID { get { return m_applet.EventSource; } }
     }
 
     /// <summary>
@@ -83,7 +126,8 @@ namespace Welririx.UI.Web
         readonly Dictionary<string, string> m_bindings = new Dictionary<string, string>();
         readonly HashSet<string> m_required = new HashSet<string>();
         readonly Dictionary<string, object> m_state = new Dictionary<string, object>();
-        readonly AppletView m_view = new AppletView();
+        readonly Dictionary<string, Dictionary<string, object>> m_attributes = new Dictionary<string, Dictionary<string, object>>();
+        readonly AppletView m_view;
         EventDelegate m_onClose;
         bool m_loaded;
 
@@ -118,6 +162,28 @@ namespace Welririx.UI.Web
 
         /// <summary>The commands queued for the page since it last rendered.</summary>
         public List<PageCommand> Commands { get { return m_view.Commands; } }
+
+        protected VisualApplet()
+        {
+            m_view = new AppletView(this);
+        }
+
+        /// <summary>The values of the page's controls, by id.</summary>
+        internal System.Collections.IDictionary ControlValues { get { return m_controlValues; } }
+
+        /// <summary>The page that shows the applet in this request.</summary>
+        public IViewHost ViewHost { get; set; }
+
+        /// <summary>Shows the user control (.ascx) in the container of the page, from now on.</summary>
+        public Result SwapView(string containerID, string url)
+        {
+            m_controlValues[KeyOf(containerID)] = url;
+            if (ViewHost != null) ViewHost.SwapView(containerID, url);
+            return Result.Success;
+        }
+
+        /// <summary>The view of this request: the page whose event or load is being handled (an opener's, while it opens this applet).</summary>
+        public ViewContext VContext { get { return new ViewContext(ServerApplication.ActiveApplet ?? this); } }
 
         internal void Attach(ServerApplication application, string windowID, VisualApplet parent)
         {
@@ -179,6 +245,7 @@ namespace Welririx.UI.Web
         /// <summary>The first load of the view runs InitialLoad once and the grids read their data; every load shows the bound values.</summary>
         public Result LoadView()
         {
+            ServerApplication.ActiveApplet = this;
             Result result = Result.Success;
             if (!m_loaded)
             {
@@ -205,6 +272,7 @@ namespace Welririx.UI.Web
         /// <summary>Calls the public handler of that name whose parameters fit the arguments; a failure is shown.</summary>
         public Result RaiseEvent(string handler, params object[] args)
         {
+            ServerApplication.ActiveApplet = this;
             MethodInfo method = FindMethod(handler, args);
             Result result = method == null
                 ? new Result(this, 1L, ResultSeverity.Error, GetType().Name + " has no handler " + handler)
@@ -469,6 +537,33 @@ namespace Welririx.UI.Web
         {
             string key = KeyContaining(idPart);
             return key != null ? SetControlValue(key, value) : Result.Success;
+        }
+
+        /// <summary>
+        /// Sets an attribute of a control: "Bind" binds it to a component path; others ("Visible",
+        /// "enabled", "disabled") are kept for the control to render by.
+        /// </summary>
+        public Result SetControlAttribute(string controlID, string attribute, object value)
+        {
+            string key = KeyOf(controlID);
+            if (attribute == "Bind")
+            {
+                m_bindings[key] = Converter.CastToString(value);
+                ShowBoundValues();
+                return Result.Success;
+            }
+            Dictionary<string, object> attributes;
+            if (!m_attributes.TryGetValue(key, out attributes)) m_attributes[key] = attributes = new Dictionary<string, object>();
+            attributes[attribute.ToLowerInvariant()] = value;
+            return Result.Success;
+        }
+
+        /// <summary>An attribute set on a control, or null.</summary>
+        public object GetControlAttribute(string controlID, string attribute)
+        {
+            Dictionary<string, object> attributes;
+            object value;
+            return m_attributes.TryGetValue(KeyOf(controlID), out attributes) && attributes.TryGetValue(attribute.ToLowerInvariant(), out value) ? value : null;
         }
 
         /// <summary>The control of the page with that id, or null.</summary>

@@ -32,7 +32,17 @@ namespace Welririx.UI.Web.Controls
 
         protected virtual bool Required { get { return false; } }
 
-        protected bool Shown { get { return Applet != null && (string.IsNullOrEmpty(Binding) || Applet.HasBoundComponent(Binding)); } }
+        protected bool Shown
+        {
+            get
+            {
+                return Applet != null && (string.IsNullOrEmpty(Binding) || Applet.HasBoundComponent(Binding))
+                    && !false.Equals(Applet.GetControlAttribute(ID, "Visible"));
+            }
+        }
+
+        /// <summary>Whether the applet left the control enabled.</summary>
+        protected bool Enabled { get { return !false.Equals(Applet.GetControlAttribute(ID, "enabled")); } }
 
         /// <summary>The value the control has before anything is posted or set.</summary>
         protected virtual object InitialValue { get { return NullDefault.StringDefault; } }
@@ -110,20 +120,26 @@ namespace Welririx.UI.Web.Controls
     {
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.Write("<p class=\"w-label\" id=\"{0}\">{1}</p>", ID, HttpUtility.HtmlEncode(Text));
+            writer.Write("<span class=\"w-label\" id=\"{0}\">{1}</span>", ID, HttpUtility.HtmlEncode(Text));
         }
     }
 
-    /// <summary>A comments box (multi-line text) bound to a comments text.</summary>
+    /// <summary>A comments box (multi-line text), bound to a comments text or set by the applet.</summary>
     public class HTMLComments : ValueControl
     {
         public string Caption { get; set; }
+        public bool ReadOnly { get; set; }
+
+        public override void ReadPost(VisualApplet applet, NameValueCollection form)
+        {
+            if (!ReadOnly) base.ReadPost(applet, form);
+        }
 
         protected override void Render(HtmlTextWriter writer)
         {
             if (!Shown) return;
-            writer.Write("<div class=\"w-field\"><label for=\"{0}\">{1}</label><br /><textarea id=\"{0}\" name=\"{0}\" rows=\"4\" cols=\"60\">{2}</textarea></div>",
-                ID, HttpUtility.HtmlEncode(Caption ?? ""), HttpUtility.HtmlEncode(Text));
+            writer.Write("<div class=\"w-field\"><label for=\"{0}\">{1}</label><br /><textarea id=\"{0}\" name=\"{0}\" rows=\"4\" cols=\"60\"{3}>{2}</textarea></div>",
+                ID, HttpUtility.HtmlEncode(Caption ?? ""), HttpUtility.HtmlEncode(Text), ReadOnly ? " readonly=\"readonly\"" : Enabled ? "" : " disabled=\"disabled\"");
         }
     }
 
@@ -193,14 +209,16 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    /// <summary>A fixed text of the markup.</summary>
+    /// <summary>A fixed text of the markup, followed by the controls inside it.</summary>
     public class TextTemplate : Control
     {
         public string Text { get; set; }
 
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.Write("<div class=\"w-text\">{0}</div>", HttpUtility.HtmlEncode(Text));
+            writer.Write("<div class=\"w-text\">{0}", HttpUtility.HtmlEncode(Text));
+            RenderChildren(writer);
+            writer.Write("</div>");
         }
     }
 
@@ -218,16 +236,35 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    /// <summary>A button of a navigation bar: it raises the applet handler named by Event.</summary>
+    /// <summary>A button of a navigation bar: it raises the applet handler named by Event; the applet can disable it by its ID.</summary>
     public class NavButton
     {
+        public string ID { get; set; }
         public string Text { get; set; }
         public string Event { get; set; }
     }
 
+    /// <summary>A control known to the applet only so that it can be found and shown or hidden.</summary>
+    public abstract class AppletContainer : Control, IAppletControl
+    {
+        public VisualApplet Applet { get; private set; }
+
+        public virtual void Attach(VisualApplet applet)
+        {
+            Applet = applet;
+            applet.RegisterControl(ID, this, null, false, null);
+        }
+
+        public void ReadPost(VisualApplet applet, NameValueCollection form)
+        {
+        }
+
+        protected bool Hidden { get { return Applet != null && false.Equals(Applet.GetControlAttribute(ID, "Visible")); } }
+    }
+
     /// <summary>A row of buttons, each posting the page and raising its handler.</summary>
     [ParseChildren(true, "Buttons"), PersistChildren(false)]
-    public class NavigationBar : Control
+    public class NavigationBar : AppletContainer
     {
         readonly List<NavButton> m_buttons = new List<NavButton>();
 
@@ -239,20 +276,22 @@ namespace Welririx.UI.Web.Controls
             writer.Write("<div class=\"w-navbar\">");
             foreach (NavButton button in m_buttons)
             {
-                writer.Write("<button type=\"submit\" name=\"__wbutton\" value=\"{0}\">{1}</button> ",
-                    HttpUtility.HtmlAttributeEncode(button.Event), HttpUtility.HtmlEncode(button.Text));
+                bool disabled = Applet != null && button.ID != null && true.Equals(Applet.GetControlAttribute(button.ID, "disabled"));
+                writer.Write("<button type=\"submit\" name=\"__wbutton\" value=\"{0}\"{2}>{1}</button> ",
+                    HttpUtility.HtmlAttributeEncode(button.Event), HttpUtility.HtmlEncode(button.Text), disabled ? " disabled=\"disabled\"" : "");
             }
             writer.Write("</div>");
         }
     }
 
     /// <summary>A titled box around other controls.</summary>
-    public class GroupArea : Control
+    public class GroupArea : AppletContainer
     {
         public string Caption { get; set; }
 
         protected override void Render(HtmlTextWriter writer)
         {
+            if (Hidden) return;
             writer.Write("<fieldset class=\"w-group\"><legend>{0}</legend>", HttpUtility.HtmlEncode(Caption));
             RenderChildren(writer);
             writer.Write("</fieldset>");

@@ -14,7 +14,7 @@ namespace Welririx.UI.Web.Controls
     /// named by the button pressed (<c>__wbutton</c>) or by a changed box (<c>__wevent</c>, with its source <c>__wsource</c>). The header, the title and the queued commands are shown
     /// above the form's controls.
     /// </summary>
-    public class Page : System.Web.UI.Page
+    public class Page : System.Web.UI.Page, IViewHost
     {
         public string HeaderTitle { get; set; }
 
@@ -66,6 +66,27 @@ namespace Welririx.UI.Web.Controls
             }
             LoadContainers(this);
             foreach (IAppletControl control in AppletControls(this)) control.Attach(Applet);
+            Applet.ViewHost = this;
+        }
+
+        /// <summary>Loads the user control into the container now, and joins its controls to the applet.</summary>
+        public void SwapView(string containerID, string url)
+        {
+            UserControlContainer container = FindIn(this, containerID) as UserControlContainer;
+            if (container == null) return;
+            container.Controls.Clear();
+            container.Load(Applet);
+            foreach (IAppletControl control in AppletControls(container)) control.Attach(Applet);
+        }
+
+        static Control FindIn(Control parent, string id)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                Control found = child.ID == id ? child : FindIn(child, id);
+                if (found != null) return found;
+            }
+            return null;
         }
 
         void LoadContainers(Control parent)

@@ -56,4 +56,56 @@ namespace Welririx.UI.Web.Controls
         public string ControlID { get; private set; }
         public string Message { get; private set; }
     }
+
+    /// <summary>Sets a control's value.</summary>
+    public class CmdSetControlValue : PageCommand
+    {
+        public CmdSetControlValue(string controlID, object value)
+        {
+            ControlID = controlID;
+            Value = value;
+        }
+
+        public string ControlID { get; private set; }
+        public object Value { get; private set; }
+    }
+
+    /// <summary>Sets an attribute of a control ("enabled", "Visible").</summary>
+    public class CmdSetControlAttribute : PageCommand
+    {
+        public CmdSetControlAttribute(string controlID, string attribute, object value)
+        {
+            ControlID = controlID;
+            Attribute = attribute;
+            Value = value;
+        }
+
+        public string ControlID { get; private set; }
+        public string Attribute { get; private set; }
+        public object Value { get; private set; }
+    }
+
+    /// <summary>Disables or enables a button of a navigation bar.</summary>
+    public class CmdSetInternalButtonDisabled : PageCommand
+    {
+        public CmdSetInternalButtonDisabled(string buttonID, bool disabled)
+        {
+            ButtonID = buttonID;
+            Disabled = disabled;
+        }
+
+        public string ButtonID { get; private set; }
+        public bool Disabled { get; private set; }
+    }
+
+    /// <summary>Marks the page's data as changed, so that its opener refreshes when it closes.</summary>
+    public class CmdSetPageState : PageCommand
+    {
+        public CmdSetPageState(bool changed)
+        {
+            Changed = changed;
+        }
+
+        public bool Changed { get; private set; }
+    }
 }
