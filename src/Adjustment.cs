@@ -116,6 +116,7 @@ namespace Welririx.Billing
         Result Update();
         Result CopyFrom(IAdjustment other);
         Result GetSubmittedPendingAdjustments(ref Welririx.Core.Data.Paging.DataTablePager pager, Welririx.Core.Data.DBOperativeCollection whereAccount, Welririx.Core.Data.DBOperativeCollection whereDeposit);
+        Result GetReviewedAdjustments(ref Welririx.Core.Data.Paging.DataTablePager pager, decimal fromApprovalAmount, decimal toApprovalAmount);
         Result GetForReviewAdjustments(ref Welririx.Core.Data.Paging.DataTablePager pager, Welririx.Core.Data.DBOperativeCollection whereAccount, Welririx.Core.Data.DBOperativeCollection whereDeposit, bool loadAll);
     }
 
@@ -321,6 +322,7 @@ namespace Welririx.Billing
         Result CancelPendingAdjustment();
         Result ApprovePendingAdjustment();
         Result RejectPendingAdjustment();
+        Result DonePendingAdjustment();
     }
 
     /// <summary>A request to approve an adjustment (table ADJUSTMENTAPPROVAL).</summary>
@@ -389,6 +391,16 @@ namespace Welririx.Billing
 
         [Column("REJECTIONCOMMENTS")]
         string RejectionCommentsColumn { get { return RejectionComments.Text; } set { RejectionComments.Text = value ?? NullDefault.StringDefault; } }
+
+        /// <summary>Whether the submitter has seen the decision (it then leaves the reviewed list).</summary>
+        [Column("ISDONE")]
+        public bool IsDone { get; set; }
+
+        public Result DonePendingAdjustment()
+        {
+            IsDone = true;
+            return Update();
+        }
 
         [Column("APPROVEDBY")]
         public string ApprovedBy { get; set; }
@@ -461,6 +473,7 @@ namespace Welririx.Billing
         Result CancelPendingDepositAdjustment();
         Result ApprovePendingDepositAdjustment();
         Result RejectPendingDepositAdjustment();
+        Result DonePendingDepositAdjustment();
     }
 
     /// <summary>A request to approve a deposit adjustment (table DEPOSITADJUSTMENTAPPROVAL, of the same columns as ADJUSTMENTAPPROVAL).</summary>
@@ -489,6 +502,11 @@ namespace Welririx.Billing
         public Result RejectPendingDepositAdjustment()
         {
             return RejectPendingAdjustment();
+        }
+
+        public Result DonePendingDepositAdjustment()
+        {
+            return DonePendingAdjustment();
         }
     }
 

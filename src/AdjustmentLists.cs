@@ -24,7 +24,9 @@ namespace Welririx.Billing
                 "BT.BILLTYPE AS BillType, A.AMOUNT AS Amount, A.APPROVALAMOUNT AS ApprovalAmount, A.PRIORITYCODE AS Priority, " +
                 "MAX(1, (SELECT COUNT(*) FROM " + adjustments + " C WHERE C.PARENTADJUSTMENTKEY = A.ADJUSTMENTKEY)) AS AdjustmentsCount, " +
                 "'" + sourceType + "' AS SourceType, LINEITEMSETUP3.LINEITEM AS AdjustmentType, A.REASONCODE AS Reason, " +
-                "R.STATUS AS Status, R.SUBMITTEDBY AS SubmittedBy, R.SUBMISSIONDATETIME AS SubmissionDateTime, R.SUBMISSIONCOMMENTS AS SubmissionComments " +
+                "R.STATUS AS Status, R.SUBMITTEDBY AS SubmittedBy, R.SUBMISSIONDATETIME AS SubmissionDateTime, R.SUBMISSIONCOMMENTS AS SubmissionComments, " +
+                "R.APPROVEDBY AS ApprovedBy, R.APPROVALDATETIME AS ApprovalDateTime, R.APPROVALCOMMENTS AS ApprovalComments, " +
+                "R.REJECTEDBY AS RejectedBy, R.REJECTIONDATETIME AS RejectionDateTime, R.REJECTIONCOMMENTS AS RejectionComments " +
                 "FROM " + requests + " R JOIN " + adjustments + " A ON A.ADJUSTMENTKEY = R.ADJUSTMENTKEY " +
                 "JOIN ACCOUNT ACC ON ACC.ACCOUNTKEY = A.ACCOUNTKEY " +
                 "LEFT JOIN LINEITEMSETUP LINEITEMSETUP3 ON LINEITEMSETUP3.LINEITEMSETUPKEY = A.LINEITEMSETUPKEY " +
@@ -99,6 +101,20 @@ namespace Welririx.Billing
             List<object> values = new List<object> { User.Employee.EmployeeID };
             string condition = "R.STATUS = 'S' AND R.SUBMITTEDBY = @p0";
             return GetApprovalList(ref pager, condition, whereAccount, condition, whereDeposit, values);
+        }
+
+        /// <summary>
+        /// The current employee's requests, account and deposit, that were approved or rejected and not yet
+        /// marked done, whose approval amount (the amount without its sign where none is set) lies in the
+        /// range; a bound of NullDefault.DecimalDefault is no bound.
+        /// </summary>
+        public Result GetReviewedAdjustments(ref DataTablePager pager, decimal fromApprovalAmount, decimal toApprovalAmount)
+        {
+            List<object> values = new List<object> { User.Employee.EmployeeID, fromApprovalAmount, toApprovalAmount };
+            string condition = "R.STATUS IN ('A', 'R') AND R.ISDONE = 0 AND R.SUBMITTEDBY = @p0" +
+                (fromApprovalAmount != NullDefault.DecimalDefault ? " AND COALESCE(NULLIF(A.APPROVALAMOUNT, 0), ABS(A.AMOUNT)) >= @p1" : "") +
+                (toApprovalAmount != NullDefault.DecimalDefault ? " AND COALESCE(NULLIF(A.APPROVALAMOUNT, 0), ABS(A.AMOUNT)) <= @p2" : "");
+            return GetApprovalList(ref pager, condition, new DBOperativeCollection(), condition, new DBOperativeCollection(), values);
         }
 
         /// <summary>

@@ -16,6 +16,7 @@
   <ul>
     <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsListApplet">My submitted adjustments pending approval</a></li>
     <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet">Adjustments to review</a></li>
+    <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsReviewedListApplet">My reviewed adjustments</a></li>
   </ul>
   <h2>Setup</h2>
   <ul>

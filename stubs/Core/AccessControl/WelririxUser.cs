@@ -70,10 +70,10 @@ namespace Welririx.Core.AccessControl
             m_employeeKey = employeeKey;
         }
 
-        /// <summary>The saved value, or null when nothing is saved under the name.</summary>
-        public object Get(string name)
+        /// <summary>The value saved under the name (the names given, joined by dots), or null when there is none.</summary>
+        public object Get(params string[] names)
         {
-            return m_database.Scalar("SELECT VALUE FROM EMPLOYEEPREFERENCE WHERE EMPLOYEEKEY = @p0 AND NAME = @p1", m_employeeKey, name);
+            return m_database.Scalar("SELECT VALUE FROM EMPLOYEEPREFERENCE WHERE EMPLOYEEKEY = @p0 AND NAME = @p1", m_employeeKey, string.Join(".", names));
         }
     }
 }

@@ -75,12 +75,12 @@ namespace Welririx.Core.Data
             return command;
         }
 
-        /// <summary>Turns a .NET value into what is stored: enums as numbers, dates as ISO text, null as NULL.</summary>
+        /// <summary>Turns a .NET value into what is stored: enums as numbers, dates as ISO text (the null date as NULL), null as NULL.</summary>
         public static object ToDbValue(object value)
         {
             if (value == null) return DBNull.Value;
             if (value is Enum) return Convert.ToInt64(value);
-            if (value is DateTime) return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+            if (value is DateTime) return (DateTime)value == DateTime.MinValue ? (object)DBNull.Value : ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
             if (value is bool) return (bool)value ? 1L : 0L;
             if (value is decimal) return (double)(decimal)value;
             return value;

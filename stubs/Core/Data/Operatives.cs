@@ -93,7 +93,8 @@ namespace Welririx.Core.Data
 
     /// <summary>
     /// SQL text of the caller's, put into the query as it is: in a WHERE after the parts before it (the
-    /// text brings its own AND), in an ORDER BY with the direction (the text brings its own comma).
+    /// text brings its own AND); in an ORDER BY with the direction (the text brings its own comma), where
+    /// the query may name the column it stands for.
     /// </summary>
     public class IDOpFreeForm : DBOperative
     {
@@ -170,7 +171,7 @@ namespace Welririx.Core.Data
                 if (byID != null && byID.OrderBy.HasValue)
                     sql += (sql.Length > 0 ? ", " : "") + resolve(byID.CommonID) + (byID.OrderBy == OrderByDirection.Desc ? " DESC" : " ASC");
                 else if (free != null && free.OrderBy.HasValue)
-                    sql += free.Sql + (free.IsCaseInsensitive ? " COLLATE NOCASE" : "") + (free.OrderBy == OrderByDirection.Desc ? " DESC" : " ASC");
+                    sql += (free.Sql.StartsWith(",") ? ", " : "") + resolve(free.Sql.TrimStart(',')) + (free.IsCaseInsensitive ? " COLLATE NOCASE" : "") + (free.OrderBy == OrderByDirection.Desc ? " DESC" : " ASC");
             }
             return sql;
         }

@@ -28,6 +28,12 @@ namespace Welririx.UI.Web.Controls
     /// <summary>A column of a grid: its id, the data column it shows and how.</summary>
     public class GridColumn
     {
+        /// <summary>How a column's values are formatted (the same names as EditBox.TextFormats).</summary>
+        public enum TextFormats
+        {
+            None, Integer, Number, Decimal, Currency, Date, DateTimeCustom, Timestamp
+        }
+
         public GridColumn()
         {
         }
@@ -51,7 +57,8 @@ namespace Welririx.UI.Web.Controls
         public string ToolTip { get; set; }
         public System.Web.UI.WebControls.Unit Width { get; set; }
         public DataType DataType { get; set; }
-        public EditBox.TextFormats Format { get; set; }
+        /// <summary>A value of EditBox.TextFormats or GridColumn.TextFormats.</summary>
+        public Enum Format { get; set; }
         public int DecimalPlaces { get; set; }
         public bool UseHTMLEditor { get; set; }
         public bool ShowAsHTML { get; set; }
@@ -75,16 +82,16 @@ namespace Welririx.UI.Web.Controls
         {
             if (value == null || value is DBNull) return "";
             System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-            switch (Format)
+            switch (Format != null ? Format.ToString() : "")
             {
-                case EditBox.TextFormats.Currency: return Converter.ConvertToDecimal(value).ToString("C", culture);
-                case EditBox.TextFormats.Decimal: return Converter.ConvertToDecimal(value).ToString("N" + DecimalPlaces, culture);
-                case EditBox.TextFormats.Date:
-                case EditBox.TextFormats.DateTimeCustom:
-                case EditBox.TextFormats.Timestamp:
+                case "Currency": return Converter.ConvertToDecimal(value).ToString("C", culture);
+                case "Decimal": return Converter.ConvertToDecimal(value).ToString("N" + DecimalPlaces, culture);
+                case "Date":
+                case "DateTimeCustom":
+                case "Timestamp":
                     DateTime date = value is DateTime ? (DateTime)value : DateTime.MinValue;
                     if (!(value is DateTime) && !DateTime.TryParse(Convert.ToString(value), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date)) return Convert.ToString(value);
-                    return Format == EditBox.TextFormats.Date ? date.ToString("d", culture) : date.ToString("g", culture);
+                    return Format.ToString() == "Date" ? date.ToString("d", culture) : date.ToString("g", culture);
                 default: return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
