@@ -74,21 +74,6 @@ namespace Welririx.Billing
         }
     }
 
-    /// <summary>The approval requests attached to an adjustment before it is saved.</summary>
-    public class AdjustmentApprovalList : IEnumerable<IAdjustmentApproval>
-    {
-        readonly List<IAdjustmentApproval> m_items = new List<IAdjustmentApproval>();
-
-        public Result Add(IAdjustmentApproval approval)
-        {
-            m_items.Add(approval);
-            return Result.Success;
-        }
-
-        public IEnumerator<IAdjustmentApproval> GetEnumerator() { return m_items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return m_items.GetEnumerator(); }
-    }
-
     public interface IAdjustment
     {
         int AdjustmentKey { get; set; }
@@ -109,7 +94,7 @@ namespace Welririx.Billing
         ApprovalLevel TargetLevel { get; }
         bool IsParentAdjustment { get; }
         bool IsAdvancedApprovalRequired { get; }
-        AdjustmentApprovalList AdustmentApprovals { get; }
+        AdjustmentApprovalCollection AdustmentApprovals { get; }
         IAdvancedApproval GetAdvanceApprovalInstance();
         Result Add(bool validate);
         Result Load();
@@ -134,7 +119,7 @@ namespace Welririx.Billing
         readonly Comments m_comments = new Comments();
         readonly ApprovalLevel m_approvalLevel = new ApprovalLevel();
         readonly ApprovalLevel m_targetLevel = new ApprovalLevel();
-        readonly AdjustmentApprovalList m_approvals = new AdjustmentApprovalList();
+        AdjustmentApprovalCollection m_approvals;
         AdvancedApproval m_advancedApproval;
 
         [Column("ADJUSTMENTKEY", Key = true)]
@@ -150,7 +135,18 @@ namespace Welririx.Billing
         public Comments Comments { get { return m_comments; } }
         public ApprovalLevel ApprovalLevel { get { return m_approvalLevel; } }
         public ApprovalLevel TargetLevel { get { return m_targetLevel; } }
-        public AdjustmentApprovalList AdustmentApprovals { get { return m_approvals; } }
+        /// <summary>The adjustment's approval requests: those stored for it, read on first use, and those added since.</summary>
+        public AdjustmentApprovalCollection AdustmentApprovals { get { return ApprovalsOf(ref m_approvals); } }
+
+        protected T ApprovalsOf<T>(ref T requests) where T : class, IBusinessObject, IApprovalRequests, new()
+        {
+            if (requests == null)
+            {
+                requests = new T { Database = Database, User = User };
+                if (AdjustmentKey > 0) requests.LoadFor(AdjustmentKey);
+            }
+            return requests;
+        }
 
         [Column("ACCOUNTKEY")]
         int AccountKeyColumn { get { return Account.AccountKey; } set { Account.AccountKey = value; } }
@@ -244,13 +240,18 @@ namespace Welririx.Billing
     public interface IDepositAdjustment : IAdjustment
     {
         int DepositAdjustmentKey { get; set; }
+        DepositAdjustmentApprovalCollection DepositAdustmentApprovals { get; }
     }
 
     /// <summary>An adjustment of a deposit (table DEPOSITADJUSTMENT, of the same columns as ADJUSTMENT).</summary>
     [Table("DEPOSITADJUSTMENT")]
     public class DepositAdjustment : Adjustment, IDepositAdjustment
     {
+        DepositAdjustmentApprovalCollection m_depositApprovals;
+
         public int DepositAdjustmentKey { get { return AdjustmentKey; } set { AdjustmentKey = value; } }
+
+        public DepositAdjustmentApprovalCollection DepositAdustmentApprovals { get { return ApprovalsOf(ref m_depositApprovals); } }
     }
 
     public interface IAdvancedApproval
@@ -320,9 +321,12 @@ namespace Welririx.Billing
         Result LoadByKey();
         Result AddAdjustmentApprovalSubmission();
         Result CancelPendingAdjustment();
+        IEmployee RejectedBy { get; }
+        bool IsDisplayed { get; set; }
         Result ApprovePendingAdjustment();
         Result RejectPendingAdjustment();
         Result DonePendingAdjustment();
+        Result ResubmitRejectedAdjustment(string comments);
     }
 
     /// <summary>A request to approve an adjustment (table ADJUSTMENTAPPROVAL).</summary>
@@ -332,6 +336,11 @@ namespace Welririx.Billing
         Adjustment m_adjustment;
         Employee m_submittedBy;
         readonly Comments m_submissionComments = new Comments();
+
+        public AdjustmentApproval()
+        {
+            IsDisplayed = true;
+        }
 
         [Column("ADJUSTMENTAPPROVALKEY", Key = true)]
         public int AdjustmentApprovalKey { get; set; }
@@ -378,6 +387,7 @@ namespace Welririx.Billing
             base.Fill(row);
             ((Adjustment)Adjustment).LoadByKey();
             if (SubmittedBy.EmployeeID.Length > 0) SubmittedBy.LoadByID();
+            if (RejectedBy.EmployeeID.Length > 0) RejectedBy.LoadByID();
         }
 
         readonly Comments m_approvalComments = new Comments();
@@ -408,8 +418,35 @@ namespace Welririx.Billing
         [Column("APPROVALDATETIME")]
         public DateTime ApprovalDateTime { get; set; }
 
+        Employee m_rejectedBy;
+
+        public IEmployee RejectedBy { get { return Sub(ref m_rejectedBy); } }
+
         [Column("REJECTEDBY")]
-        public string RejectedBy { get; set; }
+        string RejectedByColumn { get { return RejectedBy.EmployeeID; } set { RejectedBy.EmployeeID = value; } }
+
+        /// <summary>Whether this is the request shown for its adjustment (a resubmitted one is not).</summary>
+        [Column("ISDISPLAYED")]
+        public bool IsDisplayed { get; set; }
+
+        /// <summary>Puts a rejected adjustment back in the approval flow: a new request with the comments replaces this one.</summary>
+        public Result ResubmitRejectedAdjustment(string comments)
+        {
+            IsDisplayed = false;
+            Result result = Update();
+            AdjustmentApproval next = (AdjustmentApproval)Activator.CreateInstance(GetType());
+            next.Database = Database;
+            next.User = User;
+            next.Adjustment.AdjustmentKey = Adjustment.AdjustmentKey;
+            next.Status = ApprovalStatus.Submitted;
+            next.SubmittedBy.EmployeeID = User.Employee.EmployeeID;
+            next.SubmissionDateTime = DateTime.Now;
+            next.SubmissionComments.Text = comments ?? NullDefault.StringDefault;
+            next.IsDisplayed = true;
+            if (result.IsSuccess) result += next.Add();
+            Adjustment.Status = ApprovalStatus.PendingApproval;
+            return result.IsSuccess ? result + Adjustment.Update() : result;
+        }
 
         [Column("REJECTIONDATETIME")]
         public DateTime RejectionDateTime { get; set; }
@@ -426,7 +463,7 @@ namespace Welririx.Billing
             }
             else
             {
-                RejectedBy = employeeID;
+                RejectedBy.EmployeeID = employeeID;
                 RejectionDateTime = DateTime.Now;
             }
             Adjustment.Status = decision;
@@ -474,6 +511,7 @@ namespace Welririx.Billing
         Result ApprovePendingDepositAdjustment();
         Result RejectPendingDepositAdjustment();
         Result DonePendingDepositAdjustment();
+        Result ResubmitRejectedDepositAdjustment(string comments);
     }
 
     /// <summary>A request to approve a deposit adjustment (table DEPOSITADJUSTMENTAPPROVAL, of the same columns as ADJUSTMENTAPPROVAL).</summary>
@@ -508,15 +546,26 @@ namespace Welririx.Billing
         {
             return DonePendingAdjustment();
         }
+
+        public Result ResubmitRejectedDepositAdjustment(string comments)
+        {
+            return ResubmitRejectedAdjustment(comments);
+        }
     }
 
-    public interface IAdjustmentApprovalCollection
+    /// <summary>The approval requests of one adjustment.</summary>
+    public interface IApprovalRequests
+    {
+        Result LoadFor(int adjustmentKey);
+    }
+
+    public interface IAdjustmentApprovalCollection : IComponentCollection
     {
         Result GetApprovalAmount(int lineItemSetupKey, int approvalLevelSetupKey, ref decimal amount);
     }
 
     /// <summary>Approval requests of one kind; the amounts their reviewers may approve.</summary>
-    public abstract class ApprovalRequestCollection<T> : BusinessCollection<T> where T : AdjustmentApproval, new()
+    public abstract class ApprovalRequestCollection<T> : BusinessCollection<T>, IComponentCollection, IApprovalRequests where T : AdjustmentApproval, new()
     {
         /// <summary>The amount the level may approve for the adjustment type (its approval link); untouched when there is none.</summary>
         public Result GetApprovalAmount(int lineItemSetupKey, int approvalLevelSetupKey, ref decimal amount)
@@ -525,13 +574,27 @@ namespace Welririx.Billing
             if (limit != null) amount = Converter.ConvertToDecimal(limit);
             return Result.Success;
         }
+
+        /// <summary>The requests of the adjustment, oldest first.</summary>
+        public Result LoadFor(int adjustmentKey)
+        {
+            Result result = SetOrderBy("AdjustmentApprovalKey", Core.Data.OrderByDirection.Asc);
+            return result + LoadWhere("ADJUSTMENTKEY = @p0", adjustmentKey);
+        }
+
+        /// <summary>Adds a request that is not saved yet.</summary>
+        public Result Add(IAdjustmentApproval approval)
+        {
+            AddItem((T)approval);
+            return Result.Success;
+        }
     }
 
     public class AdjustmentApprovalCollection : ApprovalRequestCollection<AdjustmentApproval>, IAdjustmentApprovalCollection
     {
     }
 
-    public interface IDepositAdjustmentApprovalCollection
+    public interface IDepositAdjustmentApprovalCollection : IComponentCollection
     {
         Result GetApprovalAmount(int lineItemSetupKey, int approvalLevelSetupKey, ref decimal amount);
     }

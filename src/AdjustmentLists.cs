@@ -111,7 +111,7 @@ namespace Welririx.Billing
         public Result GetReviewedAdjustments(ref DataTablePager pager, decimal fromApprovalAmount, decimal toApprovalAmount)
         {
             List<object> values = new List<object> { User.Employee.EmployeeID, fromApprovalAmount, toApprovalAmount };
-            string condition = "R.STATUS IN ('A', 'R') AND R.ISDONE = 0 AND R.SUBMITTEDBY = @p0" +
+            string condition = "R.STATUS IN ('A', 'R') AND R.ISDONE = 0 AND R.ISDISPLAYED = 1 AND R.SUBMITTEDBY = @p0" +
                 (fromApprovalAmount != NullDefault.DecimalDefault ? " AND COALESCE(NULLIF(A.APPROVALAMOUNT, 0), ABS(A.AMOUNT)) >= @p1" : "") +
                 (toApprovalAmount != NullDefault.DecimalDefault ? " AND COALESCE(NULLIF(A.APPROVALAMOUNT, 0), ABS(A.AMOUNT)) <= @p2" : "");
             return GetApprovalList(ref pager, condition, new DBOperativeCollection(), condition, new DBOperativeCollection(), values);

@@ -1,14 +1,6 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Welririx.UI.Web.Controls;
-using Welririx.Common.Constants;
-using Welririx.Common.Collections;
-using Welririx.Common;
-using Welririx.TransformationFramework.Web;
-using Welririx.Framework.Interface;
-using Welririx.TransformationFramework.Web.Config;
-using Welririx.TransformationFramework.Web.Interface;
 
 
 namespace Welririx.Billing {	

@@ -525,11 +525,11 @@ namespace Welririx.Billing
 
                     // The text is set directly when the control exists in this request. Otherwise
                     // a client command is sent to the decorated control name.
-                    HTMLComments oHTMLSubmitComments = FindControl("HTMLSubmitComments") as HTMLComments;
+                    HTMLComments oHTMLSubmitComments = FindControl("HTMLSubmissionComments") as HTMLComments;
                     if(oHTMLSubmitComments != null)
                         oHTMLSubmitComments.Text = sSubmissionComments;
                     else
-                        result += Page.AddCommand(new CmdSetControlValue(GetDecoratedName("HTMLSubmitComments"), sSubmissionComments));
+                        result += Page.AddCommand(new CmdSetControlValue(GetDecoratedName("HTMLSubmissionComments"), sSubmissionComments));
 
                     // Get rejection comments
                     string sRejectionComments = NullDefault.StringDefault;
@@ -601,11 +601,11 @@ namespace Welririx.Billing
                     string sSubmissionComments = NullDefault.StringDefault;
                     result += GetSubmissionComments(out sSubmissionComments);
 
-                    HTMLComments oHTMLSubmitComments = FindControl("HTMLSubmitComments") as HTMLComments;
+                    HTMLComments oHTMLSubmitComments = FindControl("HTMLSubmissionComments") as HTMLComments;
                     if (oHTMLSubmitComments != null)
                         oHTMLSubmitComments.Text = sSubmissionComments;
                     else
-                        result += Page.AddCommand(new CmdSetControlValue(GetDecoratedName("HTMLSubmitComments"), sSubmissionComments));
+                        result += Page.AddCommand(new CmdSetControlValue(GetDecoratedName("HTMLSubmissionComments"), sSubmissionComments));
 
                     // Get rejection comments
                     string sRejectionComments = NullDefault.StringDefault;
@@ -1074,11 +1074,11 @@ namespace Welririx.Billing
                 string sSubmissionComments = NullDefault.StringDefault;
                 result += GetSubmissionComments(out sSubmissionComments);
 
-                HTMLComments oHTMLSubmitComments = FindControl("HTMLSubmitComments") as HTMLComments;
+                HTMLComments oHTMLSubmitComments = FindControl("HTMLSubmissionComments") as HTMLComments;
                 if (oHTMLSubmitComments != null)
                     oHTMLSubmitComments.Text = sSubmissionComments;
                 else
-                    result += Page.AddCommand(new CmdSetControlValue(GetDecoratedName("HTMLSubmitComments"), sSubmissionComments));
+                    result += Page.AddCommand(new CmdSetControlValue(GetDecoratedName("HTMLSubmissionComments"), sSubmissionComments));
 
                 // Get rejection comments
                 string sRejectionComments = NullDefault.StringDefault;
@@ -1089,6 +1089,8 @@ namespace Welririx.Billing
                     oHTMLRejectionComments.Text = sRejectionComments;
                 else
                     result += Page.AddCommand(new CmdSetControlValue(GetDecoratedName("HTMLRejectionComments"), sRejectionComments));
+
+                result += InitialCommentsDisplay();
             }
 
             return result;

@@ -117,7 +117,8 @@ CREATE TABLE ADJUSTMENT (
     LINEITEMKEY INTEGER
 );
 
--- Requests to approve an adjustment; STATUS: S submitted, A approved, R rejected, C cancelled.
+-- Requests to approve an adjustment; STATUS: S submitted, A approved, R rejected, C cancelled. A resubmitted
+-- request is no longer displayed; ISDONE marks a decision the submitter has seen.
 CREATE TABLE ADJUSTMENTAPPROVAL (
     ADJUSTMENTAPPROVALKEY INTEGER PRIMARY KEY AUTOINCREMENT,
     ADJUSTMENTKEY INTEGER NOT NULL REFERENCES ADJUSTMENT (ADJUSTMENTKEY),
@@ -131,7 +132,8 @@ CREATE TABLE ADJUSTMENTAPPROVAL (
     REJECTEDBY TEXT,
     REJECTIONDATETIME TEXT,
     REJECTIONCOMMENTS TEXT,
-    ISDONE INTEGER NOT NULL DEFAULT 0
+    ISDONE INTEGER NOT NULL DEFAULT 0,
+    ISDISPLAYED INTEGER NOT NULL DEFAULT 1
 );
 
 -- Adjustments of deposits and the requests to approve them, of the same columns as their account counterparts.
@@ -169,7 +171,8 @@ CREATE TABLE DEPOSITADJUSTMENTAPPROVAL (
     REJECTEDBY TEXT,
     REJECTIONDATETIME TEXT,
     REJECTIONCOMMENTS TEXT,
-    ISDONE INTEGER NOT NULL DEFAULT 0
+    ISDONE INTEGER NOT NULL DEFAULT 0,
+    ISDISPLAYED INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE BILL (

@@ -10,3 +10,12 @@ namespace Welririx.Core
         }
     }
 }
+
+namespace Welririx.Core
+{
+    /// <summary>A collection of business components.</summary>
+    public interface IComponentCollection : System.Collections.IEnumerable
+    {
+        int Count { get; }
+    }
+}

@@ -95,6 +95,12 @@ namespace Welririx.Core.Business
             return m_items.Count == 0 ? Result.NoDataFound(this, "No " + typeof(T).Name + " found") : Result.Success;
         }
 
+        /// <summary>Adds an item that is not loaded from the table.</summary>
+        protected void AddItem(T item)
+        {
+            m_items.Add(item);
+        }
+
         /// <summary>The items as a table whose columns are the mapped property names.</summary>
         public DataView GetDataView()
         {

@@ -198,7 +198,7 @@ namespace Welririx.UI.Web
         {
             Result result = SetDefaultValues();
             if (!result.IsSuccess) return result;
-            MethodInfo initView = FindMethod("InitView", args);
+            MethodInfo initView = FindMethod("InitView", ref args);
             if (initView == null)
             {
                 return new Result(this, 1L, ResultSeverity.Error, GetType().Name + " has no InitView for " + args.Length + " arguments");
@@ -273,7 +273,7 @@ namespace Welririx.UI.Web
         public Result RaiseEvent(string handler, params object[] args)
         {
             ServerApplication.ActiveApplet = this;
-            MethodInfo method = FindMethod(handler, args);
+            MethodInfo method = FindMethod(handler, ref args);
             Result result = method == null
                 ? new Result(this, 1L, ResultSeverity.Error, GetType().Name + " has no handler " + handler)
                 : Invoke(method, args);
@@ -382,13 +382,30 @@ namespace Welririx.UI.Web
             return depth;
         }
 
-        /// <summary>The public method of that name for the arguments; of methods hidden with new, the most derived one.</summary>
-        MethodInfo FindMethod(string name, object[] args)
+        /// <summary>The arguments for the method: as they are, or with the rest packed into its params array; null when they do not fit.</summary>
+        static object[] Fit(MethodInfo method, object[] args)
         {
-            return GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .Where(m => m.Name == name && m.GetParameters().Length == args.Length)
+            ParameterInfo[] parameters = method.GetParameters();
+            bool packs = parameters.Length > 0 && parameters[parameters.Length - 1].IsDefined(typeof(ParamArrayAttribute), false);
+            if (packs && !(args.Length == parameters.Length && args[args.Length - 1] is object[]) && args.Length >= parameters.Length - 1)
+            {
+                object[] rest = args.Skip(parameters.Length - 1).ToArray();
+                args = args.Take(parameters.Length - 1).Concat(new object[] { rest }).ToArray();
+            }
+            if (args.Length != parameters.Length) return null;
+            return parameters.Select((p, i) => args[i] == null ? !p.ParameterType.IsValueType : p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok) ? args : null;
+        }
+
+        /// <summary>The public method of that name for the arguments; of methods hidden with new, the most derived one.</summary>
+        MethodInfo FindMethod(string name, ref object[] args)
+        {
+            object[] given = args;
+            MethodInfo found = GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .Where(m => m.Name == name)
                 .OrderByDescending(m => Depth(m.DeclaringType))
-                .FirstOrDefault(m => m.GetParameters().Select((p, i) => args[i] == null ? !p.ParameterType.IsValueType : p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok));
+                .FirstOrDefault(m => Fit(m, given) != null);
+            if (found != null) args = Fit(found, given);
+            return found;
         }
 
         Result Invoke(MethodInfo method, object[] args)
@@ -512,6 +529,48 @@ namespace Welririx.UI.Web
             return m_controlValues.TryGetValue(KeyOf(controlID), out value) ? value : null;
         }
 
+        /// <summary>Joins the controls the applet built inside the page's controls (labels, comment boxes) that are not joined yet.</summary>
+        public void JoinBuiltControls()
+        {
+            foreach (System.Web.UI.Control control in m_controls.Values.OfType<System.Web.UI.Control>().ToList())
+            {
+                foreach (IAppletControl built in Descendants(control).OfType<IAppletControl>().ToList())
+                {
+                    bool joined = built is ValueControl ? ((ValueControl)built).IsAttached : !(built is AppletContainer) || ((AppletContainer)built).IsAttached;
+                    if (!joined) built.Attach(this);
+                }
+            }
+        }
+
+        static IEnumerable<System.Web.UI.Control> Descendants(System.Web.UI.Control parent)
+        {
+            foreach (System.Web.UI.Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (System.Web.UI.Control inner in Descendants(child)) yield return inner;
+            }
+        }
+
+        /// <summary>Sets what a control shows, leaving its bound component as it is.</summary>
+        public Result SetDisplayValue(string controlID, object value)
+        {
+            m_controlValues[KeyOf(controlID)] = value is string ? value : Format(value);
+            return Result.Success;
+        }
+
+        /// <summary>A control got another id: its value, attributes and registration move along; it is no longer bound.</summary>
+        public void RenameControl(string oldID, string newID)
+        {
+            string from = KeyOf(oldID), to = KeyOf(newID);
+            object value;
+            if (m_controls.TryGetValue(from, out value)) { m_controls[to] = value; m_controls.Remove(from); }
+            if (m_controlValues.TryGetValue(from, out value)) { m_controlValues[to] = value; m_controlValues.Remove(from); }
+            Dictionary<string, object> attributes;
+            if (m_attributes.TryGetValue(from, out attributes)) { m_attributes[to] = attributes; m_attributes.Remove(from); }
+            m_bindings.Remove(from);
+            if (m_required.Remove(from)) m_required.Add(to);
+        }
+
         /// <summary>Sets a control's value, as if the user had typed it: a bound control writes it into its component too.</summary>
         public Result SetControlValue(string controlID, object value)
         {
@@ -522,8 +581,10 @@ namespace Welririx.UI.Web
             return Result.Success;
         }
 
+        /// <summary>The id of the first control whose id contains the part (decorated or not).</summary>
         string KeyContaining(string part)
         {
+            part = KeyOf(part);
             return m_controlValues.Keys.FirstOrDefault(k => k.Contains(part));
         }
 

@@ -26,9 +26,14 @@ namespace Welririx.UI.Web.Controls
     /// </summary>
     public abstract class ValueControl : Control, IAppletControl
     {
+        string m_pendingText;
+        object m_pendingEnabled;
+
         protected VisualApplet Applet { get; private set; }
 
         public string Binding { get; set; }
+
+        public System.Web.UI.WebControls.Unit Width { get; set; }
 
         protected virtual bool Required { get { return false; } }
 
@@ -41,28 +46,54 @@ namespace Welririx.UI.Web.Controls
             }
         }
 
-        /// <summary>Whether the applet left the control enabled.</summary>
-        protected bool Enabled { get { return !false.Equals(Applet.GetControlAttribute(ID, "enabled")); } }
+        /// <summary>Whether the control is enabled (kept by the applet).</summary>
+        public bool Enabled
+        {
+            get { return Applet == null || !false.Equals(Applet.GetControlAttribute(ID, "enabled")); }
+            set { if (Applet != null) Applet.SetControlAttribute(ID, "enabled", value); else m_pendingEnabled = value; }
+        }
 
         /// <summary>The value the control has before anything is posted or set.</summary>
         protected virtual object InitialValue { get { return NullDefault.StringDefault; } }
+
+        /// <summary>Renaming a joined control moves its value to the new id; a renamed control is no longer bound.</summary>
+        public override string ID
+        {
+            get { return base.ID; }
+            set
+            {
+                string old = base.ID;
+                base.ID = value;
+                if (Applet != null && old != null && old != value)
+                {
+                    Applet.RenameControl(old, value);
+                    Binding = null;
+                }
+            }
+        }
 
         public virtual void Attach(VisualApplet applet)
         {
             Applet = applet;
             if (Shown) applet.RegisterControl(ID, this, Binding, Required, InitialValue);
+            if (m_pendingText != null) applet.SetDisplayValue(ID, m_pendingText);
+            if (m_pendingEnabled != null) applet.SetControlAttribute(ID, "enabled", m_pendingEnabled);
+            m_pendingText = null;
+            m_pendingEnabled = null;
         }
+
+        public bool IsAttached { get { return Applet != null; } }
 
         public virtual void ReadPost(VisualApplet applet, NameValueCollection form)
         {
             if (Shown && form[ID] != null) applet.PostValue(ID, form[ID]);
         }
 
-        /// <summary>The control's value as text.</summary>
+        /// <summary>The text the control shows; setting it changes the display only (a bound component takes what is posted).</summary>
         public string Text
         {
-            get { return Applet != null ? VisualApplet.Format(Applet.GetControlValue(ID)) : null; }
-            set { if (Applet != null) Applet.SetControlValue(ID, value); }
+            get { return Applet != null ? VisualApplet.Format(Applet.GetControlValue(ID)) : m_pendingText; }
+            set { if (Applet != null) Applet.SetDisplayValue(ID, value); else m_pendingText = value; }
         }
 
         protected string ValidationMessage
@@ -115,12 +146,17 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    /// <summary>A text set by the applet.</summary>
+    /// <summary>A text set by the applet; with InfoViewer, a link that raises that applet method (the label is the source).</summary>
     public class Label : ValueControl
     {
+        public string InfoViewer { get; set; }
+
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.Write("<span class=\"w-label\" id=\"{0}\">{1}</span>", ID, HttpUtility.HtmlEncode(Text));
+            if (string.IsNullOrEmpty(InfoViewer))
+                writer.Write("<span class=\"w-label\" id=\"{0}\">{1}</span>", ID, HttpUtility.HtmlEncode(Text));
+            else
+                writer.Write("<button type=\"button\" class=\"w-link\" id=\"{0}\" onclick=\"wPost(this, '{2}', '{0}')\">{1}</button>", ID, HttpUtility.HtmlEncode(Text), InfoViewer);
         }
     }
 
@@ -209,10 +245,37 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    /// <summary>A fixed text of the markup, followed by the controls inside it.</summary>
+    /// <summary>The labels of a text template: they become its child controls.</summary>
+    public class LabelCollection
+    {
+        readonly Control m_owner;
+
+        public LabelCollection(Control owner)
+        {
+            m_owner = owner;
+        }
+
+        public void Add(Label label)
+        {
+            m_owner.Controls.Add(label);
+        }
+    }
+
+    /// <summary>A fixed text of the markup, followed by the controls inside it (its labels).</summary>
     public class TextTemplate : Control
     {
+        readonly System.Web.UI.AttributeCollection m_attributes = new System.Web.UI.AttributeCollection(new StateBag());
+
+        public TextTemplate()
+        {
+            Labels = new LabelCollection(this);
+        }
+
         public string Text { get; set; }
+        public string Template { get; set; }
+        public System.Web.UI.WebControls.Unit Width { get; set; }
+        public CssStyleCollection Style { get { return m_attributes.CssStyle; } }
+        public LabelCollection Labels { get; private set; }
 
         protected override void Render(HtmlTextWriter writer)
         {
@@ -222,17 +285,48 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    /// <summary>Holds a user control (.ascx) loaded from Src.</summary>
+    /// <summary>Holds a user control (.ascx) loaded from Src, or the one the applet swapped in.</summary>
     public class UserControlContainer : Control
     {
-        public string Src { get; set; }
+        readonly System.Web.UI.AttributeCollection m_attributes = new System.Web.UI.AttributeCollection(new StateBag());
 
-        /// <summary>Loads the user control the applet swapped in (its control value), else Src.</summary>
+        public string Src { get; set; }
+        public System.Web.UI.WebControls.Unit Height { get; set; }
+        public System.Web.UI.WebControls.Unit Width { get; set; }
+        public bool FollowsBottomEdge { get; set; }
+        public bool FollowsRightEdge { get; set; }
+        public bool ResizesToContent { get; set; }
+        public CssStyleCollection Style { get { return m_attributes.CssStyle; } }
+
+        /// <summary>
+        /// Fills the container: as it was last shown when the applet keeps its shape (a view swapped in
+        /// and built on), else the user control the applet swapped in, else Src.
+        /// </summary>
         public void Load(VisualApplet applet)
         {
+            if (Controls.Count > 0) return;
+            ControlShape shape = applet != null ? applet.GetStateValue(ControlShape.StateKey + ID) as ControlShape : null;
+            if (shape != null)
+            {
+                foreach (ControlShape child in shape.Children) Controls.Add(child.Build());
+                return;
+            }
             string swapped = applet != null ? applet.GetControlValue(ID) as string : null;
             string url = string.IsNullOrEmpty(swapped) ? Src : swapped;
             if (!string.IsNullOrEmpty(url)) Controls.Add(Page.LoadControl(url));
+        }
+    }
+
+    /// <summary>A button on its own, raising the applet handler named by Event; the applet can disable it.</summary>
+    public class Button : AppletContainer
+    {
+        public string Text { get; set; }
+        public string Event { get; set; }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<button type=\"submit\" name=\"__wbutton\" value=\"{0}\"{2}>{1}</button> ", HttpUtility.HtmlAttributeEncode(Event),
+                HttpUtility.HtmlEncode(Text), true.Equals(Applet.GetControlAttribute(ID, "disabled")) ? " disabled=\"disabled\"" : "");
         }
     }
 
@@ -248,6 +342,8 @@ namespace Welririx.UI.Web.Controls
     public abstract class AppletContainer : Control, IAppletControl
     {
         public VisualApplet Applet { get; private set; }
+
+        public bool IsAttached { get { return Applet != null; } }
 
         public virtual void Attach(VisualApplet applet)
         {
@@ -287,7 +383,15 @@ namespace Welririx.UI.Web.Controls
     /// <summary>A titled box around other controls.</summary>
     public class GroupArea : AppletContainer
     {
+        readonly System.Web.UI.AttributeCollection m_attributes = new System.Web.UI.AttributeCollection(new StateBag());
+
         public string Caption { get; set; }
+        public string Title { get { return Caption; } set { Caption = value; } }
+        public string IconUrl { get; set; }
+        public bool FollowsBottomEdge { get; set; }
+        public bool Expands { get; set; }
+        public System.Web.UI.WebControls.Unit Height { get; set; }
+        public CssStyleCollection Style { get { return m_attributes.CssStyle; } }
 
         protected override void Render(HtmlTextWriter writer)
         {

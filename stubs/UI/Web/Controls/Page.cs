@@ -69,21 +69,25 @@ namespace Welririx.UI.Web.Controls
             Applet.ViewHost = this;
         }
 
-        /// <summary>Loads the user control into the container now, and joins its controls to the applet.</summary>
+        /// <summary>Loads the user control into the container (found by id or client id) now, and joins its controls to the applet.</summary>
         public void SwapView(string containerID, string url)
         {
             UserControlContainer container = FindIn(this, containerID) as UserControlContainer;
             if (container == null) return;
             container.Controls.Clear();
-            container.Load(Applet);
+            container.Controls.Add(LoadControl(url));
+            LoadContainers(container);
             foreach (IAppletControl control in AppletControls(container)) control.Attach(Applet);
+            m_swapped.Add(container);
         }
+
+        readonly List<UserControlContainer> m_swapped = new List<UserControlContainer>();
 
         static Control FindIn(Control parent, string id)
         {
             foreach (Control child in parent.Controls)
             {
-                Control found = child.ID == id ? child : FindIn(child, id);
+                Control found = child.ID == id || child.ClientID == id ? child : FindIn(child, id);
                 if (found != null) return found;
             }
             return null;
@@ -126,6 +130,13 @@ namespace Welririx.UI.Web.Controls
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
+            // Controls the applet built in this request are joined now; the shapes of the containers it
+            // swapped views into are kept for the next requests.
+            Applet.JoinBuiltControls();
+            foreach (UserControlContainer container in m_swapped.Where(c => c.Page == this))
+            {
+                Applet.SaveStateValue(ControlShape.StateKey + container.ID, ControlShape.Capture(container));
+            }
             StringBuilder top = new StringBuilder();
             top.Append("<script>function wPost(e, h, s) { var f = e.form; f.__wevent.value = h; f.__wsource.value = s || e.name; f.submit(); }</script>");
             top.Append("<input type=\"hidden\" name=\"__wevent\" /><input type=\"hidden\" name=\"__wsource\" />");
