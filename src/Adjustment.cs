@@ -22,6 +22,15 @@ namespace Welririx.Billing
         ADJUSTMENT_STATUS_REJECTED = Rejected
     }
 
+    /// <summary>What part of a line item an adjustment is for; the grid's texts "Principal" and "Penalty" name them too.</summary>
+    public enum TransactionDesignator
+    {
+        PrincipalCharge = 0,
+        PenaltyCharge = 1,
+        Principal = PrincipalCharge,
+        Penalty = PenaltyCharge
+    }
+
     /// <summary>Comments typed with an adjustment or an approval.</summary>
     public class Comments
     {
@@ -78,21 +87,23 @@ namespace Welririx.Billing
     {
         int AdjustmentKey { get; set; }
         IAccount Account { get; }
-        IBillType BillType { get; }
+        IBillType BillType { get; set; }
+        LineItem LineItem { get; }
+        TransactionDesignator TransactionDesignator { get; set; }
         ILineItemSetup AdjustmentTypeSetup { get; }
         decimal Amount { get; set; }
         decimal ApprovalAmount { get; set; }
         DateTime AdjustmentDateTime { get; set; }
-        IEmployee AdjustedBy { get; }
+        IEmployee AdjustedBy { get; set; }
         IEmployee StatusBy { get; }
         ApprovalStatus Status { get; set; }
         bool IsFullyPaid { get; set; }
-        IAdjustmentReason Reason { get; }
-        IApprovalPriority Priority { get; }
+        IAdjustmentReason Reason { get; set; }
+        IApprovalPriority Priority { get; set; }
         Comments Comments { get; }
         ApprovalLevel ApprovalLevel { get; }
         ApprovalLevel TargetLevel { get; }
-        bool IsParentAdjustment { get; }
+        bool IsParentAdjustment { get; set; }
         bool IsAdvancedApprovalRequired { get; }
         AdjustmentApprovalCollection AdustmentApprovals { get; }
         IAdvancedApproval GetAdvanceApprovalInstance();
@@ -125,13 +136,25 @@ namespace Welririx.Billing
         [Column("ADJUSTMENTKEY", Key = true)]
         public int AdjustmentKey { get; set; }
 
+        LineItem m_lineItem;
+
         public IAccount Account { get { return Sub(ref m_account); } }
-        public IBillType BillType { get { return Sub(ref m_billType); } }
+        public IBillType BillType { get { return Sub(ref m_billType); } set { m_billType = (BillType)value; } }
+        public LineItem LineItem { get { return Sub(ref m_lineItem); } }
         public ILineItemSetup AdjustmentTypeSetup { get { return Sub(ref m_typeSetup); } }
-        public IEmployee AdjustedBy { get { return Sub(ref m_adjustedBy); } }
+        public IEmployee AdjustedBy { get { return Sub(ref m_adjustedBy); } set { m_adjustedBy = (Employee)value; } }
         public IEmployee StatusBy { get { return Sub(ref m_statusBy); } }
-        public IAdjustmentReason Reason { get { return Sub(ref m_reason); } }
-        public IApprovalPriority Priority { get { return Sub(ref m_priority); } }
+        public IAdjustmentReason Reason { get { return Sub(ref m_reason); } set { m_reason = (AdjustmentReason)value; } }
+        public IApprovalPriority Priority { get { return Sub(ref m_priority); } set { m_priority = (ApprovalPriority)value; } }
+
+        [Column("LINEITEMKEY")]
+        long LineItemKeyColumn { get { return LineItem.LineItemKey; } set { LineItem.LineItemKey = value; } }
+
+        [Column("TRANSACTIONDESIGNATOR")]
+        public TransactionDesignator TransactionDesignator { get; set; }
+
+        [Column("PARENTADJUSTMENTKEY")]
+        public int ParentAdjustmentKey { get; set; }
         public Comments Comments { get { return m_comments; } }
         public ApprovalLevel ApprovalLevel { get { return m_approvalLevel; } }
         public ApprovalLevel TargetLevel { get { return m_targetLevel; } }
@@ -607,6 +630,8 @@ namespace Welririx.Billing
     {
         int Count { get; }
         Result Add(IAdjustment adjustment);
+        Result AddAdjustmentPackage(bool evaluate);
+        Result AddValidatedPackage();
     }
 
     /// <summary>Adjustments kept together: a package's parent and children.</summary>
@@ -623,6 +648,56 @@ namespace Welririx.Billing
         {
             m_items.Add(adjustment);
             return Result.Success;
+        }
+
+        IAdjustment Parent { get { return m_items.FirstOrDefault(a => a.IsParentAdjustment); } }
+        IEnumerable<IAdjustment> Children { get { return m_items.Where(a => !a.IsParentAdjustment); } }
+
+        /// <summary>
+        /// Readies a package for approval: the parent carries the total of its children and, as approval
+        /// amount, the total of their amounts without sign; the children take the parent's account, bill
+        /// type, reason, priority, adjuster and date. With evaluate, the parent's approval level is worked out.
+        /// </summary>
+        public Result AddAdjustmentPackage(bool evaluate)
+        {
+            IAdjustment parent = Parent;
+            if (parent == null) return new Result(this, 1L, ResultSeverity.Error, "The package has no parent adjustment");
+            parent.Amount = Children.Sum(c => c.Amount);
+            parent.ApprovalAmount = Children.Sum(c => Math.Abs(c.Amount));
+            foreach (IAdjustment child in Children)
+            {
+                child.Account.AccountKey = parent.Account.AccountKey;
+                child.BillType.BillTypeKey = parent.BillType.BillTypeKey;
+                child.Reason.Code = parent.Reason.Code;
+                child.Priority.Code = parent.Priority.Code;
+                child.AdjustedBy.EmployeeID = parent.AdjustedBy.EmployeeID;
+                child.AdjustmentDateTime = parent.AdjustmentDateTime;
+                child.ApprovalAmount = Math.Abs(child.Amount);
+            }
+            IAdvancedApproval approval = evaluate ? parent.GetAdvanceApprovalInstance() : null;
+            return approval != null ? approval.Submit(true) : Result.Success;
+        }
+
+        /// <summary>Saves the package: the parent with its approval requests, then each child under it, all pending approval.</summary>
+        public Result AddValidatedPackage()
+        {
+            Adjustment parent = (Adjustment)Parent;
+            parent.Status = ApprovalStatus.PendingApproval;
+            Result result = parent.Add(true);
+            foreach (AdjustmentApproval approval in parent.AdustmentApprovals)
+            {
+                if (!result.IsSuccess) break;
+                approval.Adjustment.AdjustmentKey = parent.AdjustmentKey;
+                result += approval.Add();
+            }
+            foreach (Adjustment child in Children.OfType<Adjustment>())
+            {
+                if (!result.IsSuccess) break;
+                child.ParentAdjustmentKey = parent.AdjustmentKey;
+                child.Status = ApprovalStatus.PendingApproval;
+                result += child.Add(true);
+            }
+            return result;
         }
 
         public IEnumerator GetEnumerator() { return m_items.GetEnumerator(); }

@@ -4,7 +4,6 @@ using System.Linq;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
-using Welririx.Core.ServerControls;
 using Welririx.Billing;
 using Welririx.Core.AccessControl;
 using Welririx.Resources;

@@ -6,9 +6,6 @@ namespace Welririx.Billing
 	using Welririx.Core;
 	using Welririx.UI.Web.Controls;
 	using Welririx.Core.Business;
-	using Welririx.UI.Web.Controls.DynamicRendererServer;
-	using Welririx.Core.Logging;
-	using Welririx.Core.Exception;
 
 	#endregion
 

@@ -13,14 +13,27 @@ namespace Welririx.Billing
     {
         None = 0,
         Adjustment = 3,
-        AdjustmentSetup = Adjustment
+        AdjustmentSetup = Adjustment,
+        Adjustments = Adjustment
     }
 
-    /// <summary>The designation codes of line-item setups.</summary>
-    public static class AdjustmentDesignation
+    /// <summary>The designations of line-item setups; each shows as its code.</summary>
+    public sealed class AdjustmentDesignation
     {
-        public const string Credit = "CR";
-        public const string Debit = "DR";
+        public static readonly AdjustmentDesignation Credit = new AdjustmentDesignation("CR");
+        public static readonly AdjustmentDesignation Debit = new AdjustmentDesignation("DR");
+
+        readonly string m_code;
+
+        AdjustmentDesignation(string code)
+        {
+            m_code = code;
+        }
+
+        public override string ToString()
+        {
+            return m_code;
+        }
     }
 
     /// <summary>Result codes of the billing components.</summary>
@@ -88,6 +101,7 @@ namespace Welririx.Billing
         string Designation { get; set; }
         LineItemSetupTypeIndicator TypeIndicator { get; set; }
         Result LoadByKey();
+        Result Load<T>(System.Linq.Expressions.Expression<Func<T, bool>> condition);
         Result CopyFrom(ILineItemSetup other);
         Result CheckForApproval(decimal amount, ref bool approved);
         Result SetAmountSign(ref decimal amount);
@@ -156,8 +170,8 @@ namespace Welririx.Billing
         /// <summary>Credit types make the amount negative, debit types positive; others leave it.</summary>
         public Result SetAmountSign(ref decimal amount)
         {
-            if (Designation == AdjustmentDesignation.Credit) amount = -Math.Abs(amount);
-            else if (Designation == AdjustmentDesignation.Debit) amount = Math.Abs(amount);
+            if (Designation == AdjustmentDesignation.Credit.ToString()) amount = -Math.Abs(amount);
+            else if (Designation == AdjustmentDesignation.Debit.ToString()) amount = Math.Abs(amount);
             return Result.Success;
         }
     }
@@ -213,9 +227,10 @@ namespace Welririx.Billing
         string BillType { get; set; }
         string Description { get; set; }
         string BillingFamily { get; set; }
-        IEnumerable<IBillTypeLineItemSetup> BillTypeLineItemSetups { get; }
+        List<IBillTypeLineItemSetup> BillTypeLineItemSetups { get; }
         Result Clear();
         Result LoadByKey();
+        Result Load<T>(System.Linq.Expressions.Expression<Func<T, bool>> condition);
         Result CopyFrom(IBillType other);
     }
 
@@ -239,13 +254,13 @@ namespace Welririx.Billing
         public string BillingFamily { get; set; }
 
         /// <summary>The line-item setups of the bill type with the current key, read when asked for.</summary>
-        public IEnumerable<IBillTypeLineItemSetup> BillTypeLineItemSetups
+        public List<IBillTypeLineItemSetup> BillTypeLineItemSetups
         {
             get
             {
                 return Database.Query("SELECT LINEITEMSETUPKEY FROM BILLTYPELINEITEMSETUP WHERE BILLTYPEKEY = @p0 ORDER BY LINEITEMSETUPKEY", BillTypeKey).Rows
                     .Cast<DataRow>()
-                    .Select(r => new BillTypeLineItemSetup(new LineItemSetup { Database = Database, User = User, LineItemSetupKey = Converter.CastToInt(r[0]) }))
+                    .Select(r => (IBillTypeLineItemSetup)new BillTypeLineItemSetup(new LineItemSetup { Database = Database, User = User, LineItemSetupKey = Converter.CastToInt(r[0]) }))
                     .ToList();
             }
         }

@@ -67,7 +67,8 @@ namespace Welririx.Billing
             StringBuilder html = new StringBuilder("<table class=\"w-grid\"><tr><th>Account</th><th>Name</th><th></th></tr>");
             foreach (DataRow row in app.Database.Query("SELECT ACCOUNTKEY, ACCOUNTNUMBER, NAME FROM ACCOUNT ORDER BY ACCOUNTNUMBER").Rows)
             {
-                html.AppendFormat("<tr><td>{0}</td><td>{1}</td><td><a href=\"Default.aspx?open=Welririx.Billing.AdjustAccountMainApplet&amp;arg={2}\">Adjust account</a></td></tr>",
+                html.AppendFormat("<tr><td>{0}</td><td>{1}</td><td><a href=\"Default.aspx?open=Welririx.Billing.AdjustAccountMainApplet&amp;arg={2}\">Adjust account</a> " +
+                    "<a href=\"Default.aspx?open=Welririx.Billing.AdjustmentPackageApplet&amp;arg={2}\">Adjustment package</a></td></tr>",
                     HttpUtility.HtmlEncode(row["ACCOUNTNUMBER"]), HttpUtility.HtmlEncode(row["NAME"]), row["ACCOUNTKEY"]);
             }
             litAccounts.Text = html.Append("</table>").ToString();

@@ -41,19 +41,21 @@ INSERT INTO BILLTYPE (BILLTYPEKEY, BILLTYPE, DESCRIPTION, STATUS, BILLINGFAMILY)
     (4, 'MISC', 'Miscellaneous', 'ACTIVE', 'UTILITY'),
     (5, 'OLD', 'Retired residential', 'INACTIVE', 'UTILITY');
 
-INSERT INTO LINEITEMSETUP (LINEITEMSETUPKEY, LINEITEM, DESCRIPTION, DESIGNATION, TYPEINDICATOR, EFFECTIVEDATE, EXPIREDATE) VALUES
-    (1, 'NONE', 'No line item', 'None', 0, NULL, NULL),
-    (10, 'CRCOURT', 'Courtesy credit', 'CR', 3, '2020-01-01', NULL),
-    (11, 'DRCORR', 'Billing correction debit', 'DR', 3, '2020-01-01', NULL),
-    (12, 'CRLATE', 'Late fee reversal', 'CR', 3, NULL, NULL),
-    (13, 'CRCOM', 'Commercial credit', 'CR', 3, '2020-01-01', NULL),
-    (14, 'WATER', 'Water usage', 'None', 1, '2020-01-01', NULL),
-    (15, 'DRCORR', 'Commercial correction debit', 'DR', 3, '2020-01-01', NULL),
-    (16, 'CRSVC', 'Service credit (no designation)', 'None', 3, '2020-01-01', NULL);
+INSERT INTO LINEITEMSETUP (LINEITEMSETUPKEY, LINEITEM, DESCRIPTION, DESIGNATION, TYPEINDICATOR, EFFECTIVEDATE, EXPIREDATE, ADJUSTMENTTYPEKEY) VALUES
+    (1, 'NONE', 'No line item', 'None', 0, NULL, NULL, NULL),
+    (10, 'CRCOURT', 'Courtesy credit', 'CR', 3, '2020-01-01', NULL, NULL),
+    (11, 'DRCORR', 'Billing correction debit', 'DR', 3, '2020-01-01', NULL, NULL),
+    (12, 'CRLATE', 'Late fee reversal', 'CR', 3, NULL, NULL, NULL),
+    (13, 'CRCOM', 'Commercial credit', 'CR', 3, '2020-01-01', NULL, NULL),
+    (14, 'WATER', 'Water usage', 'None', 1, '2020-01-01', NULL, 10),
+    (15, 'DRCORR', 'Commercial correction debit', 'DR', 3, '2020-01-01', NULL, NULL),
+    (16, 'CRSVC', 'Service credit (no designation)', 'None', 3, '2020-01-01', NULL, NULL),
+    (17, 'SEWER', 'Sewer service', 'None', 1, '2020-01-01', NULL, 16);
 
+-- The adjustment types of each bill type.
 INSERT INTO BILLTYPELINEITEMSETUP (BILLTYPEKEY, LINEITEMSETUPKEY) VALUES
-    (2, 10), (2, 11), (2, 12), (2, 14), (2, 16),
-    (3, 10), (3, 11), (3, 13), (3, 14), (3, 15), (3, 16);
+    (2, 10), (2, 11), (2, 12), (2, 16),
+    (3, 10), (3, 11), (3, 13), (3, 15), (3, 16);
 
 -- Clerk up to 100, Supervisor up to 500, Manager up to 5000; the late fee reversal has no links.
 INSERT INTO APPROVALLINK (LINEITEMSETUPKEY, APPROVALLEVELSETUPKEY, AMOUNT) VALUES
@@ -73,21 +75,26 @@ INSERT INTO APPROVALPRIORITY (CODE, DESCRIPTION) VALUES
     ('NORMAL', 'Normal'),
     ('LOW', 'Low');
 
+-- Jensen (account 2) has residential bills, one of them interim, and an older commercial one.
 INSERT INTO BILL (BILLKEY, BILLNUMBER, ACCOUNTKEY, BILLTYPEKEY, BILLDATE, AMOUNT, ISINTERIM) VALUES
     (10, '50001', 1, 3, '2026-10-01', 412.50, 0),
     (11, '50002', 1, 3, '2026-11-01', 398.75, 0),
     (12, '50003', 2, 2, '2026-10-01', 86.20, 0),
-    (13, '50004', 2, 2, '2026-11-01', 91.40, 0),
+    (13, '50004', 2, 2, '2026-11-01', 96.40, 0),
     (14, '50005', 2, 2, '2026-11-15', 12.00, 1),
-    (15, '50006', 3, 2, '2026-11-01', 64.10, 0);
+    (15, '50006', 3, 2, '2026-11-01', 64.10, 0),
+    (16, '50007', 2, 3, '2026-09-01', 130.00, 0);
 
-INSERT INTO LINEITEM (LINEITEMKEY, BILLKEY, LINEITEMSETUPKEY, AMOUNT) VALUES
-    (100, 10, 14, 412.50),
-    (101, 11, 14, 398.75),
-    (102, 12, 14, 86.20),
-    (103, 13, 14, 91.40),
-    (104, 14, 14, 12.00),
-    (105, 15, 14, 64.10);
+INSERT INTO LINEITEM (LINEITEMKEY, BILLKEY, LINEITEMSETUPKEY, AMOUNT, PENALTYAMOUNT) VALUES
+    (100, 10, 14, 412.50, 0),
+    (101, 11, 14, 398.75, 0),
+    (102, 12, 14, 60.20, 0),
+    (106, 12, 17, 26.00, 0),
+    (103, 13, 14, 65.40, 5.00),
+    (107, 13, 17, 26.00, 0),
+    (104, 14, 14, 12.00, 0),
+    (105, 15, 14, 64.10, 0),
+    (108, 16, 14, 120.00, 10.00);
 
 -- Deposit adjustments waiting for approval (no screen here creates them).
 INSERT INTO DEPOSITADJUSTMENT (ADJUSTMENTKEY, ACCOUNTKEY, LINEITEMSETUPKEY, AMOUNT, APPROVALAMOUNT, ADJUSTMENTDATETIME, ADJUSTEDBY, STATUSBY, STATUS, REASONCODE, PRIORITYCODE, COMMENTS) VALUES

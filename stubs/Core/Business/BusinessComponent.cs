@@ -148,6 +148,29 @@ namespace Welririx.Core.Business
             return LoadWhere(KeyMap.Column + " = @p0", KeyValue);
         }
 
+        /// <summary>
+        /// Loads the row whose property equals the value: the condition is a comparison of a property of the
+        /// component with a value (<c>x => x.Code == code</c>); several comparisons may be joined with &amp;&amp;.
+        /// </summary>
+        public Result Load<T>(System.Linq.Expressions.Expression<Func<T, bool>> condition)
+        {
+            List<object> values = new List<object>();
+            return LoadWhere(Condition(condition.Body, values), values.ToArray());
+        }
+
+        string Condition(System.Linq.Expressions.Expression body, List<object> values)
+        {
+            System.Linq.Expressions.BinaryExpression binary = (System.Linq.Expressions.BinaryExpression)body;
+            if (binary.NodeType == System.Linq.Expressions.ExpressionType.AndAlso)
+            {
+                return Condition(binary.Left, values) + " AND " + Condition(binary.Right, values);
+            }
+            string property = ((System.Linq.Expressions.MemberExpression)binary.Left).Member.Name;
+            ColumnMap map = Map.First(m => m.Name == property);
+            values.Add(System.Linq.Expressions.Expression.Lambda(binary.Right).Compile().DynamicInvoke());
+            return map.Column + " = @p" + (values.Count - 1);
+        }
+
         /// <summary>Loads the one row that the condition finds; no row gives a NoDataFound result.</summary>
         protected Result LoadWhere(string whereSql, params object[] values)
         {

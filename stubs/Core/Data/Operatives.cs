@@ -9,6 +9,7 @@ namespace Welririx.Core.Data
     {
         Equal,
         IsEqual = Equal,
+        TypeIs = Equal,
         EqualTo = Equal,
         IsEqualTo = Equal,
         Like,
@@ -16,13 +17,15 @@ namespace Welririx.Core.Data
         IsLTValue = LessThan,
         LessThanEqual,
         IsLTEqualToValue = LessThanEqual,
+        LessThanEqualTo = LessThanEqual,
         GreaterThan,
         IsGTValue = GreaterThan,
         GreaterThanEqual,
         IsGTEqualToValue = GreaterThanEqual,
         /// <summary>IS NULL: the value is ignored.</summary>
         Is,
-        IsNull = Is
+        IsNull = Is,
+        IsCompMinVal = Is
     }
 
     public enum Concatinator

@@ -25,16 +25,6 @@ namespace Welririx.UI.Web
             return Result.Success;
         }
 
-        /// <summary>The value of the control whose id contains the text.</summary>
-        public object GetControlValContaining(string idPart)
-        {
-            return GetControlValueContaining(idPart);
-        }
-
-        public T GetControlValContaining<T>(string idPart) where T : class
-        {
-            return GetControlValueContaining(idPart) as T;
-        }
     }
 }
 

@@ -20,12 +20,6 @@ namespace Welririx.UI.Web
         /// <summary>Whether the viewer's window is to be shown again after stepping.</summary>
         public bool PerformToWindow { get; set; }
 
-        /// <summary>Shows the applet in a window of its own, without a title.</summary>
-        public Result OpenWindow(string url, int width, int height)
-        {
-            return OpenModalWindow(url, width, height, null);
-        }
-
         /// <summary>Clears what the user typed; the viewer decides what.</summary>
         public virtual Result DefaultClearRule()
         {

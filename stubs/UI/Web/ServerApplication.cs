@@ -85,6 +85,7 @@ namespace Welririx.UI.Web
         public Site Site { get; private set; }
         public Database Database { get { return Site.Database; } }
         public LocalStrings Strings { get { return Site.Strings; } }
+        public Welririx.Core.ConfigurationNew.ConfigContext ConfigContext { get { return new Welririx.Core.ConfigurationNew.ConfigContext(Path.Combine(Site.RootPath, "App_Data")); } }
         public WelririxUser CurrentUser { get; private set; }
 
         /// <summary>Sign-in stand-in: act as another employee; the open applets are dropped.</summary>

@@ -83,7 +83,15 @@ namespace Welririx.UI.Web
             CmdSetControlValue value = command as CmdSetControlValue;
             CmdSetControlAttribute attribute = command as CmdSetControlAttribute;
             CmdSetInternalButtonDisabled button = command as CmdSetInternalButtonDisabled;
+            CmdSetCurrentTab tab = command as CmdSetCurrentTab;
+            CmdChangeGridColumnVisibility column = command as CmdChangeGridColumnVisibility;
             if (value != null) return m_applet.SetControlValue(value.ControlID, value.Value);
+            if (tab != null) return m_applet.SetControlAttribute(tab.TabPaneID, "CurrentTab", tab.TabPageID);
+            if (column != null && m_applet.GetControlValue(column.GridID) is GridState)
+            {
+                GridColumn shown = ((GridState)m_applet.GetControlValue(column.GridID)).Columns[column.ColumnID];
+                if (shown != null) shown.Hidden = column.Hidden;
+            }
             if (attribute != null) return m_applet.SetControlAttribute(attribute.ControlID, attribute.Attribute, attribute.Value);
             if (button != null) return m_applet.SetControlAttribute(button.ButtonID, "disabled", button.Disabled);
             return Result.Success;
@@ -269,7 +277,15 @@ namespace Welririx.UI.Web
             if (m_bindings.TryGetValue(key, out path)) WritePath(path, value);
         }
 
-        /// <summary>Calls the public handler of that name whose parameters fit the arguments; a failure is shown.</summary>
+        readonly Dictionary<string, string> m_followUps = new Dictionary<string, string>();
+
+        /// <summary>After the handler, the follow-up handler runs too (a grid's changes, then their completion).</summary>
+        public void RegisterFollowUp(string handler, string followUp)
+        {
+            m_followUps[handler] = followUp;
+        }
+
+        /// <summary>Calls the public handler of that name whose parameters fit the arguments, then its follow-up; a failure is shown.</summary>
         public Result RaiseEvent(string handler, params object[] args)
         {
             ServerApplication.ActiveApplet = this;
@@ -277,6 +293,10 @@ namespace Welririx.UI.Web
             Result result = method == null
                 ? new Result(this, 1L, ResultSeverity.Error, GetType().Name + " has no handler " + handler)
                 : Invoke(method, args);
+            string followUp;
+            object[] none = new object[0];
+            MethodInfo next = m_followUps.TryGetValue(handler, out followUp) ? FindMethod(followUp, ref none) : null;
+            if (next != null) result += Invoke(next, none);
             ShowBoundValues();
             return Show(result);
         }
@@ -445,6 +465,11 @@ namespace Welririx.UI.Web
             return ComponentFactory.Create<T>(ServerApplication.Database, user);
         }
 
+        public T NewComponent<T>() where T : class
+        {
+            return NewComponent<T>(CurrentUser);
+        }
+
         public Result SetViewPage(string url)
         {
             ViewUrl = url;
@@ -463,6 +488,18 @@ namespace Welririx.UI.Web
             ViewUrl = url;
             TabTitle = title;
             return Result.Success;
+        }
+
+        /// <summary>Shows the applet in a window of its own, without a title.</summary>
+        public Result OpenWindow(string url, int width, int height)
+        {
+            return OpenModalWindow(url, width, height, null);
+        }
+
+        /// <summary>Closes a window opened with OpenWindow, as CloseModalView does.</summary>
+        public Result CloseView(bool refreshParent, params object[] values)
+        {
+            return CloseModalView(refreshParent, values);
         }
 
         /// <summary>Opens a child applet by class name with InitView's arguments; its CloseModalView calls <paramref name="onClose"/>.</summary>
@@ -585,7 +622,7 @@ namespace Welririx.UI.Web
         string KeyContaining(string part)
         {
             part = KeyOf(part);
-            return m_controlValues.Keys.FirstOrDefault(k => k.Contains(part));
+            return m_controlValues.ContainsKey(part) ? part : m_controlValues.Keys.FirstOrDefault(k => k.Contains(part));
         }
 
         public object GetControlValueContaining(string idPart)
@@ -663,6 +700,58 @@ namespace Welririx.UI.Web
         public Result OpenMessageBox(string text, CmdShowMessageBox.MessageBoxType type)
         {
             return Page.AddCommand(new CmdShowMessageBox(text, type));
+        }
+
+        EventDelegate m_onAnswer;
+
+        /// <summary>A box asking a question; the callback gets the name of the button pressed ("Yes", "No").</summary>
+        public Result OpenMessageBox(string text, EventDelegate onAnswer, CmdShowMessageBox.MessageBoxButton buttons)
+        {
+            return OpenMessageBox(text, CmdShowMessageBox.MessageBoxType.YesNo, onAnswer, buttons);
+        }
+
+        public Result OpenMessageBox(string text, CmdShowMessageBox.MessageBoxType type, EventDelegate onAnswer, CmdShowMessageBox.MessageBoxButton defaultButton)
+        {
+            m_onAnswer = onAnswer;
+            return Page.AddCommand(new CmdShowMessageBox(text, CmdShowMessageBox.MessageBoxType.YesNo));
+        }
+
+        /// <summary>The user answered the open question with that button.</summary>
+        public Result Answer(string button)
+        {
+            EventDelegate onAnswer = m_onAnswer;
+            m_onAnswer = null;
+            ServerApplication.ActiveApplet = this;
+            Result result = onAnswer != null ? Show(onAnswer(button)) : Result.Success;
+            ShowBoundValues();
+            return result;
+        }
+
+        /// <summary>Shows a validation message at a control (a grid column is named "grid!column").</summary>
+        public Result SetValidationMessage(string controlID, string message)
+        {
+            return Page.AddCommand(new CmdSetValidationMsg(controlID, message));
+        }
+
+        /// <summary>Makes the tab page current and shows its user control in the tab pane's content container.</summary>
+        public Result FillTab(string sourceID, string tabPageID, string url)
+        {
+            TabPane pane = m_controls.Values.OfType<TabPane>().FirstOrDefault(p => p.Tabs.Any(t => t.ID == tabPageID));
+            if (pane == null) return new Result(this, 1L, ResultSeverity.Error, "No tab page " + tabPageID);
+            SetControlAttribute(pane.ID, "CurrentTab", tabPageID);
+            return SwapView(pane.ContentContainer, url);
+        }
+
+        /// <summary>The value of the control whose id contains the text, as a T (T's default when it is none).</summary>
+        public object GetControlValContaining(string idPart)
+        {
+            return GetControlValueContaining(idPart);
+        }
+
+        public T GetControlValContaining<T>(string idPart)
+        {
+            object value = GetControlValueContaining(idPart);
+            return value is T ? (T)value : default(T);
         }
 
         /// <summary>The grids of the page.</summary>

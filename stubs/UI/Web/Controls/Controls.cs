@@ -35,6 +35,9 @@ namespace Welririx.UI.Web.Controls
 
         public System.Web.UI.WebControls.Unit Width { get; set; }
 
+        /// <summary>Hidden until the applet shows it (its "Visible" attribute).</summary>
+        public bool Hidden { get; set; }
+
         protected virtual bool Required { get { return false; } }
 
         protected bool Shown
@@ -75,7 +78,8 @@ namespace Welririx.UI.Web.Controls
         public virtual void Attach(VisualApplet applet)
         {
             Applet = applet;
-            if (Shown) applet.RegisterControl(ID, this, Binding, Required, InitialValue);
+            if (Hidden && applet.GetControlAttribute(ID, "Visible") == null) applet.SetControlAttribute(ID, "Visible", false);
+            applet.RegisterControl(ID, this, Shown ? Binding : null, Required, InitialValue);
             if (m_pendingText != null) applet.SetDisplayValue(ID, m_pendingText);
             if (m_pendingEnabled != null) applet.SetControlAttribute(ID, "enabled", m_pendingEnabled);
             m_pendingText = null;
@@ -122,8 +126,12 @@ namespace Welririx.UI.Web.Controls
         public string PopupEvent { get; set; }
         public bool ReadOnly { get; set; }
         public bool IsRequired { get; set; }
+        /// <summary>The text the box starts with.</summary>
+        public string DefaultText { get; set; }
 
         protected override bool Required { get { return IsRequired; } }
+
+        protected override object InitialValue { get { return DefaultText ?? NullDefault.StringDefault; } }
 
         /// <summary>A read-only box shows what the applet sets; nothing the browser posts for it is taken.</summary>
         public override void ReadPost(VisualApplet applet, NameValueCollection form)
@@ -217,6 +225,8 @@ namespace Welririx.UI.Web.Controls
         public List<DropDownItem> Items { get { return m_items; } }
 
         public string Caption { get; set; }
+        /// <summary>The applet handler raised when the user chooses another item.</summary>
+        public string OnChange { get; set; }
 
         public string SelectedValue { get { return Text; } set { Text = value; } }
 
@@ -224,7 +234,9 @@ namespace Welririx.UI.Web.Controls
 
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.Write("<div class=\"w-field\"><label for=\"{0}\">{1}</label> <select id=\"{0}\" name=\"{0}\">", ID, HttpUtility.HtmlEncode(Caption ?? ""));
+            if (!Shown) return;
+            writer.Write("<div class=\"w-field\"><label for=\"{0}\">{1}</label> <select id=\"{0}\" name=\"{0}\"{2}>", ID, HttpUtility.HtmlEncode(Caption ?? ""),
+                string.IsNullOrEmpty(OnChange) ? "" : " onchange=\"wPost(this, '" + OnChange + "')\"");
             foreach (DropDownItem item in m_items)
             {
                 writer.Write("<option value=\"{0}\"{1}>{2}</option>", HttpUtility.HtmlAttributeEncode(item.Value),
@@ -430,6 +442,12 @@ namespace Welririx.UI.Web.Controls
         /// <summary>The column the rows are first sorted by.</summary>
         public string SortColumn { get; set; }
         public bool SortAscending { get; set; }
+        /// <summary>The applet handler raised when the user changes a cell.</summary>
+        public string OnRowChange { get; set; }
+        /// <summary>The applet handler raised after the changes of the rows are handled.</summary>
+        public string OnChangeComplete { get; set; }
+
+        public GridState State { get { return m_state; } }
 
         /// <summary>Shows the rows of the table instead of a bound component's.</summary>
         public Result AddData(DataTable data)
@@ -441,13 +459,27 @@ namespace Welririx.UI.Web.Controls
         public void Attach(VisualApplet applet)
         {
             m_state = applet.RegisterGrid(ID, Component, KeyColumn, m_columns);
+            if (!string.IsNullOrEmpty(OnRowChange) && !string.IsNullOrEmpty(OnChangeComplete)) applet.RegisterFollowUp(OnRowChange, OnChangeComplete);
             if (m_state.Selection == null) m_state.Selection = Selection;
             if (m_data != null) m_state.AddData(m_data);
         }
 
+        /// <summary>The posted rows; a cell's lookup button (source "grid!column!row") makes its row the editor's and its text a value.</summary>
         public void ReadPost(VisualApplet applet, NameValueCollection form)
         {
             m_state.ReadPost(form);
+            string source = applet.EventSource;
+            if (source != null && source.StartsWith(ID + "!"))
+            {
+                string[] parts = source.Split('!');
+                int row;
+                GridColumn column = m_state.Columns[parts[1]];
+                if (column != null && parts.Length > 2 && int.TryParse(parts[2], out row) && m_state.Data != null && row < m_state.Data.Count)
+                {
+                    if (m_state.KeyColumn != null) m_state.EditorKey = m_state.Data[row][m_state.Columns[m_state.KeyColumn].Field];
+                    applet.PostValue(source, form[m_state.FieldName("r", row, column)] ?? "");
+                }
+            }
         }
 
         static string Text(object value)
@@ -481,7 +513,9 @@ namespace Welririx.UI.Web.Controls
                     object value = m_state.Data.Table.Columns.Contains(column.Field) ? m_state.Data[r][column.Field] : null;
                     string shown = column.ShowAsHTML ? column.Display(value) : HttpUtility.HtmlEncode(column.Display(value));
                     if (Editable && column.Editable && column.ID != m_state.KeyColumn)
-                        writer.Write("<td><input name=\"{0}\" value=\"{1}\" /></td>", m_state.FieldName("r", r, column), HttpUtility.HtmlAttributeEncode(Text(value)));
+                        writer.Write("<td><input name=\"{0}\" value=\"{1}\"{2} />{3}</td>", m_state.FieldName("r", r, column), HttpUtility.HtmlAttributeEncode(Text(value)),
+                            string.IsNullOrEmpty(OnRowChange) ? "" : " onchange=\"wPost(this, '" + OnRowChange + "', '" + ID + "')\"",
+                            string.IsNullOrEmpty(column.LookupEvent) ? "" : " <button type=\"button\" onclick=\"wPost(this, '" + column.LookupEvent + "', '" + ID + "!" + column.ID + "!" + r + "')\">...</button>");
                     else if (column.Zoomable && shown.Length > 0)
                         writer.Write("<td><button type=\"submit\" class=\"w-link\" name=\"__wzoom\" value=\"{0}:{1}\">{2}</button></td>", r, HttpUtility.HtmlAttributeEncode(column.ID), shown);
                     else
@@ -502,6 +536,12 @@ namespace Welririx.UI.Web.Controls
                 writer.Write("</tr>");
             }
             writer.Write("</table>");
+            // The applet sets a cell's message on "grid!column".
+            foreach (GridColumn column in m_state.Columns)
+            {
+                string message = ((Page)Page).ValidationMessageOf(ID + "!" + column.ID);
+                if (message != null) writer.Write("<div class=\"w-invalid\">{0}</div>", HttpUtility.HtmlEncode(message));
+            }
             if (paged)
             {
                 Welririx.Core.Data.Paging.DataTablePager pager = (Welririx.Core.Data.Paging.DataTablePager)m_state.Data.Table;

@@ -61,3 +61,39 @@ namespace Welririx.UI.Web.Controls
         }
     }
 }
+
+namespace Welririx.UI.Web.Controls
+{
+    /// <summary>Tabs over one content area: each tab is a button raising its applet handler; the current tab is highlighted.</summary>
+    [ParseChildren(true, "Tabs"), PersistChildren(false)]
+    public class TabPane : AppletContainer
+    {
+        readonly System.Collections.Generic.List<TabPage> m_tabs = new System.Collections.Generic.List<TabPage>();
+
+        [PersistenceMode(PersistenceMode.InnerDefaultProperty)]
+        public System.Collections.Generic.List<TabPage> Tabs { get { return m_tabs; } }
+
+        /// <summary>The id of the UserControlContainer that shows the current tab's user control.</summary>
+        public string ContentContainer { get; set; }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            string current = Applet != null ? Applet.GetControlAttribute(ID, "CurrentTab") as string : null;
+            writer.Write("<div class=\"w-tabs\" id=\"{0}\">", ID);
+            foreach (TabPage tab in m_tabs)
+            {
+                writer.Write("<button type=\"button\" class=\"w-tab{3}\" id=\"{0}\" onclick=\"wPost(this, '{1}', '{0}')\">{2}</button> ",
+                    tab.ID, tab.Event, System.Web.HttpUtility.HtmlEncode(tab.Text), tab.ID == (current ?? m_tabs[0].ID) ? " w-current" : "");
+            }
+            writer.Write("</div>");
+        }
+    }
+
+    /// <summary>A tab of a tab pane.</summary>
+    public class TabPage
+    {
+        public string ID { get; set; }
+        public string Text { get; set; }
+        public string Event { get; set; }
+    }
+}

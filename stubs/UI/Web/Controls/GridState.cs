@@ -73,6 +73,10 @@ namespace Welririx.UI.Web.Controls
         /// <summary>When set, the applet's ZoomToDoListGrid opens the zoom instead.</summary>
         public string ZoomRule { get; set; }
 
+        public bool Visible { get { return !Hidden; } set { Hidden = !value; } }
+        /// <summary>The applet handler of the lookup button in the column's cells (the cell is the event's source).</summary>
+        public string LookupEvent { get; set; }
+
         public string Field { get { return string.IsNullOrEmpty(DataField) ? ID : DataField; } }
 
         public bool Zoomable { get { return !string.IsNullOrEmpty(Zoom) || !string.IsNullOrEmpty(ZoomRule); } }
@@ -97,6 +101,19 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
+    /// <summary>The columns of a grid, also found by id.</summary>
+    public class GridColumnCollection : List<GridColumn>
+    {
+        public GridColumnCollection(IEnumerable<GridColumn> columns) : base(columns)
+        {
+        }
+
+        public GridColumn this[string columnID]
+        {
+            get { return this.FirstOrDefault(c => c.ID == columnID); }
+        }
+    }
+
     /// <summary>
     /// The state of one grid: its rows (a view of the bound data), and what the user posted: added and
     /// updated rows, the keys of rows marked for deletion and the selected rows.
@@ -109,7 +126,7 @@ namespace Welririx.UI.Web.Controls
         {
             ID = id;
             KeyColumn = keyColumn;
-            Columns = columns.ToList();
+            Columns = new GridColumnCollection(columns);
             m_source = source;
             AddedRows = new List<GridRow>();
             UpdatedRows = new List<GridRow>();
@@ -123,7 +140,7 @@ namespace Welririx.UI.Web.Controls
         /// <summary>The id of the column that holds each row's key.</summary>
         public string KeyColumn { get; private set; }
         public string PrimaryColumn { get { return KeyColumn; } }
-        public List<GridColumn> Columns { get; private set; }
+        public GridColumnCollection Columns { get; private set; }
         /// <summary>The rows shown, as last read from the bound data (or the data added).</summary>
         public DataView Data { get; private set; }
         /// <summary>Rows can be chosen: Single or Multiple; null for none.</summary>
@@ -132,6 +149,53 @@ namespace Welririx.UI.Web.Controls
         public object SelectedKey { get; set; }
         /// <summary>The column that held the key of the last zoom.</summary>
         public string LastZoomColumn { get; set; }
+        /// <summary>The key of the row whose cell editor raised the event (its lookup button).</summary>
+        public object EditorKey { get; set; }
+
+        /// <summary>Shows the table's rows; the flags are the caller's display options.</summary>
+        public Result AddData(DataTable data, bool append, bool keepSort, bool editable)
+        {
+            return AddData(data);
+        }
+
+        /// <summary>Shows no rows.</summary>
+        public Result ClearData()
+        {
+            m_added = Data != null ? Data.Table.Clone() : new DataTable();
+            Data = m_added.DefaultView;
+            return ClearSelections();
+        }
+
+        /// <summary>Keeps the values now in the rows as the stored ones; the posted edits are done with.</summary>
+        public Result AcceptEdits()
+        {
+            if (Data != null) Data.Table.AcceptChanges();
+            UpdatedRows.Clear();
+            AddedRows.Clear();
+            return Result.Success;
+        }
+
+        DataRow RowOf(string rowKey)
+        {
+            object key = rowKey == EditorRecord ? EditorKey : rowKey;
+            return Data == null || KeyColumn == null ? null : Data.Table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(r[Key.Field]) == Convert.ToString(key));
+        }
+
+        /// <summary>The row key that names the row of the cell editor.</summary>
+        public const string EditorRecord = "_EDITOR_RECORD_";
+
+        /// <summary>Sets a cell of the row with the key (or of the editor's row, "_EDITOR_RECORD_").</summary>
+        public Result SetCellValue(string rowKey, GridColumn column, object value)
+        {
+            DataRow row = RowOf(rowKey);
+            if (row != null && column != null) row[column.Field] = value ?? DBNull.Value;
+            return Result.Success;
+        }
+
+        public Result SetCellData(string rowKey, string columnID, object value)
+        {
+            return SetCellValue(rowKey, Columns[columnID], value);
+        }
 
         /// <summary>Shows the rows of the table (a query's page) instead of the bound component's.</summary>
         public Result AddData(DataTable data)
@@ -196,6 +260,7 @@ namespace Welririx.UI.Web.Controls
             DeletedKeys.Clear();
             SelectedRows.Clear();
             SelectedKey = null;
+            EditorKey = null;
             HashSet<string> selected = new HashSet<string>((form[ID + "$sel"] ?? "").Split(','));
             for (int r = 0; Data != null && r < Data.Count; r++)
             {

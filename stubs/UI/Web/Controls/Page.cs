@@ -107,8 +107,8 @@ namespace Welririx.UI.Web.Controls
             base.OnLoad(e);
             if (Request.HttpMethod == "POST")
             {
-                foreach (IAppletControl control in AppletControls(this)) control.ReadPost(Applet, Request.Form);
                 Applet.EventSource = Request.Form["__wsource"];
+                foreach (IAppletControl control in AppletControls(this)) control.ReadPost(Applet, Request.Form);
                 HandlePost();
             }
             else
@@ -124,7 +124,8 @@ namespace Welririx.UI.Web.Controls
         protected virtual void HandlePost()
         {
             string handler = string.IsNullOrEmpty(Request.Form["__wevent"]) ? Request.Form["__wbutton"] : Request.Form["__wevent"];
-            if (!string.IsNullOrEmpty(handler)) Applet.RaiseEvent(handler);
+            if (!string.IsNullOrEmpty(Request.Form["__wanswer"])) Applet.Answer(Request.Form["__wanswer"]);
+            else if (!string.IsNullOrEmpty(handler)) Applet.RaiseEvent(handler);
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -141,13 +142,16 @@ namespace Welririx.UI.Web.Controls
             top.Append("<script>function wPost(e, h, s) { var f = e.form; f.__wevent.value = h; f.__wsource.value = s || e.name; f.submit(); }</script>");
             top.Append("<input type=\"hidden\" name=\"__wevent\" /><input type=\"hidden\" name=\"__wsource\" />");
             top.Append("<div class=\"w-header\"><a href=\"Default.aspx\">Start page</a></div>");
-            top.AppendFormat("<h1>{0}</h1>", HttpUtility.HtmlEncode(HeaderTitle ?? Applet.TabTitle));
+            string title = HeaderTitle ?? Applet.TabTitle ?? (Header != null ? Title : null);
+            top.AppendFormat("<h1>{0}</h1>", HttpUtility.HtmlEncode(title));
             foreach (PageCommand command in Applet.Commands)
             {
                 CmdShowMessageBox box = command as CmdShowMessageBox;
                 CmdSetValidationMsg validation = command as CmdSetValidationMsg;
                 if (box != null)
-                    top.AppendFormat("<div class=\"w-message w-{0}\">{1}</div>", box.Type.ToString().ToLowerInvariant(), HttpUtility.HtmlEncode(box.Text));
+                    top.AppendFormat("<div class=\"w-message w-{0}\">{1}{2}</div>", box.Type.ToString().ToLowerInvariant(), HttpUtility.HtmlEncode(box.Text),
+                        box.Type == CmdShowMessageBox.MessageBoxType.YesNo
+                            ? " <button type=\"submit\" name=\"__wanswer\" value=\"Yes\">Yes</button> <button type=\"submit\" name=\"__wanswer\" value=\"No\">No</button>" : "");
                 else if (validation != null)
                     m_validation[KeyOf(validation.ControlID)] = validation.Message;
                 else if (command is CmdSetFocus)
@@ -156,7 +160,7 @@ namespace Welririx.UI.Web.Controls
             Applet.Commands.Clear();
             Control host = (Control)Form ?? this;
             host.Controls.AddAt(0, new LiteralControl(top.ToString()));
-            if (Header != null) Title = HeaderTitle ?? Applet.TabTitle;
+            if (Header != null) Title = title;
         }
     }
 }

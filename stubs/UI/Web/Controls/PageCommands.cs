@@ -15,7 +15,16 @@ namespace Welririx.UI.Web.Controls
         public enum MessageBoxType
         {
             Information,
-            Error
+            Error,
+            YesNo
+        }
+
+        public enum MessageBoxButton
+        {
+            OK,
+            Yes,
+            No,
+            YesNo
         }
 
         public CmdShowMessageBox(string text) : this(text, MessageBoxType.Information) { }
@@ -107,5 +116,33 @@ namespace Welririx.UI.Web.Controls
         }
 
         public bool Changed { get; private set; }
+    }
+
+    /// <summary>Makes a tab page of a tab pane the current one.</summary>
+    public class CmdSetCurrentTab : PageCommand
+    {
+        public CmdSetCurrentTab(string tabPaneID, string tabPageID)
+        {
+            TabPaneID = tabPaneID;
+            TabPageID = tabPageID;
+        }
+
+        public string TabPaneID { get; private set; }
+        public string TabPageID { get; private set; }
+    }
+
+    /// <summary>Hides (or shows) a column of a grid.</summary>
+    public class CmdChangeGridColumnVisibility : PageCommand
+    {
+        public CmdChangeGridColumnVisibility(string gridID, string columnID, bool hidden)
+        {
+            GridID = gridID;
+            ColumnID = columnID;
+            Hidden = hidden;
+        }
+
+        public string GridID { get; private set; }
+        public string ColumnID { get; private set; }
+        public bool Hidden { get; private set; }
     }
 }

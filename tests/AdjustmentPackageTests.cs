@@ -1,0 +1,140 @@
+using System.Data;
+using System.Linq;
+using Welririx.UI.Web;
+using Welririx.UI.Web.Controls;
+using Xunit;
+
+namespace Welririx.Billing.Tests
+{
+    public class AdjustmentPackageTests
+    {
+        /// <summary>The package window for account 1000-02 (bills 50004, interim 50005, 50003, commercial 50007), as E100.</summary>
+        public static PageDriver OpenPackage(ServerApplication app)
+        {
+            return PageDriver.Open(app, "Welririx.Billing.AdjustmentPackageApplet", 2);
+        }
+
+        public static GridState Bills(PageDriver page)
+        {
+            return (GridState)page.Applet.GetControlValue("grdBills");
+        }
+
+        static string[] Column(PageDriver page, string column)
+        {
+            return Bills(page).Data.Cast<DataRowView>().Select(r => r[column].ToString()).ToArray();
+        }
+
+        /// <summary>Types a row's adjustment type and amount as a user does.</summary>
+        public static void EditRow(PageDriver page, int row, string type, string amount)
+        {
+            page.Post("OnBillsGridRowChange", "grdBills$r$" + row + "$gcAdjustmentType", type, "grdBills$r$" + row + "$gcAdjustmentAmount", amount);
+        }
+
+        [Fact]
+        public void LoadsTheLastBillsByTheCriteria()
+        {
+            PageDriver page = OpenPackage(PageDriver.NewSession());
+            Assert.Equal("1000-02", page.Text("ebAccountNumber"));
+            Assert.Equal("E100", page.Text("ebAdjustedBy"));
+
+            page.Post("OnClickLoadBills", "ebLastXBills", "3");
+            Assert.Equal(new[] { "50004", "50004", "50003", "50003", "50007" }, Column(page, "gcBillNumber"));
+            Assert.Equal(new[] { "RES", "", "RES", "", "COM" }, Column(page, "gcBillType"));
+            Assert.False(Bills(page).Columns["gcTransactionDesignator"].Visible);
+
+            page.Post("OnClickLoadBills", "ebBillType", "COM", "chkIncludePenalty", "on", "ddbDefaultAdjustmentTypeSpecifier", "LineItemAdjustmentType");
+            Assert.Equal(new[] { "Principal", "Penalty" }, Column(page, "gcTransactionDesignator"));
+            Assert.Equal(new[] { "CRCOURT", "CRCOURT" }, Column(page, "gcAdjustmentType"));
+            Assert.True(Bills(page).Columns["gcTransactionDesignator"].Visible);
+
+            page.Post("OnSelectDefaultAdjustmentTypeSpecifier", "ddbDefaultAdjustmentTypeSpecifier", "Specific");
+            page.Post("OnClickLoadBills", "ebBillType", "RES", "chkIncludeInterimBills", "on", "ebSpecificAdjustmentType", "DRCORR");
+            Assert.Equal(new[] { "50005", "50004", "50004", "50003", "50003" }, Column(page, "gcBillNumber"));
+            Assert.True(Column(page, "gcAdjustmentType").All(t => t == "DRCORR"));
+
+            page.Post("OnClickLoadBills", "ebSpecificAdjustmentType", "CRCOM");
+            Assert.Equal("The adjustment type CRCOM does not belong to bill type RES.", page.ValidationMessage("ebSpecificAdjustmentType"));
+            page.Post("OnClickLoadBills", "ebBillType", "XYZ", "ebSpecificAdjustmentType", "");
+            Assert.Equal("Invalid BillType", page.ValidationMessage("ebBillType"));
+        }
+
+        [Fact]
+        public void TheNumberOfBillsIsLimitedBySetting()
+        {
+            PageDriver page = OpenPackage(PageDriver.NewSession());
+            page.Post("OnClickLoadBills", "ebLastXBills", "5");
+            Assert.Equal("No more than 3 bills can be loaded.", page.ValidationMessage("ebLastXBills"));
+            Assert.Equal("3", page.Text("ebLastXBills"));
+            Assert.Null(Bills(page).Data);
+
+            page.Post("OnClickLoadBills", "ebLastXBills", "0");
+            Assert.Equal("Enter how many bills to load.", page.ValidationMessage("ebLastXBills"));
+            Assert.Empty(Bills(page).Data);
+        }
+
+        [Fact]
+        public void ARowOfTheWrongTypeIsRefused()
+        {
+            PageDriver page = OpenPackage(PageDriver.NewSession());
+            page.Post("OnClickLoadBills");
+            EditRow(page, 0, "CRCOM", "10");
+            Assert.Equal("The adjustment type CRCOM does not belong to bill type RES.", page.ValidationMessage("grdBills!gcAdjustmentType"));
+            Assert.Equal("", Column(page, "gcAdjustmentType")[0]);
+            Assert.Equal("0.00", page.Text("ebTotalAdjustmentAmount"));
+
+            EditRow(page, 1, "", "10");
+            Assert.Equal("Enter an adjustment type for the amount.", page.ValidationMessage("grdBills!gcAdjustmentType"));
+        }
+
+        [Fact]
+        public void AValidRowGetsItsSignAndTheTotalsAndIsCheckedAgainstItsMaximum()
+        {
+            PageDriver page = OpenPackage(PageDriver.NewSession());
+            page.Post("OnClickLoadBills");
+            EditRow(page, 0, "CRCOURT", "20");
+            Assert.Equal("-20", Column(page, "gcAdjustmentAmount")[0]);
+            Assert.Equal("10", Column(page, "gcAdjustmentTypeKey")[0]);
+            Assert.Equal("-20.00", page.Text("ebTotalAdjustmentAmount"));
+            Assert.Equal("20.00", page.Text("ebTotalApprovalAmount"));
+
+            EditRow(page, 1, "DRCORR", "-30");
+            Assert.Equal("Bill 13, SEWER (Principal): the amount is more than can be adjusted.", page.ValidationMessage("grdBills!gcAdjustmentAmount"));
+
+            // The edited grid is reloaded only when the user says so.
+            page.Post("OnClickLoadBills");
+            Assert.Equal(new[] { "Loading the bills again discards the adjustments entered. Load them again?" }, page.TakeMessages());
+            page.Applet.Answer("No");
+            Assert.Equal("-20", Column(page, "gcAdjustmentAmount")[0]);
+            page.Post("OnClickLoadBills");
+            page.Applet.Answer("Yes");
+            Assert.Equal("0", Column(page, "gcAdjustmentAmount")[0]);
+        }
+
+        [Fact]
+        public void TheCellLookupWritesTheChosenTypeIntoTheRow()
+        {
+            ServerApplication app = PageDriver.NewSession();
+            PageDriver page = OpenPackage(app);
+            page.Post("OnClickLoadBills");
+            page.PostFrom("grdBills!gcAdjustmentType!2", "OnClickAdjustmentTypeCell", "grdBills$r$2$gcAdjustmentType", "CR");
+            PageDriver lookup = PageDriver.Follow(app);
+            Assert.NotNull(lookup);
+            lookup.Post("OnChooseClick", "grLineItems$sel", "0");
+            PageDriver.Follow(app);
+            Assert.Equal("CRCOURT", Column(page, "gcAdjustmentType")[2]);
+        }
+
+        [Fact]
+        public void ClearEmptiesHeaderCriteriaAndGrid()
+        {
+            PageDriver page = OpenPackage(PageDriver.NewSession());
+            page.Post("OnReasonChange", "ebReason", "CS");
+            page.Post("OnClickLoadBills", "ebBillType", "RES");
+            page.Post("OnClearPackagedAdjustmentInfo");
+            Assert.Equal("", page.Text("ebReason"));
+            Assert.Equal("", page.Text("ebReasonDesc"));
+            Assert.Equal("", page.Text("ebBillType"));
+            Assert.Equal(0, Bills(page).Data.Count);
+        }
+    }
+}
