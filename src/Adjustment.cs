@@ -224,10 +224,16 @@ namespace Welririx.Billing
             get { return BillingSettings.Get(Database, BillingSettings.AdvancedApproval) == "Y"; }
         }
 
-        /// <summary>The advanced approval of this adjustment (the same one each time), or null when it is off.</summary>
+        /// <summary>Whether the adjustment was put in a package (its parent or one of its children).</summary>
+        internal bool IsPackaged { get; set; }
+
+        /// <summary>
+        /// The advanced approval of this adjustment (the same one each time), or null when it is off; a packaged
+        /// adjustment is always approved by its approval amount.
+        /// </summary>
         public IAdvancedApproval GetAdvanceApprovalInstance()
         {
-            if (!IsAdvancedApprovalRequired) return null;
+            if (!IsAdvancedApprovalRequired && !IsPackaged) return null;
             return m_advancedApproval ?? (m_advancedApproval = new AdvancedApproval(this));
         }
 
@@ -324,8 +330,7 @@ namespace Welririx.Billing
             foreach (AdjustmentApproval approval in m_adjustment.AdustmentApprovals.OfType<AdjustmentApproval>())
             {
                 if (!pending || !result.IsSuccess) break;
-                approval.Adjustment.AdjustmentKey = m_adjustment.AdjustmentKey;
-                result += approval.Add();
+                result += approval.AddFor(m_adjustment);
             }
             return result;
         }
@@ -514,6 +519,19 @@ namespace Welririx.Billing
             return result.IsSuccess ? result + Adjustment.Update() : result;
         }
 
+        /// <summary>Saves the request for the saved adjustment; one not yet submitted is submitted now by the user.</summary>
+        internal Result AddFor(Adjustment adjustment)
+        {
+            Adjustment.AdjustmentKey = adjustment.AdjustmentKey;
+            if (Status == ApprovalStatus.None)
+            {
+                Status = ApprovalStatus.Submitted;
+                SubmittedBy.EmployeeID = User.Employee.EmployeeID;
+                SubmissionDateTime = DateTime.Now;
+            }
+            return Add();
+        }
+
         /// <summary>Saves the pending adjustment and this request for its approval.</summary>
         public Result AddAdjustmentApprovalSubmission()
         {
@@ -646,6 +664,7 @@ namespace Welririx.Billing
 
         public Result Add(IAdjustment adjustment)
         {
+            ((Adjustment)adjustment).IsPackaged = true;
             m_items.Add(adjustment);
             return Result.Success;
         }
@@ -687,8 +706,7 @@ namespace Welririx.Billing
             foreach (AdjustmentApproval approval in parent.AdustmentApprovals)
             {
                 if (!result.IsSuccess) break;
-                approval.Adjustment.AdjustmentKey = parent.AdjustmentKey;
-                result += approval.Add();
+                result += approval.AddFor(parent);
             }
             foreach (Adjustment child in Children.OfType<Adjustment>())
             {

@@ -269,7 +269,7 @@ namespace Welririx.Billing
         public Result OnConfirmCreateSingleAdjustment(params object[] arrInfo)
         {
             Result result = Result.Success;
-            if (Converter.CastToString(arrInfo[0]).ToUpper().Equals("OK"))
+            if (Converter.CastToString(arrInfo[0]).ToUpper().Equals("YES"))
             {
                 IAdjustmentCollection adjustments = GetStateValue(STATE_ADJUSTMENTS) as IAdjustmentCollection;
                 if (adjustments != null)

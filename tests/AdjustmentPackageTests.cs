@@ -136,5 +136,96 @@ namespace Welririx.Billing.Tests
             Assert.Equal("", page.Text("ebBillType"));
             Assert.Equal(0, Bills(page).Data.Count);
         }
+    
+
+        /// <summary>The package of account 1000-02 with its header typed, its bills loaded and the rows edited (row, type, amount).</summary>
+        static PageDriver Edited(ServerApplication app, params string[] rows)
+        {
+            PageDriver page = OpenPackage(app);
+            page.Post("OnAdjustmentTypeChange", "ebAdjustmentType", "CRCOURT");
+            page.Post("OnReasonChange", "ebReason", "CS");
+            page.Post("OnClickLoadBills", "ebLastXBills", "3");
+            for (int i = 0; i + 2 < rows.Length; i += 3) EditRow(page, int.Parse(rows[i]), rows[i + 1], rows[i + 2]);
+            return page;
+        }
+
+        /// <summary>A package of two credits (60 on bill 50004, 50 on 50003) saved, showing its approval window.</summary>
+        static PageDriver SavedPackage(ServerApplication app, out PageDriver page)
+        {
+            page = Edited(app, "0", "CRCOURT", "60", "2", "CRCOURT", "50");
+            page.Post("OnSavePackagedAdjustment");
+            return PageDriver.Follow(app);
+        }
+
+        [Fact]
+        public void APackageIsSubmittedThroughTheApprovalWindowAndReachesTheReviewers()
+        {
+            ServerApplication app = PageDriver.NewSession();
+            PageDriver page;
+            PageDriver approval = SavedPackage(app, out page);
+            Assert.Equal("2 adjustments of type CRCOURT: ($110.00)", approval.Text("lblTotalByType1"));
+            Assert.Equal("Total approval amount: $110.00 ", approval.Text("lblAdjustmentApprovalAmount"));
+            approval.Post("OnAdjustmentApprovalSubmitClick", "HTMLComments", "Two bills");
+            Assert.Null(PageDriver.Follow(app));
+
+            DataRow parent = app.Database.Query("SELECT ADJUSTMENTKEY, AMOUNT, APPROVALAMOUNT, STATUS FROM ADJUSTMENT WHERE ISPARENTADJUSTMENT = 1").Rows[0];
+            Assert.Equal("-110 110 P", parent[1] + " " + parent[2] + " " + parent[3]);
+            Assert.Equal(new[] { "103 -60", "102 -50" }, app.Database.Query("SELECT LINEITEMKEY, AMOUNT FROM ADJUSTMENT WHERE PARENTADJUSTMENTKEY = @p0 ORDER BY ADJUSTMENTKEY", parent[0])
+                .Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]).ToArray());
+            Assert.Equal("E100 Two bills", app.Database.Query("SELECT SUBMITTEDBY, SUBMISSIONCOMMENTS FROM ADJUSTMENTAPPROVAL WHERE ADJUSTMENTKEY = @p0", parent[0])
+                .Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]).Single());
+
+            ToDoDriver supervisor = ToDoDriver.Open(PageDriver.SameSite(app, "E200"), "Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet");
+            Assert.Contains("Package", supervisor.Column("SourceType"));
+        }
+
+        [Fact]
+        public void ASingleRowIsSavedAsASingleAdjustmentOnlyWhenTheUserSaysYes()
+        {
+            ServerApplication app = PageDriver.NewSession();
+            PageDriver page = Edited(app, "4", "CRCOURT", "110");
+            page.Post("OnSavePackagedAdjustment");
+            Assert.Equal(new[] { "The package holds a single adjustment. Save it as a single adjustment?" }, page.TakeMessages());
+            page.Applet.Answer("No");
+            Assert.Null(app.Navigation);
+
+            page.Post("OnSavePackagedAdjustment");
+            page.Applet.Answer("Yes");
+            PageDriver approval = PageDriver.Follow(app);
+            Assert.Equal("Adjustment Approval", approval.Applet.TabTitle);
+            approval.Post("OnAdjustmentApprovalSubmitClick");
+            Assert.Null(PageDriver.Follow(app));
+            Assert.Equal("108 -110 P 1", string.Join(" ", app.Database.Query("SELECT A.LINEITEMKEY, A.AMOUNT, A.STATUS, COUNT(R.ADJUSTMENTAPPROVALKEY) FROM ADJUSTMENT A " +
+                "JOIN ADJUSTMENTAPPROVAL R ON R.ADJUSTMENTKEY = A.ADJUSTMENTKEY GROUP BY A.ADJUSTMENTKEY").Rows[0].ItemArray));
+
+            PageDriver withinLimit = Edited(app, "0", "CRCOURT", "20");
+            withinLimit.Post("OnSavePackagedAdjustment");
+            withinLimit.Applet.Answer("Yes");
+            Assert.Null(PageDriver.Follow(app));
+            Assert.Equal("A", app.Database.Scalar("SELECT STATUS FROM ADJUSTMENT WHERE LINEITEMKEY = 103"));
+        }
+
+        [Fact]
+        public void AnEmptyPackageIsNotSaved()
+        {
+            PageDriver page = Edited(PageDriver.NewSession());
+            page.Post("OnSavePackagedAdjustment");
+            Assert.Equal(new[] { "Enter at least one adjustment amount." }, page.TakeMessages());
+        }
+
+        [Fact]
+        public void AMaximumThatShrankMeanwhileStopsTheSaveAndShowsTheNewMaximum()
+        {
+            ServerApplication app = PageDriver.NewSession();
+            PageDriver page;
+            PageDriver approval = SavedPackage(app, out page);
+            app.Database.Execute("INSERT INTO ADJUSTMENT (ACCOUNTKEY, LINEITEMKEY, AMOUNT, STATUS, TRANSACTIONDESIGNATOR) VALUES (2, 103, -30, 'A', 0)");
+            approval.Post("OnAdjustmentApprovalSubmitClick");
+
+            Assert.Same(page.Applet, PageDriver.Follow(app).Applet);
+            Assert.Equal("35.4", Column(page, "gcMaxAdjAmount")[0]);
+            Assert.Equal("Bill 13, WATER (Principal): the amount is more than can be adjusted.", page.ValidationMessage("grdBills!gcAdjustmentAmount"));
+            Assert.Equal(0L, app.Database.Scalar("SELECT COUNT(*) FROM ADJUSTMENT WHERE ISPARENTADJUSTMENT = 1"));
+        }
     }
 }
