@@ -18,6 +18,7 @@
     <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet">Adjustments to review</a></li>
     <li><a href="Default.aspx?todo=Welririx.Billing.ApproveRejectPendingAdjustmentsReviewedListApplet">My reviewed adjustments</a></li>
   </ul>
+  <p><a href="Dashboard.aspx">Dashboard</a>: the three lists, each with its filter settings.</p>
   <h2>Setup</h2>
   <ul>
     <li><a href="Default.aspx?open=Welririx.Billing.AdjustAccountApprovalLevelSetupApplet">Approval levels setup</a></li>

@@ -10,7 +10,7 @@ namespace Welririx.Billing.Tests
         const string ToReview = "Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet";
 
         /// <summary>E100 submits 250 and 1000; E200 approves the 250, E300 rejects the 1000 and E100's seeded deposit of -300.</summary>
-        static ServerApplication Decided()
+        public static ServerApplication Decided()
         {
             ServerApplication clerk = PageDriver.NewSession("E100");
             PendingListTests.SubmitPending(clerk, "CRCOURT", "250");

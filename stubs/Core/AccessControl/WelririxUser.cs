@@ -75,5 +75,11 @@ namespace Welririx.Core.AccessControl
         {
             return m_database.Scalar("SELECT VALUE FROM EMPLOYEEPREFERENCE WHERE EMPLOYEEKEY = @p0 AND NAME = @p1", m_employeeKey, string.Join(".", names));
         }
+
+        /// <summary>Saves the value (as text) under the name, replacing what was saved there.</summary>
+        public void Set(string name, object value)
+        {
+            m_database.Execute("INSERT OR REPLACE INTO EMPLOYEEPREFERENCE (EMPLOYEEKEY, NAME, VALUE) VALUES (@p0, @p1, @p2)", m_employeeKey, name, Convert.ToString(value));
+        }
     }
 }

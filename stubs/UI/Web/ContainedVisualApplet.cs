@@ -25,6 +25,18 @@ namespace Welririx.UI.Web
             return Result.Success;
         }
 
+        /// <summary>The host keeps the applet's fields at the end of a request ...</summary>
+        internal void KeepState()
+        {
+            SaveStateSettings();
+        }
+
+        /// <summary>... and gives them back at the start of the next.</summary>
+        internal Result RestoreState()
+        {
+            return RetrieveStateSettings();
+        }
+
     }
 }
 

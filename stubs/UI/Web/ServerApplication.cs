@@ -140,10 +140,10 @@ namespace Welririx.UI.Web
             return Open(className, parent, null, out applet, initViewArgs);
         }
 
-        /// <summary>Opens an applet that has no page of its own (a to-do list) in the host page given.</summary>
-        public Result OpenHosted(string className, string hostUrl, out VisualApplet applet)
+        /// <summary>Opens an applet that has no page of its own (a to-do list, a settings panel) in the host page given.</summary>
+        public Result OpenHosted(string className, string hostUrl, out VisualApplet applet, params object[] initViewArgs)
         {
-            return Open(className, null, hostUrl, out applet);
+            return Open(className, null, hostUrl, out applet, initViewArgs);
         }
 
         Result Open(string className, VisualApplet parent, string hostUrl, out VisualApplet applet, params object[] initViewArgs)

@@ -49,6 +49,13 @@ namespace Welririx.UI.Web.Controls
             }
         }
 
+        /// <summary>Whether the control shows; the applet keeps a control hidden until it is shown again.</summary>
+        public override bool Visible
+        {
+            get { return base.Visible; }
+            set { if (Applet != null) Applet.SetControlAttribute(ID, "Visible", value); else Hidden = !value; }
+        }
+
         /// <summary>Whether the control is enabled (kept by the applet).</summary>
         public bool Enabled
         {
@@ -539,7 +546,7 @@ namespace Welririx.UI.Web.Controls
             // The applet sets a cell's message on "grid!column".
             foreach (GridColumn column in m_state.Columns)
             {
-                string message = ((Page)Page).ValidationMessageOf(ID + "!" + column.ID);
+                string message = Page is Page ? ((Page)Page).ValidationMessageOf(ID + "!" + column.ID) : null;
                 if (message != null) writer.Write("<div class=\"w-invalid\">{0}</div>", HttpUtility.HtmlEncode(message));
             }
             if (paged)
