@@ -465,13 +465,9 @@ namespace Welririx.Billing
             AdjustmentApproval next = (AdjustmentApproval)Activator.CreateInstance(GetType());
             next.Database = Database;
             next.User = User;
-            next.Adjustment.AdjustmentKey = Adjustment.AdjustmentKey;
-            next.Status = ApprovalStatus.Submitted;
-            next.SubmittedBy.EmployeeID = User.Employee.EmployeeID;
-            next.SubmissionDateTime = DateTime.Now;
             next.SubmissionComments.Text = comments ?? NullDefault.StringDefault;
             next.IsDisplayed = true;
-            if (result.IsSuccess) result += next.Add();
+            if (result.IsSuccess) result += next.AddFor((Adjustment)Adjustment);
             Adjustment.Status = ApprovalStatus.PendingApproval;
             return result.IsSuccess ? result + Adjustment.Update() : result;
         }

@@ -21,15 +21,21 @@ namespace Welririx.UI.Web
         const string ItemKey = "DashboardItem";
         const string ConfigKey = "DashboardItemConfig";
 
+        /// <summary>The name of the user's preference that keeps a setting ("Title", "RefreshRate") of the item.</summary>
+        static string PreferenceName(object itemID, string setting)
+        {
+            return "Dashboard." + itemID + "." + setting;
+        }
+
         /// <summary>The item's title and refresh rate (minutes) as the user saved them, else the defaults.</summary>
         public static MyWelririxItemUserConfig ConfigOf(WelririxUser user, string itemID, string defaultTitle, int defaultRefreshRate)
         {
-            object title = user.Preferences.Get("Dashboard", itemID, "Title");
+            object title = user.Preferences.Get(PreferenceName(itemID, "Title"));
             int rate;
             return new MyWelririxItemUserConfig
             {
                 Title = title != null ? title.ToString() : defaultTitle,
-                RefreshRate = int.TryParse(Convert.ToString(user.Preferences.Get("Dashboard", itemID, "RefreshRate")), out rate) ? rate : defaultRefreshRate
+                RefreshRate = int.TryParse(Convert.ToString(user.Preferences.Get(PreferenceName(itemID, "RefreshRate"))), out rate) ? rate : defaultRefreshRate
             };
         }
 
@@ -59,13 +65,13 @@ namespace Welririx.UI.Web
             if (!result.IsSuccess) return result;
             Preferences saved = panel.CurrentUser.Preferences;
             foreach (KeyValuePair<string, object> pref in prefs) saved.Set(pref.Key, pref.Value);
-            string item = "Dashboard." + panel.GetStateValue(ItemKey) + ".";
+            object item = panel.GetStateValue(ItemKey);
             MyWelririxItemUserConfig config = (MyWelririxItemUserConfig)panel.GetStateValue(ConfigKey);
             config.Title = Convert.ToString(panel.GetControlValue("eb_DashboardTitle"));
             int rate;
             if (int.TryParse(Convert.ToString(panel.GetControlValue("eb_DashboardRefresh")), out rate) && rate > 0) config.RefreshRate = rate;
-            saved.Set(item + "Title", config.Title);
-            saved.Set(item + "RefreshRate", config.RefreshRate);
+            saved.Set(PreferenceName(item, "Title"), config.Title);
+            saved.Set(PreferenceName(item, "RefreshRate"), config.RefreshRate);
             return result + Close(panel);
         }
 
@@ -90,9 +96,12 @@ namespace Welririx.UI.Web.Controls
         /// <summary>Minutes between refreshes, until the user sets them.</summary>
         public int RefreshRate { get; set; }
 
+        MyWelririxItemUserConfig m_config;
+
+        /// <summary>The user's settings of the item, read once a request.</summary>
         public MyWelririxItemUserConfig Config
         {
-            get { return DashboardPanelHost.ConfigOf(ServerApplication.Current.CurrentUser, ID, Title, RefreshRate > 0 ? RefreshRate : 5); }
+            get { return m_config ?? (m_config = DashboardPanelHost.ConfigOf(ServerApplication.Current.CurrentUser, ID, Title, RefreshRate > 0 ? RefreshRate : 5)); }
         }
 
         /// <summary>The list, read afresh (the list applet this item showed before is closed), in a form that posts to its to-do list page.</summary>
