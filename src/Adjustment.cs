@@ -416,6 +416,7 @@ namespace Welririx.Billing
             ((Adjustment)Adjustment).LoadByKey();
             if (SubmittedBy.EmployeeID.Length > 0) SubmittedBy.LoadByID();
             if (RejectedBy.EmployeeID.Length > 0) RejectedBy.LoadByID();
+            else RejectedBy.Clear();
         }
 
         readonly Comments m_approvalComments = new Comments();

@@ -54,7 +54,7 @@ namespace Welririx.Billing.Tests
         }
 
         [Fact]
-        public void ApproveAndRejectSaveTheCommentsAndLock()
+        public void ApproveAndRejectSaveTheCommentsAndLockTheViewer()
         {
             ServerApplication reviewer;
             ToDoDriver list = ReviewList(out reviewer);
@@ -65,6 +65,10 @@ namespace Welririx.Billing.Tests
             Assert.Equal(new object[] { "A", "fine" }, reviewer.Database.Query("SELECT STATUS, APPROVALCOMMENTS FROM ADJUSTMENTAPPROVAL").Rows[0].ItemArray);
 
             viewer.Post("OnInfoNextClick");
+            Assert.Equal("1000-01", viewer.Text("ebAccount"));
+
+            viewer.Post("OnCloseClick");
+            viewer = OpenRow(reviewer, list, 0);
             Assert.False(Locked(viewer));
             viewer.Post("DefaultClearRule", "HTMLApprovalRejectionComments", "typed");
             Assert.Equal("", viewer.Text("HTMLApprovalRejectionComments"));

@@ -54,6 +54,21 @@ namespace Welririx.Billing.Tests
         }
 
         [Fact]
+        public void SteppingToAnApprovedAdjustmentShowsNoRejecter()
+        {
+            ServerApplication clerk = ReviewedListTests.Decided();
+            clerk.Database.Execute("UPDATE ADJUSTMENTAPPROVAL SET SUBMISSIONDATETIME = '2026-12-03 10:00:00' WHERE STATUS = 'A'");
+            ToDoDriver list = ToDoDriver.Open(clerk, Reviewed);
+            list.Command("OnClickResubmitReviewedAdjustment", 0);
+            PageDriver viewer = PageDriver.Follow(clerk);
+            Assert.Equal("Carol Chen", viewer.Text("ebRejectedByName"));
+
+            viewer.Post("OnInfoNextClick");
+            Assert.Equal("", viewer.Text("ebRejectedBy"));
+            Assert.Equal("", viewer.Text("ebRejectedByName"));
+        }
+
+        [Fact]
         public void ResubmittingPutsItBackForReviewAndLocks()
         {
             ServerApplication clerk;
@@ -64,11 +79,13 @@ namespace Welririx.Billing.Tests
             Resubmit(viewer, "meter reread, please approve");
             Assert.True(Locked(viewer));
             viewer.Post("OnInfoNextClick");
+            Assert.Equal("1000-01", viewer.Text("ebAccount"));
+
+            viewer.Post("OnCloseClick");
+            list.Command("OnClickResubmitReviewedAdjustment", 0);
+            viewer = PageDriver.Follow(clerk);
             Assert.False(Locked(viewer));
             Resubmit(viewer, "deposit doubled");
-            viewer.Post("OnInfoPreviousClick");
-            Assert.True(Locked(viewer));
-            Assert.Equal("meter reread, please approve", viewer.Text("HTMLResubmissionComments"));
 
             ToDoDriver supervisor = ToDoDriver.Open(PageDriver.SameSite(clerk, "E200"), ToReview);
             Assert.Equal(new[] { "deposit doubled", "meter reread, please approve" }, supervisor.Column("SubmissionComments").OrderBy(c => c).ToArray());

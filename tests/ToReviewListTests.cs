@@ -44,6 +44,23 @@ namespace Welririx.Billing.Tests
         }
 
         [Fact]
+        public void TheListKeepsItsSortAfterEachCommand()
+        {
+            ServerApplication clerk = Submitted();
+            clerk.Database.Execute("UPDATE ADJUSTMENTAPPROVAL SET SUBMISSIONDATETIME = '2026-12-03 10:00:00' WHERE ADJUSTMENTAPPROVALKEY = (SELECT MIN(ADJUSTMENTAPPROVALKEY) FROM ADJUSTMENTAPPROVAL)");
+            ToDoDriver manager = ToDoDriver.Open(PageDriver.SameSite(clerk, "E300"), List);
+            manager.Command("OnClickLoadAllPendingToReviewAdjustment");
+            Assert.Equal(new[] { "-1000", "-250", "150", "-300" }, manager.Column("Amount"));
+
+            manager.Command("OnClickApprovePendingToReviewAdjustment");
+            Assert.Equal(new[] { "-1000", "-250", "150", "-300" }, manager.Column("Amount"));
+
+            manager.Host.Sort("Amount", true);
+            manager.Command("OnClickLoadAllPendingToReviewAdjustment");
+            Assert.Equal(new[] { "-1000", "-300", "-250", "150" }, manager.Column("Amount"));
+        }
+
+        [Fact]
         public void ApproveAndRejectRecordTheDecision()
         {
             ServerApplication clerk = Submitted();

@@ -58,6 +58,12 @@ namespace Welririx.UI.Web
             return null;
         }
 
+        /// <summary>A locked page (CmdSetPageState(true), after a decision) steps no more.</summary>
+        public override bool Blocks(string handler)
+        {
+            return Page.Locked && (handler == "OnInfoNextClick" || handler == "OnInfoPreviousClick");
+        }
+
         /// <summary>The Next button: shows the next row of the list.</summary>
         public Result OnInfoNextClick()
         {

@@ -8,7 +8,6 @@ using System.Data;
 using System.Linq;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
-using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
 using Welririx.UI.Web.Controls;
 
@@ -57,7 +56,7 @@ namespace Welririx.UI.Web
         public MenuCommandCollection Commands { get; private set; }
         public GridState State { get { return (GridState)m_applet.GetControlValue(Grid.ID); } }
 
-        /// <summary>The first time, the applet fills the grid and it is sorted as the applet says; later, the grid shows the kept state.</summary>
+        /// <summary>The first time, the applet fills the grid, sorted as the applet says; later, the grid shows the kept state.</summary>
         public Result Start()
         {
             Result result = Result.Success;
@@ -68,7 +67,6 @@ namespace Welririx.UI.Web
                 result += m_list.InitializeToDoListGrid(Grid, m_applet.CurrentUser, new StringDictionary());
                 m_applet.SaveStateValue(GridIDKey, Grid.ID);
                 Grid.Attach(m_applet);
-                if (result.IsSuccess && Grid.SortColumn != null) result += Sort(Grid.SortColumn, Grid.SortAscending);
             }
             else
             {
@@ -115,19 +113,10 @@ namespace Welririx.UI.Web
             return pager != null ? pager.GoToPage(index) : Result.Success;
         }
 
-        /// <summary>Sorts by the column: the query for a server-sorted column, the rows shown for a client-sorted one.</summary>
+        /// <summary>Sorts by the column; the grid keeps the sort for every later refresh.</summary>
         public Result Sort(string columnID, bool ascending)
         {
-            GridState state = State;
-            GridColumn column = state.Columns.FirstOrDefault(c => c.ID == columnID);
-            if (column == null || column.SortMethod == GridColumnSortMethod.None) return Result.Success;
-            DataTablePager pager = state.Data.Table as DataTablePager;
-            if (column.SortMethod == GridColumnSortMethod.Client || pager == null)
-            {
-                state.Data.Sort = column.Field + (ascending ? " ASC" : " DESC");
-                return Result.Success;
-            }
-            return m_applet.Show(pager.Sort(new[] { new SortField(column.ID, column.SortProviderAs, ascending ? OrderByDirection.Asc : OrderByDirection.Desc) }));
+            return m_applet.Show(State.Sort(columnID, ascending));
         }
     }
 }

@@ -77,6 +77,9 @@ namespace Welririx.UI.Web
 
         public List<PageCommand> Commands { get { return m_commands; } }
 
+        /// <summary>Whether the page is locked by CmdSetPageState(true) until the applet closes.</summary>
+        public bool Locked { get; private set; }
+
         public Result AddCommand(PageCommand command)
         {
             m_commands.Add(command);
@@ -85,6 +88,7 @@ namespace Welririx.UI.Web
             CmdSetInternalButtonDisabled button = command as CmdSetInternalButtonDisabled;
             CmdSetCurrentTab tab = command as CmdSetCurrentTab;
             CmdChangeGridColumnVisibility column = command as CmdChangeGridColumnVisibility;
+            if (command is CmdSetPageState) Locked = ((CmdSetPageState)command).Changed;
             if (value != null) return m_applet.SetControlValue(value.ControlID, value.Value);
             if (tab != null) return m_applet.SetControlAttribute(tab.TabPaneID, "CurrentTab", tab.TabPageID);
             if (column != null && m_applet.GetControlValue(column.GridID) is GridState)
@@ -289,6 +293,7 @@ namespace Welririx.UI.Web
         public Result RaiseEvent(string handler, params object[] args)
         {
             ServerApplication.ActiveApplet = this;
+            if (Blocks(handler)) return Result.Success;
             MethodInfo method = FindMethod(handler, ref args);
             Result result = method == null
                 ? new Result(this, 1L, ResultSeverity.Error, GetType().Name + " has no handler " + handler)
@@ -299,6 +304,12 @@ namespace Welririx.UI.Web
             if (next != null) result += Invoke(next, none);
             ShowBoundValues();
             return Show(result);
+        }
+
+        /// <summary>Whether the handler may not run now; its buttons show disabled.</summary>
+        public virtual bool Blocks(string handler)
+        {
+            return false;
         }
 
         /// <summary>Makes a grid of the page known: its state is its control value, its rows come from the bound component.</summary>

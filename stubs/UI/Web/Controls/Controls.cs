@@ -391,7 +391,7 @@ namespace Welririx.UI.Web.Controls
             writer.Write("<div class=\"w-navbar\">");
             foreach (NavButton button in m_buttons)
             {
-                bool disabled = Applet != null && button.ID != null && true.Equals(Applet.GetControlAttribute(button.ID, "disabled"));
+                bool disabled = Applet != null && (button.ID != null && true.Equals(Applet.GetControlAttribute(button.ID, "disabled")) || Applet.Blocks(button.Event));
                 writer.Write("<button type=\"submit\" name=\"__wbutton\" value=\"{0}\"{2}>{1}</button> ",
                     HttpUtility.HtmlAttributeEncode(button.Event), HttpUtility.HtmlEncode(button.Text), disabled ? " disabled=\"disabled\"" : "");
             }
@@ -468,6 +468,11 @@ namespace Welririx.UI.Web.Controls
             m_state = applet.RegisterGrid(ID, Component, KeyColumn, m_columns);
             if (!string.IsNullOrEmpty(OnRowChange) && !string.IsNullOrEmpty(OnChangeComplete)) applet.RegisterFollowUp(OnRowChange, OnChangeComplete);
             if (m_state.Selection == null) m_state.Selection = Selection;
+            if (m_state.SortColumn == null)
+            {
+                m_state.SortColumn = SortColumn;
+                m_state.SortAscending = SortAscending;
+            }
             if (m_data != null) m_state.AddData(m_data);
         }
 

@@ -6,6 +6,8 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
 using Welririx.Core;
+using Welririx.Core.Data;
+using Welririx.Core.Data.Paging;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -197,12 +199,32 @@ namespace Welririx.UI.Web.Controls
             return SetCellValue(rowKey, Columns[columnID], value);
         }
 
-        /// <summary>Shows the rows of the table (a query's page) instead of the bound component's.</summary>
+        /// <summary>Shows the rows of the table (a query's page) instead of the bound component's, in the grid's sort.</summary>
         public Result AddData(DataTable data)
         {
             m_added = data;
             Data = data.DefaultView;
-            return Result.Success;
+            return SortColumn != null ? Sort(SortColumn, SortAscending) : Result.Success;
+        }
+
+        /// <summary>The column the rows are sorted by, kept for every data added; null for the data's own order.</summary>
+        public string SortColumn { get; set; }
+        public bool SortAscending { get; set; }
+
+        /// <summary>Sorts by the column and keeps the sort: the query for a server-sorted column, the rows shown for a client-sorted one.</summary>
+        public Result Sort(string columnID, bool ascending)
+        {
+            GridColumn column = Columns[columnID];
+            if (column == null || column.SortMethod == GridColumnSortMethod.None || Data == null) return Result.Success;
+            SortColumn = columnID;
+            SortAscending = ascending;
+            DataTablePager pager = Data.Table as DataTablePager;
+            if (column.SortMethod == GridColumnSortMethod.Client || pager == null)
+            {
+                Data.Sort = column.Field + (ascending ? " ASC" : " DESC");
+                return Result.Success;
+            }
+            return pager.Sort(new[] { new SortField(column.ID, column.SortProviderAs, ascending ? OrderByDirection.Asc : OrderByDirection.Desc) });
         }
 
         public Result ClearSelections()

@@ -107,7 +107,7 @@ namespace Welririx.UI.Web.Controls
         public bool Disabled { get; private set; }
     }
 
-    /// <summary>Marks the page's data as changed, so that its opener refreshes when it closes.</summary>
+    /// <summary>With true, locks the page after its work is done: an info viewer steps no more until it closes.</summary>
     public class CmdSetPageState : PageCommand
     {
         public CmdSetPageState(bool changed)

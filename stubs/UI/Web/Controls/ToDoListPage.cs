@@ -8,7 +8,6 @@ namespace Welririx.UI.Web.Controls
     /// <summary>Shows a to-do list applet's grid with its action commands; clicking a header again reverses the sort.</summary>
     public class ToDoListPage : Page
     {
-        const string SortKey = "ToDoListSort";
         ToDoListHost m_host;
 
         protected override void OnInit(EventArgs e)
@@ -40,9 +39,7 @@ namespace Welririx.UI.Web.Controls
             }
             else if (sort != null)
             {
-                bool ascending = !(sort + " ASC").Equals(Applet.GetStateValue(SortKey));
-                Applet.SaveStateValue(SortKey, sort + (ascending ? " ASC" : " DESC"));
-                m_host.Sort(sort, ascending);
+                m_host.Sort(sort, !(sort == m_host.State.SortColumn && m_host.State.SortAscending));
             }
             else if (!string.IsNullOrEmpty(command) && m_host.Commands.Any(c => c.Method == command))
             {
