@@ -9,6 +9,7 @@
     <w:EditBox ID="ebAccountNumber" runat="server" Caption="Account" Binding="Adjustment.Account.Number" ReadOnly="true" />
     <w:EditBox ID="ebAdjustmentDateTime" runat="server" Caption="Date" Binding="Adjustment.AdjustmentDateTime" ReadOnly="true" />
     <w:EditBox ID="ebBillType" runat="server" Caption="Bill type" Binding="Adjustment.BillType.BillType" OnChange="OnBillTypeChange" PopupEvent="OnBillTypePopupSelect" IsRequired="true" />
+    <w:EditBox ID="ebBillTypeDescription" runat="server" Caption="Bill type description" Binding="Adjustment.BillType.Description" ReadOnly="true" />
     <w:EditBox ID="ebAdjustmentType" runat="server" Caption="Adjustment type" Binding="Adjustment.AdjustmentTypeSetup.Code" OnChange="OnAdjustmentTypeChange" PopupEvent="OnAdjustmentTypePopupSelect" IsRequired="true" />
     <w:EditBox ID="ebAdjustmentDesc" runat="server" Caption="Type description" ReadOnly="true" />
     <w:EditBox ID="ebTransaction" runat="server" Caption="Amount" Binding="Adjustment.Amount" OnChange="OnChangeAmount" IsRequired="true" />

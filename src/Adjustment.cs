@@ -237,9 +237,13 @@ namespace Welririx.Billing
             return m_advancedApproval ?? (m_advancedApproval = new AdvancedApproval(this));
         }
 
-        /// <summary>Saves the adjustment as a new row.</summary>
+        /// <summary>Saves the adjustment as a new row; with <paramref name="validate"/>, only when its adjuster is an employee.</summary>
         public Result Add(bool validate)
         {
+            if (validate && AdjustedBy.EmployeeID.Length > 0 && AdjustedBy.LoadByID().IsNoDataFound)
+            {
+                return new Result(this, 1L, ResultSeverity.Error, "No employee has the ID " + AdjustedBy.EmployeeID);
+            }
             return base.Add();
         }
 

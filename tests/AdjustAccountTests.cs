@@ -92,6 +92,19 @@ namespace Welririx.Billing.Tests
         }
 
         [Fact]
+        public void APartialEmployeeIDIsNoAdjuster()
+        {
+            PageDriver page = OpenMain(PageDriver.NewSession());
+            Fill(page, "RES", "CRCOURT", "40");
+            page.Post("OnAdjustedByChange", "ebAdjustedBy", "e3");
+            Assert.Equal("No employee has this ID.", page.ValidationMessage("ebAdjustedBy"));
+            Assert.Equal("", page.Text("ebAdjustedByName"));
+
+            page.Post("OnAdjustAccountClick");
+            Assert.Equal(0, Rows(page, "SELECT * FROM ADJUSTMENT WHERE ADJUSTEDBY = 'e3'").Count);
+        }
+
+        [Fact]
         public void ClearEmptiesTheAdjustment()
         {
             PageDriver page = OpenMain(PageDriver.NewSession());

@@ -102,6 +102,7 @@ namespace Welririx.Billing.Tests
             Choose(search, 2);
             PageDriver.Follow(app);
             Assert.Equal("E300", page.Text("ebAdjustedBy"));
+            Assert.Equal("Carol Chen", page.Text("ebAdjustedByName"));
         }
 
         [Fact]

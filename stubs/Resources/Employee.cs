@@ -1,6 +1,5 @@
 // Working replacement of the platform framework (stubs/, see README): the employee component.
 using System;
-using System.Data;
 using Welririx.Core;
 using Welririx.Core.Business;
 
@@ -30,20 +29,18 @@ namespace Welririx.Resources
         public string Name { get; set; }
 
         /// <summary>
-        /// Loads the employee by its employee ID (any case), else the one employee whose ID starts with it;
-        /// several such employees give ResultCodes.MultipleFound.
+        /// Loads the employee by its employee ID (any case); text that begins several employee IDs gives
+        /// ResultCodes.MultipleFound, any other text no data.
         /// </summary>
         public Result LoadByID()
         {
             Result exact = LoadWhere("UPPER(EMPLOYEEID) = UPPER(@p0)", EmployeeID);
             if (!exact.IsNoDataFound || string.IsNullOrEmpty(EmployeeID)) return exact;
-            DataTable matches = Database.Query("SELECT * FROM EMPLOYEE WHERE EMPLOYEEID LIKE @p0", EmployeeID + "%");
-            if (matches.Rows.Count > 1)
+            if (Convert.ToInt32(Database.Scalar("SELECT COUNT(*) FROM EMPLOYEE WHERE EMPLOYEEID LIKE @p0", EmployeeID + "%")) > 1)
             {
                 return new Result(this, ResultCodes.MultipleFound, ResultSeverity.Warning, "More than one employee ID starts with " + EmployeeID);
             }
-            if (matches.Rows.Count == 1) Fill(matches.Rows[0]);
-            return matches.Rows.Count == 1 ? Result.Success : exact;
+            return exact;
         }
 
         public Result CopyFrom(IEmployee other)

@@ -801,7 +801,7 @@ namespace Welririx.UI.Web
             return CallChildApplet(GenericSearch, onClose, owner.GetType().FullName, path.Substring(dot + 1), Format(ReadPath(path)), title ?? "Search");
         }
 
-        /// <summary>Opens a search for the property at the path of the component; the chosen row's value is written there.</summary>
+        /// <summary>Opens a search for the property at the path of the component; the chosen row's value reaches the boxes bound there as if typed, and their change handlers run.</summary>
         public Result SystemPopupSearch(string componentMoniker, string propertyPath)
         {
             object root = CompList.GetByID(propertyPath.Split('.')[0]);
@@ -816,7 +816,14 @@ namespace Welririx.UI.Web
                 GridState chosen = args.Length > 0 ? args[0] as GridState : null;
                 if (chosen != null && chosen.SelectedRows.Count > 0)
                 {
-                    WritePath(propertyPath, chosen.SelectedRows[0].Cells.GetByInternalColumnID(field).Value);
+                    object value = chosen.SelectedRows[0].Cells.GetByInternalColumnID(field).Value;
+                    WritePath(propertyPath, value);
+                    foreach (string key in m_bindings.Where(b => b.Value == propertyPath).Select(b => b.Key).ToList())
+                    {
+                        PostValue(key, value);
+                        EditBox box = m_controls[key] as EditBox;
+                        if (box != null && !string.IsNullOrEmpty(box.OnChange)) RaiseEvent(box.OnChange);
+                    }
                 }
                 return Result.Success;
             }, null);
