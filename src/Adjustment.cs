@@ -224,6 +224,17 @@ namespace Welririx.Billing
             get { return BillingSettings.Get(Database, BillingSettings.AdvancedApproval) == "Y"; }
         }
 
+        /// <summary>Saves the adjustment; a package's parent hands its status on to the adjustments in the package.</summary>
+        internal Result UpdateStatus()
+        {
+            Result result = Update();
+            if (result.IsSuccess && IsParentAdjustment)
+            {
+                Database.Execute("UPDATE " + TableName + " SET STATUS = @p0, STATUSBY = @p1 WHERE PARENTADJUSTMENTKEY = @p2", StatusColumn, StatusByColumn, AdjustmentKey);
+            }
+            return result;
+        }
+
         /// <summary>Whether the adjustment was put in a package (its parent or one of its children).</summary>
         internal bool IsPackaged { get; set; }
 
@@ -474,7 +485,7 @@ namespace Welririx.Billing
             next.IsDisplayed = true;
             if (result.IsSuccess) result += next.AddFor((Adjustment)Adjustment);
             Adjustment.Status = ApprovalStatus.PendingApproval;
-            return result.IsSuccess ? result + Adjustment.Update() : result;
+            return result.IsSuccess ? result + ((Adjustment)Adjustment).UpdateStatus() : result;
         }
 
         [Column("REJECTIONDATETIME")]
@@ -498,7 +509,7 @@ namespace Welririx.Billing
             Adjustment.Status = decision;
             Adjustment.StatusBy.EmployeeID = employeeID;
             Result result = Update();
-            return result.IsSuccess ? result + Adjustment.Update() : result;
+            return result.IsSuccess ? result + ((Adjustment)Adjustment).UpdateStatus() : result;
         }
 
         public Result ApprovePendingAdjustment()
@@ -517,7 +528,7 @@ namespace Welririx.Billing
             Status = ApprovalStatus.Cancelled;
             Adjustment.Status = ApprovalStatus.Cancelled;
             Result result = Update();
-            return result.IsSuccess ? result + Adjustment.Update() : result;
+            return result.IsSuccess ? result + ((Adjustment)Adjustment).UpdateStatus() : result;
         }
 
         /// <summary>Saves the request for the saved adjustment; one not yet submitted is submitted now by the user.</summary>

@@ -70,10 +70,10 @@ namespace Welririx.Billing
     /// </summary>
     public class LineItemCollection : BusinessCollection<LineItem>, ILineItemCollection
     {
-        /// <summary>What is charged for a part of a line item, less the credits of the adjustments on it that are not cancelled or rejected.</summary>
+        /// <summary>What is charged for a part of a line item, less the credits of the adjustments on it that are not cancelled or rejected, to the cent.</summary>
         const string Adjustable =
-            "(CASE WHEN @designator = 1 THEN LI.PENALTYAMOUNT ELSE LI.AMOUNT END) + COALESCE((SELECT SUM(A.AMOUNT) FROM ADJUSTMENT A " +
-            "WHERE A.LINEITEMKEY = LI.LINEITEMKEY AND A.TRANSACTIONDESIGNATOR = @designator AND A.STATUS NOT IN ('C', 'R') AND A.AMOUNT < 0), 0)";
+            "ROUND((CASE WHEN @designator = 1 THEN LI.PENALTYAMOUNT ELSE LI.AMOUNT END) + COALESCE((SELECT SUM(A.AMOUNT) FROM ADJUSTMENT A " +
+            "WHERE A.LINEITEMKEY = LI.LINEITEMKEY AND A.TRANSACTIONDESIGNATOR = @designator AND A.STATUS NOT IN ('C', 'R') AND A.AMOUNT < 0), 0), 2)";
 
         /// <summary>The grid's columns, in the order the package screen builds its rows in.</summary>
         static DataTable GridTable()

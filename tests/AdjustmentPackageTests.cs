@@ -115,13 +115,26 @@ namespace Welririx.Billing.Tests
         {
             ServerApplication app = PageDriver.NewSession();
             PageDriver page = OpenPackage(app);
-            page.Post("OnClickLoadBills");
-            page.PostFrom("grdBills!gcAdjustmentType!2", "OnClickAdjustmentTypeCell", "grdBills$r$2$gcAdjustmentType", "CR");
+            page.Post("OnClickLoadBills", "chkIncludePenalty", "on");
+            int penalty = System.Array.IndexOf(Column(page, "gcTransactionDesignator"), "Penalty");
+            page.PostFrom("grdBills!gcAdjustmentType!" + penalty, "OnClickAdjustmentTypeCell", "grdBills$r$" + penalty + "$gcAdjustmentType", "CR");
             PageDriver lookup = PageDriver.Follow(app);
             Assert.NotNull(lookup);
             lookup.Post("OnChooseClick", "grLineItems$sel", "0");
             PageDriver.Follow(app);
-            Assert.Equal("CRCOURT", Column(page, "gcAdjustmentType")[2]);
+            Assert.Equal("CRCOURT", Column(page, "gcAdjustmentType")[penalty]);
+            Assert.Equal("", Column(page, "gcAdjustmentType")[penalty - 1]);
+        }
+
+        [Fact]
+        public void WhatCanStillBeCreditedIsExactToTheCent()
+        {
+            ServerApplication app = PageDriver.NewSession();
+            app.Database.Execute("INSERT INTO ADJUSTMENT (ACCOUNTKEY, AMOUNT, STATUS, LINEITEMKEY) VALUES (2, -60, 'P', 102)");
+            PageDriver page = Edited(app, "2", "CRCOURT", "0.20");
+            Assert.Equal(0.2m, Bills(page).Data[2]["gcMaxAdjAmount"]);
+            Assert.Null(page.ValidationMessage("grdBills!gcAdjustmentAmount"));
+            Assert.Equal("-0.20", page.Text("ebTotalAdjustmentAmount"));
         }
 
         [Fact]
@@ -177,6 +190,19 @@ namespace Welririx.Billing.Tests
 
             ToDoDriver supervisor = ToDoDriver.Open(PageDriver.SameSite(app, "E200"), "Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet");
             Assert.Contains("Package", supervisor.Column("SourceType"));
+        }
+
+        [Fact]
+        public void ADecisionOnThePackageReachesItsAdjustments()
+        {
+            ServerApplication app = PageDriver.NewSession();
+            PageDriver page;
+            SavedPackage(app, out page).Post("OnAdjustmentApprovalSubmitClick");
+            ToDoDriver supervisor = ToDoDriver.Open(PageDriver.SameSite(app, "E200"), "Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet");
+            supervisor.Command("OnClickApprovePendingToReviewAdjustment", System.Array.IndexOf(supervisor.Column("SourceType"), "Package"));
+
+            Assert.Equal(new[] { "A E200", "A E200", "A E200" }, app.Database.Query("SELECT STATUS, STATUSBY FROM ADJUSTMENT WHERE ISPARENTADJUSTMENT = 1 OR PARENTADJUSTMENTKEY > 0")
+                .Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]).ToArray());
         }
 
         [Fact]

@@ -488,6 +488,7 @@ namespace Welririx.UI.Web.Controls
                 GridColumn column = m_state.Columns[parts[1]];
                 if (column != null && parts.Length > 2 && int.TryParse(parts[2], out row) && m_state.Data != null && row < m_state.Data.Count)
                 {
+                    m_state.EditorRow = row;
                     if (m_state.KeyColumn != null) m_state.EditorKey = m_state.Data[row][m_state.Columns[m_state.KeyColumn].Field];
                     applet.PostValue(source, form[m_state.FieldName("r", row, column)] ?? "");
                 }

@@ -134,6 +134,7 @@ namespace Welririx.UI.Web.Controls
             UpdatedRows = new List<GridRow>();
             DeletedKeys = new List<int>();
             SelectedRows = new List<GridRow>();
+            EditorRow = -1;
         }
 
         DataTable m_added;
@@ -153,6 +154,8 @@ namespace Welririx.UI.Web.Controls
         public string LastZoomColumn { get; set; }
         /// <summary>The key of the row whose cell editor raised the event (its lookup button).</summary>
         public object EditorKey { get; set; }
+        /// <summary>The position of that row in the shown data; -1 for none.</summary>
+        public int EditorRow { get; set; }
 
         /// <summary>Shows the table's rows; the flags are the caller's display options.</summary>
         public Result AddData(DataTable data, bool append, bool keepSort, bool editable)
@@ -179,8 +182,8 @@ namespace Welririx.UI.Web.Controls
 
         DataRow RowOf(string rowKey)
         {
-            object key = rowKey == EditorRecord ? EditorKey : rowKey;
-            return Data == null || KeyColumn == null ? null : Data.Table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(r[Key.Field]) == Convert.ToString(key));
+            if (rowKey == EditorRecord) return Data != null && EditorRow >= 0 && EditorRow < Data.Count ? Data[EditorRow].Row : null;
+            return Data == null || KeyColumn == null ? null : Data.Table.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(r[Key.Field]) == Convert.ToString(rowKey));
         }
 
         /// <summary>The row key that names the row of the cell editor.</summary>
@@ -283,6 +286,7 @@ namespace Welririx.UI.Web.Controls
             SelectedRows.Clear();
             SelectedKey = null;
             EditorKey = null;
+            EditorRow = -1;
             HashSet<string> selected = new HashSet<string>((form[ID + "$sel"] ?? "").Split(','));
             for (int r = 0; Data != null && r < Data.Count; r++)
             {
