@@ -489,7 +489,6 @@ namespace Welririx.UI.Web.Controls
                 if (column != null && parts.Length > 2 && int.TryParse(parts[2], out row) && m_state.Data != null && row < m_state.Data.Count)
                 {
                     m_state.EditorRow = row;
-                    if (m_state.KeyColumn != null) m_state.EditorKey = m_state.Data[row][m_state.Columns[m_state.KeyColumn].Field];
                     applet.PostValue(source, form[m_state.FieldName("r", row, column)] ?? "");
                 }
             }

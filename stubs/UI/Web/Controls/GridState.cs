@@ -152,10 +152,10 @@ namespace Welririx.UI.Web.Controls
         public object SelectedKey { get; set; }
         /// <summary>The column that held the key of the last zoom.</summary>
         public string LastZoomColumn { get; set; }
-        /// <summary>The key of the row whose cell editor raised the event (its lookup button).</summary>
-        public object EditorKey { get; set; }
-        /// <summary>The position of that row in the shown data; -1 for none.</summary>
+        /// <summary>The position in the shown data of the row whose cell editor raised the event (its lookup button); -1 for none.</summary>
         public int EditorRow { get; set; }
+        /// <summary>The key of that row, or null.</summary>
+        public object EditorKey { get { DataRow row = RowOf(EditorRecord); return row != null && Key != null ? row[Key.Field] : null; } }
 
         /// <summary>Shows the table's rows; the flags are the caller's display options.</summary>
         public Result AddData(DataTable data, bool append, bool keepSort, bool editable)
@@ -285,7 +285,6 @@ namespace Welririx.UI.Web.Controls
             DeletedKeys.Clear();
             SelectedRows.Clear();
             SelectedKey = null;
-            EditorKey = null;
             EditorRow = -1;
             HashSet<string> selected = new HashSet<string>((form[ID + "$sel"] ?? "").Split(','));
             for (int r = 0; Data != null && r < Data.Count; r++)
