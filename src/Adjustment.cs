@@ -709,22 +709,19 @@ namespace Welririx.Billing
             return approval != null ? approval.Submit(true) : Result.Success;
         }
 
-        /// <summary>Saves the package: the parent with its approval requests, then each child under it, all pending approval.</summary>
+        /// <summary>
+        /// Saves the package: the parent as its advanced approval decides (approved, or pending with its approval
+        /// requests), then each child under it with the parent's status.
+        /// </summary>
         public Result AddValidatedPackage()
         {
             Adjustment parent = (Adjustment)Parent;
-            parent.Status = ApprovalStatus.PendingApproval;
-            Result result = parent.Add(true);
-            foreach (AdjustmentApproval approval in parent.AdustmentApprovals)
-            {
-                if (!result.IsSuccess) break;
-                result += approval.AddFor(parent);
-            }
+            Result result = parent.GetAdvanceApprovalInstance().Add();
             foreach (Adjustment child in Children.OfType<Adjustment>())
             {
                 if (!result.IsSuccess) break;
                 child.ParentAdjustmentKey = parent.AdjustmentKey;
-                child.Status = ApprovalStatus.PendingApproval;
+                child.Status = parent.Status;
                 result += child.Add(true);
             }
             return result;

@@ -190,6 +190,14 @@ namespace Welririx.Billing.Tests
 
             ToDoDriver supervisor = ToDoDriver.Open(PageDriver.SameSite(app, "E200"), "Welririx.Billing.ApproveRejectPendingAdjustmentsToReviewListApplet");
             Assert.Contains("Package", supervisor.Column("SourceType"));
+
+            // Within the first level's link (100 for CRCOURT) the package and its adjustments are approved at once.
+            app = PageDriver.NewSession();
+            page = Edited(app, "0", "CRCOURT", "60", "2", "CRCOURT", "40");
+            page.Post("OnSavePackagedAdjustment");
+            PageDriver.Follow(app).Post("OnAdjustmentApprovalSubmitClick");
+            Assert.Equal("A A A", string.Join(" ", app.Database.Query("SELECT STATUS FROM ADJUSTMENT").Rows.Cast<DataRow>().Select(r => r[0])));
+            Assert.Equal(0L, app.Database.Scalar("SELECT COUNT(*) FROM ADJUSTMENTAPPROVAL"));
         }
 
         [Fact]
