@@ -232,7 +232,7 @@ namespace Welririx.Billing
                                                 //Check for approval, based on adjustment amount and adjustment type
                                                 result += objAdjustment.AdjustmentTypeSetup.CheckForApproval(objAdjustment.Amount, ref bApproved);
                                             }
-                                            if (bApproved)
+                                            if (result.IsSuccess && bApproved)
                                             {
                                                 // Any earlier non-fatal result codes, such as the
                                                 // approval-link-not-found code, are discarded here
@@ -246,7 +246,7 @@ namespace Welririx.Billing
                                                     result += CloseModalView(true);
                                                 }
                                             }
-                                            else
+                                            else if (result.IsSuccess)
                                             {
                                                 // The status is set before the popup opens, so the
                                                 // approval applet receives the adjustment already

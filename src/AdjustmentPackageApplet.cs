@@ -716,8 +716,9 @@ namespace Welririx.Billing
 
                     // The same lineItemSetup instance is reused across rows. Each Load replaces
                     // the previous row's data.
-                    result += lineItemSetup.Load<ILineItemSetup>(x => x.Code == adjustmentTypeCode);
-                    isAdjAmtValid = result.IsSuccess && !result.IsNoDataFound;
+                    Result loadResult = lineItemSetup.Load<ILineItemSetup>(x => x.Code == adjustmentTypeCode);
+                    result += loadResult;
+                    isAdjAmtValid = loadResult.IsSuccess && !loadResult.IsNoDataFound;
                     if (isAdjAmtValid)
                     {
                         adjustmentTypeCode = lineItemSetup.Code;
@@ -1331,8 +1332,11 @@ namespace Welririx.Billing
                         }
                         else
                         {
-                            LoadBillsAndUpdateTotals();
-                            result += Page.AddCommand(new CmdSetCurrentTab(TAB_PANE_ID, BILLS_TAB));
+                            result += LoadBillsAndUpdateTotals();
+                            if (result.IsSuccess)
+                            {
+                                result += Page.AddCommand(new CmdSetCurrentTab(TAB_PANE_ID, BILLS_TAB));
+                            }
                         }
                     }
                 }
@@ -1408,7 +1412,7 @@ namespace Welririx.Billing
             {
                 if (result.IsSuccess)
                 {
-                    LoadBillsAndUpdateTotals();
+                    result += LoadBillsAndUpdateTotals();
                 }
             }
             return result;
@@ -1827,14 +1831,13 @@ namespace Welririx.Billing
                     andMainCollection.Add(new IDOpNestCollection(innerOrCollection, Concatinator.And, Concatinator.Or));
 
                     DBOperativeCollection sortOrderBy = new DBOperativeCollection();
-                    // sortOrderBy is built, but Load is given only the filter.
                     sortOrderBy.Add(new IDOperativeByCommonID("Billing", "LineItemSetup.LineItemSetupKey", OrderByDirection.Descending));
-                    result += lineItemSetupCollection.Load(andMainCollection);
+                    result += lineItemSetupCollection.Load(andMainCollection, sortOrderBy);
 
                     ILineItemSetup lineItemSetup;
                     if (result.IsSuccess)
                     {
-                        if (lineItemSetupCollection.Count == 1) // just one record obtained
+                        if (lineItemSetupCollection.Count == 1 || (!showPopup && lineItemSetupCollection.Count > 1)) // just one record obtained, or the first one without the popup
                         {
                             lineItemSetup = (ILineItemSetup)lineItemSetupCollection[0];
                             result += SetControlValue(GetDecoratedName(typeControlId), lineItemSetup.Code);
@@ -1928,6 +1931,7 @@ namespace Welririx.Billing
                     //Logging the exception as we are catching it
                     ServerApplication.LogEntry("OnAdjustmentTypeChange", result);
                     result = Result.Success;
+                    result += OnAdjustmentTypePopupSelect();
                 }
             }
             else

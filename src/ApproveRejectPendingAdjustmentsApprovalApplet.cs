@@ -489,6 +489,11 @@ namespace Welririx.Billing
                     }
                 }
             }
+            else
+            {
+                Result += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error,
+                                                "Could not retrieve the state values in  OnClickRejectToReviewPendingAdjustment().");
+            }
             // On success the controls are locked in the same way as after an approval. This keeps
             // a second click from submitting the same item again.
             if (Result.IsSuccess)

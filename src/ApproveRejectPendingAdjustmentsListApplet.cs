@@ -135,7 +135,7 @@ namespace Welririx.Billing
             if (gridState != null)
             {
                 GridState gsState = (GridState)gridState;
-                IDictionary<int, string> selectedAdjustmentApprovalKeys = new Dictionary<int, string>();
+                IList<KeyValuePair<int, string>> selectedAdjustmentApprovalKeys = new List<KeyValuePair<int, string>>();
                 object colKey;
                 string [] arrKeysInfo;
 
@@ -143,9 +143,9 @@ namespace Welririx.Billing
                 {
                     colKey = row.Cells["PendingAdjustmentApprovalKey"].Value;
                     arrKeysInfo = Converter.CastToString(colKey).Split('_');
-                    // The dictionary is keyed by the numeric approval key alone. If an account
-                    // approval and a deposit approval share the same number, Add throws on the
-                    // second one. A key without an underscore makes index 1 throw as well.
+                    // Each pair is the numeric approval key and its prefix; an account approval
+                    // and a deposit approval may share the same number. A key without an
+                    // underscore makes index 1 throw.
                     selectedAdjustmentApprovalKeys.Add(new KeyValuePair<int, string>(Converter.ConvertToInt32(arrKeysInfo[1]), arrKeysInfo[0]));
                 }
 
@@ -181,7 +181,7 @@ namespace Welririx.Billing
                 string selectedPriority = Converter.CastToString(p_parameters[0]);
                 // The keys come from state saved by OnClickSetPriority. If that state is missing,
                 // the cast gives null and the foreach throws.
-                IDictionary<int, string> adjustmentApprovalKeys = GetStateValue(m_GridKeys) as IDictionary<int, string>;
+                IList<KeyValuePair<int, string>> adjustmentApprovalKeys = GetStateValue(m_GridKeys) as IList<KeyValuePair<int, string>>;
                 IAdjustmentApproval accAdjustmentApproval;
                 IDepositAdjustmentApproval depAdjustmentApproval;
                 foreach (KeyValuePair<int, string> pair in adjustmentApprovalKeys)
@@ -192,11 +192,11 @@ namespace Welririx.Billing
                     {
                         depAdjustmentApproval = ServerApplication.NewComponent<IDepositAdjustmentApproval>();
                         depAdjustmentApproval.DepositAdjustmentApprovalKey = pair.Key;
-                        result += depAdjustmentApproval.LoadByKey();
-                        // Rows whose approval no longer loads are skipped. Because result
-                        // accumulates, one failed load also stops every later row in the loop from
-                        // being updated.
-                        if (result.IsSuccess && !result.IsNoDataFound)
+                        Result loadResult = depAdjustmentApproval.LoadByKey();
+                        result += loadResult;
+                        // Rows whose approval no longer loads are skipped; the later rows are
+                        // still updated.
+                        if (loadResult.IsSuccess && !loadResult.IsNoDataFound)
                         {
                             depAdjustmentApproval.DepositAdjustment.Priority.Code = selectedPriority;
                             result += depAdjustmentApproval.DepositAdjustment.Update();
@@ -206,9 +206,10 @@ namespace Welririx.Billing
                     {
                         accAdjustmentApproval = ServerApplication.NewComponent<IAdjustmentApproval>();
                         accAdjustmentApproval.AdjustmentApprovalKey = pair.Key;
-                        result += accAdjustmentApproval.LoadByKey();
+                        Result loadResult = accAdjustmentApproval.LoadByKey();
+                        result += loadResult;
 
-                        if (result.IsSuccess && !result.IsNoDataFound)
+                        if (loadResult.IsSuccess && !loadResult.IsNoDataFound)
                         {
                             accAdjustmentApproval.Adjustment.Priority.Code = selectedPriority;
                             result += accAdjustmentApproval.Adjustment.Update();

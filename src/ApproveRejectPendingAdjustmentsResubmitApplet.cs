@@ -1556,13 +1556,9 @@ namespace Welririx.Billing
                     // Change according to the icon size
                     gaInnerComments.Height = 80;
 
-                    // The top advances only while it still holds the starting default. Callers
-                    // pass it by ref, so the value seen on return reflects this step.
-                    if (p_iTop == NullDefault.IntDefault)
-                    {
-                        // Increment height whenever new comments are added
-                        p_iTop = p_iTop + 80;
-                    }
+                    // Callers pass the top by ref, so the value seen on return reflects this step.
+                    // Increment height whenever new comments are added
+                    p_iTop = p_iTop + 80;
                     // add it to the component container (BlankApplet is the component container that holds all)
                     gaInnerUccComments.Controls.Add(gaInnerComments);
 

@@ -285,8 +285,7 @@ namespace Welririx.Billing
 
 			string sBillKey = LoadLocalString("BillKey");
 			col = new GridColumn("BillKey", sBillKey);
-			// BillKey is declared Boolean, unlike the other key columns.
-			col.DataType = DataType.Boolean;
+			col.DataType = DataType.Integer;
 			col.HideAlways = true;
 			col.ToolTip = sBillKey;
 			grdGrid.Columns.Add(col);

@@ -730,7 +730,7 @@ namespace Welririx.Billing
             if (oGrid != null)
             {
                 GridState gsToReviewList = (GridState)oGrid;
-                IDictionary<Int32, String> selectedRows = new Dictionary<Int32, String>();
+                IList<KeyValuePair<Int32, String>> selectedRows = new List<KeyValuePair<Int32, String>>();
                 foreach (GridState.GridRow drSelected in gsToReviewList.SelectedRows)
                 {
                     // Each selected row adds number → type code, for example "A_17" adds 17 → "A".
@@ -782,7 +782,7 @@ namespace Welririx.Billing
                 string newPriority = Converter.CastToString(p_parameters[0]);
 
                 //Retrieve adjustment approval keys          
-                IDictionary<Int32, String> selectedRows = this.GetStateValue(m_svGridID) as IDictionary<Int32, String>;
+                IList<KeyValuePair<Int32, String>> selectedRows = this.GetStateValue(m_svGridID) as IList<KeyValuePair<Int32, String>>;
 
                 // The loop keeps going after a failed row, and the results accumulate. Rows whose
                 // approval no longer exists are skipped.
@@ -795,8 +795,9 @@ namespace Welririx.Billing
                         // handle deposits;
                         IDepositAdjustmentApproval dapComponent = ServerApplication.NewComponent<IDepositAdjustmentApproval>();
                         dapComponent.DepositAdjustmentApprovalKey = selectedRow.Key;
-                        result += dapComponent.LoadByKey();
-                        if (result.IsSuccess && !result.IsNoDataFound)
+                        Result loadResult = dapComponent.LoadByKey();
+                        result += loadResult;
+                        if (loadResult.IsSuccess && !loadResult.IsNoDataFound)
                         {
                             dapComponent.DepositAdjustment.Priority.Code = newPriority;
                             result += dapComponent.DepositAdjustment.Update();
@@ -807,8 +808,9 @@ namespace Welririx.Billing
                         // Assign new priority to adjustment approval key
                         IAdjustmentApproval apComponent = ServerApplication.NewComponent<IAdjustmentApproval>();
                         apComponent.AdjustmentApprovalKey = selectedRow.Key;
-                        result += apComponent.LoadByKey();
-                        if (result.IsSuccess && !result.IsNoDataFound)
+                        Result loadResult = apComponent.LoadByKey();
+                        result += loadResult;
+                        if (loadResult.IsSuccess && !loadResult.IsNoDataFound)
                         {
                             apComponent.Adjustment.Priority.Code = newPriority;
                             result += apComponent.Adjustment.Update();

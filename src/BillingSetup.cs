@@ -181,6 +181,7 @@ namespace Welririx.Billing
         int Count { get; }
         object this[int index] { get; }
         Result Load(DBOperativeCollection where);
+        Result Load(DBOperativeCollection where, DBOperativeCollection orderBy);
         Result LoadAdjustmentTypeLineItemSetup();
         Result GetLineItemSetup(string code, string status, LineItemSetupTypeIndicator typeIndicator);
     }

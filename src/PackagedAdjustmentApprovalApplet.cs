@@ -167,7 +167,7 @@ namespace Welririx.Billing
                         {
                             dynamicGUI.SetToDefaultParent();
 
-                            RenderPackagedAdjustmentSummaryInfo(dynamicGUI, adjustments);
+                            Result += RenderPackagedAdjustmentSummaryInfo(dynamicGUI, adjustments);
                         }
                     }
                 }

@@ -84,6 +84,12 @@ namespace Welririx.Billing.Tests
 
             EditRow(page, 1, "", "10");
             Assert.Equal("Enter an adjustment type for the amount.", page.ValidationMessage("grdBills!gcAdjustmentType"));
+
+            // A refused row leaves the rows after it checked on their own.
+            page.Post("OnBillsGridRowChange", "grdBills$r$0$gcAdjustmentType", "XYZ", "grdBills$r$0$gcAdjustmentAmount", "10",
+                "grdBills$r$2$gcAdjustmentType", "CRCOURT", "grdBills$r$2$gcAdjustmentAmount", "20");
+            Assert.Equal("The adjustment type XYZ does not belong to bill type RES.", page.ValidationMessage("grdBills!gcAdjustmentType"));
+            Assert.Equal("-20", Column(page, "gcAdjustmentAmount")[2]);
         }
 
         [Fact]
@@ -198,6 +204,13 @@ namespace Welririx.Billing.Tests
             PageDriver.Follow(app).Post("OnAdjustmentApprovalSubmitClick");
             Assert.Equal("A A A", string.Join(" ", app.Database.Query("SELECT STATUS FROM ADJUSTMENT").Rows.Cast<DataRow>().Select(r => r[0])));
             Assert.Equal(0L, app.Database.Scalar("SELECT COUNT(*) FROM ADJUSTMENTAPPROVAL"));
+
+            // A header type with several current setups is saved with the newest of them.
+            app = PageDriver.NewSession();
+            page = Edited(app, "0", "CRCOURT", "60", "2", "CRCOURT", "50");
+            page.Post("OnSavePackagedAdjustment", "ebAdjustmentType", "DRCORR");
+            Assert.Equal(15, ((IAdjustment)page.Applet.CompList.GetByID("Adjustment")).AdjustmentTypeSetup.LineItemSetupKey);
+            Assert.Equal("Welririx.Billing.PackagedAdjustmentApprovalApplet", PageDriver.Follow(app).Applet.GetType().FullName);
         }
 
         [Fact]

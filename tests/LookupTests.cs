@@ -110,8 +110,9 @@ namespace Welririx.Billing.Tests
         {
             ServerApplication app = PageDriver.NewSession();
             app.Database.Execute("UPDATE LINEITEMSETUP SET EXPIREDATE = '2021-01-01' WHERE LINEITEM = 'CRLATE'");
-            PageDriver search = PageDriver.Open(app, "Welririx.Billing.AdjustAccountAdjustmentTypePopupApplet", "");
+            PageDriver search = PageDriver.Open(app, "Welririx.Billing.AdjustAccountAdjustmentTypePopupApplet", (string)null);
             Assert.True(search.LoadResult.IsSuccess);
+            Assert.Contains("CRCOURT", Shown(search, "Code"));
             Assert.DoesNotContain("CRLATE", Shown(search, "Code"));
             Assert.DoesNotContain("WATER", Shown(search, "Code"));
 

@@ -59,6 +59,8 @@ namespace Welririx.Billing.Tests
         {
             ServerApplication app = PageDriver.NewSession("E100");
             SubmitPending(app, "CRCOURT", "250");
+            // The account approval and the deposit approval share the number 1.
+            app.Database.Execute("UPDATE DEPOSITADJUSTMENTAPPROVAL SET ADJUSTMENTAPPROVALKEY = 1 WHERE ADJUSTMENTAPPROVALKEY = 101");
             ToDoDriver list = ToDoDriver.Open(app, List);
 
             list.Command("OnClickSetPriority", 0, 1);
@@ -67,6 +69,12 @@ namespace Welririx.Billing.Tests
 
             Assert.Equal(new[] { "LOW", "LOW" }, list.Column("Priority"));
             Assert.Equal("LOW", app.Database.Scalar("SELECT PRIORITYCODE FROM DEPOSITADJUSTMENT WHERE ADJUSTMENTKEY = 101"));
+
+            // A row whose approval is gone meanwhile is skipped; the rows after it still get the priority.
+            list.Command("OnClickSetPriority", 0, 1);
+            app.Database.Execute("DELETE FROM ADJUSTMENTAPPROVAL");
+            PageDriver.Follow(app).Post("OnClickSavePriority", "ebPriority", "HIGH");
+            Assert.Equal("HIGH", app.Database.Scalar("SELECT PRIORITYCODE FROM DEPOSITADJUSTMENT WHERE ADJUSTMENTKEY = 101"));
         }
 
         [Fact]

@@ -81,6 +81,21 @@ namespace Welririx.Billing.Tests
         }
 
         [Fact]
+        public void SetPriorityReachesAccountAndDepositRowsOfTheSameNumber()
+        {
+            ServerApplication clerk = Submitted();
+            clerk.Database.Execute("UPDATE DEPOSITADJUSTMENTAPPROVAL SET ADJUSTMENTAPPROVALKEY = 1 WHERE ADJUSTMENTAPPROVALKEY = 101");
+            ServerApplication reviewer = PageDriver.SameSite(clerk, "E200");
+            ToDoDriver supervisor = ToDoDriver.Open(reviewer, List);
+
+            supervisor.Command("OnClickSetPriority", 0, 1);
+            PageDriver.Follow(reviewer).Post("OnClickSavePriority", "ebPriority", "HIGH");
+
+            Assert.Equal(new[] { "HIGH", "HIGH" }, supervisor.Column("Priority"));
+            Assert.Equal("HIGH", clerk.Database.Scalar("SELECT PRIORITYCODE FROM DEPOSITADJUSTMENT WHERE ADJUSTMENTKEY = 101"));
+        }
+
+        [Fact]
         public void AnAdjustmentDecidedMeanwhileIsNotChanged()
         {
             ServerApplication clerk = Submitted();

@@ -64,6 +64,14 @@ namespace Welririx.Core.Business
             return LoadWhere(sql.Length > 0 ? sql : null, values.ToArray());
         }
 
+        /// <summary>Loads the rows the query objects select, sorted by the sort operatives of <paramref name="orderBy"/> (this and the next loads).</summary>
+        public Result Load(DBOperativeCollection where, DBOperativeCollection orderBy)
+        {
+            string sql = orderBy.RenderOrderBy(ColumnOf);
+            if (sql.Length > 0) m_orderBy = sql;
+            return Load(where);
+        }
+
         /// <summary>The column of the property named by the last part of a common id.</summary>
         protected virtual string ColumnOf(string commonID)
         {
