@@ -32,7 +32,7 @@ namespace Welririx.Billing
         private const string m_svRejectionCommentsStatusBeforeClick = "RejectionCommentsStatusBeforeClick";
         private const string m_svReSubmissionCommentsStatusBeforeClick = "ReSubmissionCommentsStatusBeforeClick";
         private const string m_svReSubmissionStatusEnable = "ReSubmissionStatusEnable";
-        private const string m_svReSubmubmissionComments = "ReSubmubmissionComments";
+        private const string m_svReSubmissionComments = "ReSubmubmissionComments";
 
         #endregion
 
@@ -40,9 +40,9 @@ namespace Welririx.Billing
 
         private const string m_sResubmitInfoviewer = "ApproveRejectPendingAdjustmentsResubmit.aspx";
 
-        private const string m_sSubmissionCommnents = "Billing\\ApproveRejectResub\\32x32_Submission.gif";
-        private const string m_sRejectionCommnents = "Billing\\ApproveRejectResub\\32x32_Rejection.gif";
-        private const string m_sReSubmissionCommnents = "Billing\\ApproveRejectResub\\32x32_Resubmission.gif";
+        private const string m_sSubmissionCommentsIcon = "Billing\\ApproveRejectResub\\32x32_Submission.gif";
+        private const string m_sRejectionCommentsIcon = "Billing\\ApproveRejectResub\\32x32_Rejection.gif";
+        private const string m_sReSubmissionCommentsIcon = "Billing\\ApproveRejectResub\\32x32_Resubmission.gif";
 
         #endregion
 
@@ -134,7 +134,7 @@ namespace Welririx.Billing
             this.ClearStateValue(m_svRejectionCommentsStatusBeforeClick);
             this.ClearStateValue(m_svReSubmissionCommentsStatusBeforeClick);
             this.ClearStateValue(m_svReSubmissionStatusEnable);
-            this.ClearStateValue(m_svReSubmubmissionComments);
+            this.ClearStateValue(m_svReSubmissionComments);
         }
 
         /// <summary>
@@ -177,9 +177,9 @@ namespace Welririx.Billing
         /// and the column to step by. Without a grid state in the control values, the key and
         /// column are cleared again.
         /// </summary>
-        private void InitInfoViewer(string p_skey, AdjustmentType p_eType, object p_sGridId)
+        private void InitInfoViewer(string p_sKey, AdjustmentType p_eType, object p_sGridId)
         {
-            this.SaveStateValue("InfoViewerInitVal", p_skey);
+            this.SaveStateValue("InfoViewerInitVal", p_sKey);
             InitInfoViewerComponentName(p_eType);
 
             //Bug 51218.3 Cannot go back to next primary key in review in infoviewer mode.
@@ -639,7 +639,7 @@ namespace Welririx.Billing
 
             // Both the state and the field are emptied, so a later rebuild or a resubmit fallback
             // does not bring the old text back.
-            SaveStateValue(m_svReSubmubmissionComments, NullDefault.StringDefault);
+            SaveStateValue(m_svReSubmissionComments, NullDefault.StringDefault);
             result += UpdatesCommentsField(NullDefault.StringDefault);
 
             return result;
@@ -674,7 +674,7 @@ namespace Welririx.Billing
                 // This is the fallback when the page was rebuilt from old state and the control
                 // returned no value. It uses the text last saved by CheckStatus, LoadCommentsAgain
                 // or the Clear rule, and if that is also missing the text stays empty.
-                object o = GetStateValue(m_svReSubmubmissionComments);
+                object o = GetStateValue(m_svReSubmissionComments);
 
                 if (o != null)
                 {
@@ -834,7 +834,7 @@ namespace Welririx.Billing
                 SaveStateValue(m_svReSubmissionStatusEnable, !bStatus);
                 // This saves the shown text, so the Clear rule, a rebuild or the resubmit fallback
                 // start from the same value.
-                SaveStateValue(m_svReSubmubmissionComments, sResubmissionComments);
+                SaveStateValue(m_svReSubmissionComments, sResubmissionComments);
             }
             else
             {
@@ -968,7 +968,7 @@ namespace Welririx.Billing
 
                 // Save state
                 SaveStateValue(m_svReSubmissionStatusEnable, !bStatus);
-                SaveStateValue(m_svReSubmubmissionComments, sResubmissionComments);
+                SaveStateValue(m_svReSubmissionComments, sResubmissionComments);
             }
             else
             {
@@ -1200,13 +1200,13 @@ namespace Welririx.Billing
                     // Check Enable status of the uccResubmission comments to re-render the component as disable
                     object oStatus = GetStateValue(m_svReSubmissionStatusEnable);
 
-                    bool bReSubmissionCommensEnable = false;
+                    bool bReSubmissionCommentsEnable = false;
                     string sOption = "View";
                     if (oStatus != null)
                     {
-                        bReSubmissionCommensEnable = (bool)oStatus;
+                        bReSubmissionCommentsEnable = (bool)oStatus;
 
-                        if (!bReSubmissionCommensEnable)
+                        if (!bReSubmissionCommentsEnable)
                         {
                             sOption = "View";
                         }
@@ -1247,29 +1247,29 @@ namespace Welririx.Billing
             {
                 // Setup submission comments section
                 result += Load_TextTemplate_UCC("ttSubmissionComments", "lblSubmissionComments", "View",
-                    "OnClickSubmissionComments", ref iTop, "Submission Comments", m_sSubmissionCommnents);
+                    "OnClickSubmissionComments", ref iTop, "Submission Comments", m_sSubmissionCommentsIcon);
 
                 // Setup rejection comments section (Display only - Not Editable)
                 result += Load_TextTemplate_UCC("ttRejectionComments", "lblRejectionComments", "View",
-                    "OnClickRejectionComments", ref iTop, "Rejection Comments", m_sRejectionCommnents);
+                    "OnClickRejectionComments", ref iTop, "Rejection Comments", m_sRejectionCommentsIcon);
 
                 // Setup resubmission comments section
                 object oStatus = GetStateValue(m_svReSubmissionStatusEnable);
 
-                bool bResubmissionCommensEnable = false;
+                bool bResubmissionCommentsEnable = false;
                 string sOption = "View";
                 if (oStatus != null)
                 {
-                    bResubmissionCommensEnable = (bool)oStatus;
+                    bResubmissionCommentsEnable = (bool)oStatus;
 
-                    if (!bResubmissionCommensEnable)
+                    if (!bResubmissionCommentsEnable)
                     {
                         sOption = "View";
                     }
                 }
 
                 result += Load_TextTemplate_UCC("ttReSubmissionComments", "lblReSubmissionComments", sOption,
-                    "OnClickReSubmissionComments", ref iTop, "Resubmission Comments", m_sReSubmissionCommnents);
+                    "OnClickReSubmissionComments", ref iTop, "Resubmission Comments", m_sReSubmissionCommentsIcon);
             }
 
             // Hide all comments section
@@ -1285,7 +1285,7 @@ namespace Welririx.Billing
         /// </summary>
         /// <param name="p_sUccId">Comments ButtonID</param>
         /// <param name="p_sTemplateId">Comments Label TemplateID</param>
-        /// <param name="p_sLableId">Comments LabelID</param>
+        /// <param name="p_sLabelId">Comments LabelID</param>
         /// <param name="p_sLabelCaption">Comments Label Caption</param>
         /// <param name="p_sInfoviewerMethod">OnClick</param>
         /// <param name="p_bEnableComments">Enable/Disable Comments</param>
@@ -1295,7 +1295,7 @@ namespace Welririx.Billing
         /// <param name="p_sBind">Binding to the appropriate state of the component being displayed</param>
         /// <param name="p_sGATitle">Group area title</param>
         /// <returns>Result</returns>
-        private Result Load_TextTemplate_UCC_Comment(string p_sUccId, string p_sTemplateId, string p_sLableId,
+        private Result Load_TextTemplate_UCC_Comment(string p_sUccId, string p_sTemplateId, string p_sLabelId,
             string p_sLabelCaption, string p_sInfoviewerMethod, bool p_bEnableComments, bool p_bCommentsRequired,
             ref int p_iTop, string p_sIconUrl, string p_sBind, string p_sGATitle)
         {
@@ -1319,12 +1319,12 @@ namespace Welririx.Billing
                     // The section id is the label id with its first three characters removed. For
                     // example, "lblRejectionComments" gives "RejectionComments". The group area
                     // and HTML control IDs are built from it.
-                    int i = p_sLableId.IndexOf("lbl", 0);
+                    int i = p_sLabelId.IndexOf("lbl", 0);
                     string sSectionId = NullDefault.StringDefault; // we get the id until lbl inorder to place it in gagroup area title
 
                     if (i > -1)
                     {
-                        sSectionId = p_sLableId.Substring(3);
+                        sSectionId = p_sLabelId.Substring(3);
                     }
 
                     gaInnerComments.Title = p_sGATitle;
@@ -1344,12 +1344,12 @@ namespace Welririx.Billing
                     // decides whether the expanded text is editable.
                     if (p_bCommentsRequired)
                     {
-                        #region Comments are limited
+                        #region Comments are expanded
                         // setup template for the comments button
                         if (oTextTemplate != null)
                         {
                             // setup label that wll contain the button
-                            oLabel.ID = p_sLableId;
+                            oLabel.ID = p_sLabelId;
                             oLabel.Text = p_sLabelCaption;
                             oLabel.InfoViewer = p_sInfoviewerMethod;
                             oLabel.Width = 500;
@@ -1435,7 +1435,7 @@ namespace Welririx.Billing
                                     // The resubmission text comes from state rather than a
                                     // component, so text typed before a rebuild (saved in
                                     // LoadCommentsAgain) reappears.
-                                    oStateValue = GetStateValue(m_svReSubmubmissionComments);
+                                    oStateValue = GetStateValue(m_svReSubmissionComments);
                                     if (oStateValue != null)
                                     {
                                         oHTMLComments.Text = Converter.CastToString(oStateValue);
@@ -1479,7 +1479,7 @@ namespace Welririx.Billing
                         if (oTextTemplate != null)
                         {
                             // setup label that wll contain the button
-                            oLabel.ID = p_sLableId;
+                            oLabel.ID = p_sLabelId;
                             oLabel.Text = p_sLabelCaption;
                             oLabel.InfoViewer = p_sInfoviewerMethod;
                             oLabel.Width = 500; // setup button with to limit the text
@@ -1514,14 +1514,14 @@ namespace Welririx.Billing
         /// This method will setup the initial display of the comments buttons
         /// </summary>
         /// <param name="p_sTemplateId"></param>
-        /// <param name="p_sLableId"></param>
+        /// <param name="p_sLabelId"></param>
         /// <param name="p_sLabelCaption"></param>
         /// <param name="p_sInfoviewerMethod"></param>
         /// <param name="p_iTop"></param>
         /// <param name="p_sGroupAreaTitle"></param>
         /// <param name="p_sGroupAreaIcon"></param>
         /// <returns></returns>
-        private Result Load_TextTemplate_UCC(string p_sTemplateId, string p_sLableId, string p_sLabelCaption,
+        private Result Load_TextTemplate_UCC(string p_sTemplateId, string p_sLabelId, string p_sLabelCaption,
             string p_sInfoviewerMethod, ref int p_iTop, string p_sGroupAreaTitle, string p_sGroupAreaIcon)
         {
             Result result = Result.Success;
@@ -1541,13 +1541,13 @@ namespace Welririx.Billing
                     gaInnerComments.IconUrl = p_sGroupAreaIcon;
                     gaInnerComments.FollowsBottomEdge = false;
                     gaInnerComments.Expands = false;
-                    gaInnerComments.Style.Add("TOP", Converter.CastToString(sTop) + "px");
+                    gaInnerComments.Style.Add("TOP", sTop + "px");
 
                     // Retrieve section id 
-                    int i = p_sLableId.IndexOf("lbl", 0);
+                    int i = p_sLabelId.IndexOf("lbl", 0);
                     if (i > -1)
                     {
-                        sSectionId = p_sLableId.Substring(3);
+                        sSectionId = p_sLabelId.Substring(3);
                     }
 
                     // The ID uses the "gaInner" prefix, while the expanded and minimized views use
@@ -1565,7 +1565,7 @@ namespace Welririx.Billing
                     // setup template for the comments button
                     if (oTextTemplate != null)
                     {
-                        oLabel.ID = p_sLableId;
+                        oLabel.ID = p_sLabelId;
                         oLabel.Text = p_sLabelCaption;
                         oLabel.InfoViewer = p_sInfoviewerMethod;
                         oLabel.Width = 500; // setup button with to limit the text
@@ -1604,10 +1604,10 @@ namespace Welririx.Billing
             int iTop = NullDefault.IntDefault;
 
             // 51218.4 Cannot resubmit with changes. Preserve change prior to refresh page
-            object oReSubmissionCommentsBeforeClick = GetControlValueContaining("HTMLResubmissionComments");
-            if (oReSubmissionCommentsBeforeClick != null)
+            object oReSubmissionComments = GetControlValueContaining("HTMLResubmissionComments");
+            if (oReSubmissionComments != null)
             {
-                SaveStateValue(m_svReSubmubmissionComments, Converter.CastToString(oReSubmissionCommentsBeforeClick));
+                SaveStateValue(m_svReSubmissionComments, Converter.CastToString(oReSubmissionComments));
             }
 
             object oSubmissionCommentsBeforeClick = GetStateValue(m_svSubmissionCommentsStatusBeforeClick);
@@ -1624,11 +1624,11 @@ namespace Welririx.Billing
                 sRejectionCommentsBeforeClick = Converter.CastToString(oRejectionCommentsBeforeClick);
             }
 
-            object oReSubmissionCommentsBeforeClick2 = GetStateValue(m_svReSubmissionCommentsStatusBeforeClick);
+            object oReSubmissionCommentsBeforeClick = GetStateValue(m_svReSubmissionCommentsStatusBeforeClick);
             string sReSubmissionCommentsBeforeClick = NullDefault.StringDefault;
-            if (oReSubmissionCommentsBeforeClick2 != null)
+            if (oReSubmissionCommentsBeforeClick != null)
             {
-                sReSubmissionCommentsBeforeClick = Converter.CastToString(oReSubmissionCommentsBeforeClick2);
+                sReSubmissionCommentsBeforeClick = Converter.CastToString(oReSubmissionCommentsBeforeClick);
             }
 
             // A saved label of "Hide" means the section was open, so it is rebuilt expanded
@@ -1636,39 +1636,39 @@ namespace Welririx.Billing
             if (sSubmissionCommentsBeforeClick.Equals("Hide"))
             {
                 result += Load_TextTemplate_UCC_Comment("UccSubmissionComments", "ttSubmissionComments", "lblSubmissionComments",
-                    "Hide", "OnClickSubmissionComments", false, true, ref iTop, m_sSubmissionCommnents,
+                    "Hide", "OnClickSubmissionComments", false, true, ref iTop, m_sSubmissionCommentsIcon,
                     "AdjustmentApproval.SubmissionComments.Text", "Submission Comments");
             }
             else
             {
                 result += Load_TextTemplate_UCC_Comment("UccSubmissionComments", "ttSubmissionComments", "lblSubmissionComments",
-                    "View", "OnClickSubmissionComments", false, false, ref iTop, m_sSubmissionCommnents,
+                    "View", "OnClickSubmissionComments", false, false, ref iTop, m_sSubmissionCommentsIcon,
                     "AdjustmentApproval.SubmissionComments.Text", "Submission Comments");
             }
 
             if (sRejectionCommentsBeforeClick.Equals("Hide"))
             {
                 result += Load_TextTemplate_UCC_Comment("UccRejectionComments", "ttRejectionComments", "lblRejectionComments",
-                    "Hide", "OnClickRejectionComments", false, true, ref iTop, m_sRejectionCommnents,
+                    "Hide", "OnClickRejectionComments", false, true, ref iTop, m_sRejectionCommentsIcon,
                     "AdjustmentApproval.RejectionComments.Text", "Rejection Comments");
             }
             else
             {
                 result += Load_TextTemplate_UCC_Comment("UccRejectionComments", "ttRejectionComments", "lblRejectionComments",
-                    "View", "OnClickRejectionComments", false, false, ref iTop, m_sRejectionCommnents,
+                    "View", "OnClickRejectionComments", false, false, ref iTop, m_sRejectionCommentsIcon,
                     "AdjustmentApproval.RejectionComments.Text", "Rejection Comments");
             }
 
             // Display Resubmission Comments 
-            object oStatus = GetStateValue("ReSubmissionStatusEnable");
+            object oStatus = GetStateValue(m_svReSubmissionStatusEnable);
 
-            bool bResubmissionCommensEnable = false;
+            bool bResubmissionCommentsEnable = false;
             string sOption = "View";
             if (oStatus != null)
             {
-                bResubmissionCommensEnable = (bool)oStatus;
+                bResubmissionCommentsEnable = (bool)oStatus;
 
-                if (!bResubmissionCommensEnable)
+                if (!bResubmissionCommentsEnable)
                 {
                     sOption = "View";
                 }
@@ -1679,13 +1679,13 @@ namespace Welririx.Billing
             if (sReSubmissionCommentsBeforeClick.Equals("Hide"))
             {
                 result += Load_TextTemplate_UCC_Comment("UccResubmissionComments", "ttResubmissionComments", "lblResubmissionComments",
-                    "Hide", "OnClickReSubmissionComments", bResubmissionCommensEnable, true, ref iTop, m_sReSubmissionCommnents,
+                    "Hide", "OnClickReSubmissionComments", bResubmissionCommentsEnable, true, ref iTop, m_sReSubmissionCommentsIcon,
                     "AdjustmentApprovalClone.SubmissionComments.Text", "Resubmission Comments");
             }
             else
             {
                 result += Load_TextTemplate_UCC_Comment("UccResubmissionComments", "ttResubmissionComments", "lblResubmissionComments",
-                    sOption, "OnClickReSubmissionComments", bResubmissionCommensEnable, false, ref iTop, m_sReSubmissionCommnents,
+                    sOption, "OnClickReSubmissionComments", bResubmissionCommentsEnable, false, ref iTop, m_sReSubmissionCommentsIcon,
                     "AdjustmentApprovalClone.SubmissionComments.Text", "Resubmission Comments");
             }
 
