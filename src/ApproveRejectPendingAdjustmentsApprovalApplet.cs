@@ -386,20 +386,20 @@ namespace Welririx.Billing
         {
             Result Result = Result.Success;
 
-            String p_sApprovalRejectionComments = NullDefault.StringDefault;
+            String sApprovalRejectionComments = NullDefault.StringDefault;
 
             // If user has modified the text of the comments field on the applet then take this text
             // else set the text as the default text in the comments field.
             if (GetControlValueContaining("HTMLApprovalRejectionComments") != null)
             {
-                p_sApprovalRejectionComments = Converter.CastToString(GetControlValueContaining("HTMLApprovalRejectionComments"));
+                sApprovalRejectionComments = Converter.CastToString(GetControlValueContaining("HTMLApprovalRejectionComments"));
             }
             else
             {
-                object nOption = GetStateValue(STATE_COMMENTS);
-                if (nOption != null)
+                object oSavedComments = GetStateValue(STATE_COMMENTS);
+                if (oSavedComments != null)
                 {
-                    p_sApprovalRejectionComments = Converter.CastToString(nOption);
+                    sApprovalRejectionComments = Converter.CastToString(oSavedComments);
                 }
             }
 
@@ -414,11 +414,11 @@ namespace Welririx.Billing
                 {
                     if (type == AdjustmentType.DepositAdjustment)
                     {
-                        Result += ApproveRejectDepositAdjustment(ApprovalStatus.Approved, p_sApprovalRejectionComments);
+                        Result += ApproveRejectDepositAdjustment(ApprovalStatus.Approved, sApprovalRejectionComments);
                     }
                     else
                     {
-                        Result += ApproveRejectAccountAdjustment(ApprovalStatus.Approved, p_sApprovalRejectionComments);
+                        Result += ApproveRejectAccountAdjustment(ApprovalStatus.Approved, sApprovalRejectionComments);
                     }
                 }
             }
@@ -454,19 +454,19 @@ namespace Welririx.Billing
         {
             Result Result = Result.Success;
 
-            String p_sApprovalRejectionComments = NullDefault.StringDefault;
+            String sApprovalRejectionComments = NullDefault.StringDefault;
             // If user has modified the text of the comments field on the applet then take this text
             // else set the text as the default text in the comments field.
             if (GetControlValueContaining("HTMLApprovalRejectionComments") != null)
             {
-                p_sApprovalRejectionComments = Converter.CastToString(GetControlValueContaining("HTMLApprovalRejectionComments"));
+                sApprovalRejectionComments = Converter.CastToString(GetControlValueContaining("HTMLApprovalRejectionComments"));
             }
             else
             {
-                object nOption = GetStateValue(STATE_COMMENTS);
-                if (nOption != null)
+                object oSavedComments = GetStateValue(STATE_COMMENTS);
+                if (oSavedComments != null)
                 {
-                    p_sApprovalRejectionComments = Converter.CastToString(nOption);
+                    sApprovalRejectionComments = Converter.CastToString(oSavedComments);
                 }
             }
 
@@ -481,11 +481,11 @@ namespace Welririx.Billing
                 {
                     if (type == AdjustmentType.DepositAdjustment)
                     {
-                        Result += ApproveRejectDepositAdjustment(ApprovalStatus.Rejected, p_sApprovalRejectionComments);
+                        Result += ApproveRejectDepositAdjustment(ApprovalStatus.Rejected, sApprovalRejectionComments);
                     }
                     else
                     {
-                        Result += ApproveRejectAccountAdjustment(ApprovalStatus.Rejected, p_sApprovalRejectionComments);
+                        Result += ApproveRejectAccountAdjustment(ApprovalStatus.Rejected, sApprovalRejectionComments);
                     }
                 }
             }
@@ -922,13 +922,13 @@ namespace Welririx.Billing
                 // component is read. The parse error is still carried in the result.
                 if (type == AdjustmentType.DepositAdjustment)
                 {
-                    IDepositAdjustmentApproval depositAdjustment = CompList.GetByID(DEPOSIT_ADJUSTMENT_APPROVAL) as IDepositAdjustmentApproval;
-                    if (depositAdjustment != null)
+                    IDepositAdjustmentApproval depositAdjustmentApproval = CompList.GetByID(DEPOSIT_ADJUSTMENT_APPROVAL) as IDepositAdjustmentApproval;
+                    if (depositAdjustmentApproval != null)
                     {
                         // Adjustment comments come from the adjustment itself, while submission
                         // comments come from the approval record. They fill different panes.
-                        adjustmentComments = depositAdjustment.DepositAdjustment.Comments.Text;
-                        submissionComments = depositAdjustment.SubmissionComments.Text;
+                        adjustmentComments = depositAdjustmentApproval.DepositAdjustment.Comments.Text;
+                        submissionComments = depositAdjustmentApproval.SubmissionComments.Text;
                     }
                     else
                     {
@@ -938,11 +938,11 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    IAdjustmentApproval adjustment = CompList.GetByID(ADJUSTMENT_APPROVAL) as IAdjustmentApproval;
-                    if (adjustment != null)
+                    IAdjustmentApproval adjustmentApproval = CompList.GetByID(ADJUSTMENT_APPROVAL) as IAdjustmentApproval;
+                    if (adjustmentApproval != null)
                     {
-                        adjustmentComments = adjustment.Adjustment.Comments.Text;
-                        submissionComments = adjustment.SubmissionComments.Text;
+                        adjustmentComments = adjustmentApproval.Adjustment.Comments.Text;
+                        submissionComments = adjustmentApproval.SubmissionComments.Text;
                     }
                     else
                     {

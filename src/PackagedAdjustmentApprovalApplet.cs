@@ -336,7 +336,7 @@ namespace Welririx.Billing
                         if (result.IsSuccess)
                         {
                             dynamicGui.SetParent("ttApprovalDesc");
-                            result += dynamicGui.AddLabel("lblApprovalDesc", approvalDescription.ToString());
+                            result += dynamicGui.AddLabel("lblApprovalDesc", approvalDescription);
                         }
                     }
                     else
