@@ -473,13 +473,13 @@ namespace Welririx.Billing
                     object key = gsState.SelectedKey;
                     if (key != null)
                     {
-                        string colKey = Converter.CastToString(key);
+                        string strSelectedKey = Converter.CastToString(key);
 
                         foreach (GridState.GridRow row in gsState.SelectedRows)
                         {
                             // Only the selected row whose composite key matches the grid's
                             // SelectedKey is opened. The break stops after the first match.
-                            if (Converter.CastToString(row.Cells["PendingAdjustmentApprovalKey"].Value).Equals(colKey))
+                            if (Converter.CastToString(row.Cells["PendingAdjustmentApprovalKey"].Value).Equals(strSelectedKey))
                             {
                                 string[] arrKeysInfo = Converter.CastToString(key).Split('_');
                                 // A key without an underscore opens nothing, but the loop still
@@ -534,8 +534,8 @@ namespace Welririx.Billing
                 adjustmentType = CurrentUser.Preferences.Get(MyDorverenAdjustmentsSubmittedFilterApplet.AdjustmentType) as string;
                 priority = CurrentUser.Preferences.Get(MyDorverenAdjustmentsSubmittedFilterApplet.Priority) as string;
 
-                DBOperativeCollection wherePendingAdjustments = new DBOperativeCollection();
-                DBOperativeCollection wherePendingDepositAdjustments = new DBOperativeCollection();
+                DBOperativeCollection wherePendingAdjustments;
+                DBOperativeCollection wherePendingDepositAdjustments;
 
                 result += ConstructDBOperativeWhereForReviewAdjustment(out wherePendingAdjustments);
                 result += ConstructDBOperativeWhereForReviewDepositAdjustment(out wherePendingDepositAdjustments);

@@ -34,7 +34,7 @@ namespace Welririx.Billing
 		private const string AdjustmentMoniker = "Welririx.Billing.Adjustment";
 		private const string Adjustment = "Adjustment";
 
-		private const string m_ApprovalChildApplet = "Welririx.Billing.ApproveRejectPendingAdjustmentsResubmitApplet";
+		private const string m_ResubmissionChildApplet = "Welririx.Billing.ApproveRejectPendingAdjustmentsResubmitApplet";
 
 		private const string m_svGridID = "grdReviewedAdjustmentList";
 		#endregion
@@ -155,7 +155,7 @@ namespace Welririx.Billing
 				// Passes the composite key and grid ID to the resubmit popup; the grid ID is also
 				// saved in state so OnResubmitPopupClose can reload the grid after the popup
 				// closes.
-				result += CallChildApplet(m_ApprovalChildApplet, new EventDelegate(OnResubmitPopupClose), new object[] { Converter.CastToString(selectedKey), p_sGridId });
+				result += CallChildApplet(m_ResubmissionChildApplet, new EventDelegate(OnResubmitPopupClose), new object[] { Converter.CastToString(selectedKey), p_sGridId });
 				SaveStateValue(m_svGridID, p_sGridId);
 			}
 
@@ -315,7 +315,7 @@ namespace Welririx.Billing
 
 			col = new GridColumn("Amount_PARL", LoadLocalString("Amount"));
 			col.DataType = DataType.Decimal;
-			col.Format = (GridColumn.TextFormats)Converter.CastToInt(GridColumn.TextFormats.Currency);
+			col.Format = GridColumn.TextFormats.Currency;
 			col.DecimalPlaces = 2;
 			col.Width = new Unit(75, UnitType.Pixel);
 			col.ToolTip = LoadLocalString("AmountTooltip");
@@ -328,7 +328,7 @@ namespace Welririx.Billing
 
 			col = new GridColumn("ApprovalAmount_PARL", LoadLocalString("ApprovalAmount"));
 			col.DataType = DataType.Decimal;
-			col.Format = (GridColumn.TextFormats)Converter.CastToInt(GridColumn.TextFormats.Currency);
+			col.Format = GridColumn.TextFormats.Currency;
 			col.DecimalPlaces = 2;
 			col.HideAlways = true;
 			col.Width = new Unit(75, UnitType.Pixel);
@@ -347,7 +347,7 @@ namespace Welririx.Billing
 			string sAdjustmentsCountColumn = LoadLocalString("AdjustmentsCount");
 			col = new GridColumn("AdjustmentsCount_PARL", sAdjustmentsCountColumn);
 			col.DataType = DataType.Integer;
-			col.Format = (GridColumn.TextFormats)Converter.CastToInt(GridColumn.TextFormats.Number);
+			col.Format = GridColumn.TextFormats.Number;
 			col.Width = new Unit(110, UnitType.Pixel);
 			col.ToolTip = sAdjustmentsCountColumn;
 			col.HideAlways = true;
@@ -396,7 +396,7 @@ namespace Welririx.Billing
 
 			col = new GridColumn("ApprovedRejectedDttm", LoadLocalString("ApprovedRejectedDttm"));
 			col.DataType = DataType.DateTime;
-			col.Format = (GridColumn.TextFormats)Converter.CastToInt(GridColumn.TextFormats.DateTimeCustom);
+			col.Format = GridColumn.TextFormats.DateTimeCustom;
 			col.Width = new Unit(75, UnitType.Pixel);
 			col.ToolTip = LoadLocalString("ApprovedRejectedDttmTooltip");
 			col.SortMethod = Welririx.UI.Web.Controls.GridColumnSortMethod.None;
@@ -412,7 +412,7 @@ namespace Welririx.Billing
 
 			col = new GridColumn("SubmissionDateTime_PARL", LoadLocalString("SubmissionDateTime"));
 			col.DataType = DataType.DateTime;
-			col.Format = (GridColumn.TextFormats)Converter.CastToInt(GridColumn.TextFormats.DateTimeCustom);
+			col.Format = GridColumn.TextFormats.DateTimeCustom;
 			col.Width = new Unit(75, UnitType.Pixel);
 			col.ToolTip = LoadLocalString("SubmissionDateTimeTooltip");
 			col.SortProviderAs = "SubmissionDateTime";
@@ -978,7 +978,7 @@ namespace Welririx.Billing
 			public static Int64 NULLComponent = 0;
 			public static Int64 FAILEDOperation = 1;
 		}
-		#endregion ResultCodes
+		#endregion Private Methods
 	}
 	#endregion Reviewed List
 }

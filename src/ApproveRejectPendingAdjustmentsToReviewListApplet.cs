@@ -71,7 +71,7 @@ namespace Welririx.Billing
         /// <summary>
         /// Moniker of the approval/rejections child applet
         /// </summary>
-        private const string m_ResubmissionChildApplet = "Welririx.Billing.ApproveRejectPendingAdjustmentsApprovalApplet";
+        private const string m_ApprovalChildApplet = "Welririx.Billing.ApproveRejectPendingAdjustmentsApprovalApplet";
 
         private const string m_svLoadType = "LoadType";
         private const string m_svGridID = "grdPendingAdjustmentToReviewList";
@@ -304,14 +304,14 @@ namespace Welririx.Billing
                 // The child applet receives the composite key string and the grid ID.
                 String[] oParams = new String[] { Converter.CastToString(selectedKey), p_sGridId };
                 // OnApproveRejectPopupClose runs when the child applet closes.
-                result += this.CallChildApplet(m_ResubmissionChildApplet, new EventDelegate(OnApproveRejectPopupClose), oParams);
+                result += this.CallChildApplet(m_ApprovalChildApplet, new EventDelegate(OnApproveRejectPopupClose), oParams);
             }
 
             return result;
         }
         
         /// <summary>
-        /// Handles the event which occurs when the Resubmit popup is closed
+        /// Handles the event which occurs when the approve/reject popup is closed
         /// This method used to reload the to review adjustments grid.
         /// </summary>
         /// <param name="p_parameters">Parameter list</param>
@@ -661,10 +661,10 @@ namespace Welririx.Billing
                                         }
                                         else
                                         {
-                                            object daAdjustment = dr.Cells["AdjustmentKey"].Value;
-                                            if (daAdjustment != null)
+                                            object accountAdjustment = dr.Cells["AdjustmentKey"].Value;
+                                            if (accountAdjustment != null)
                                             {
-                                                int adjustmentKey = Converter.CastToInt(daAdjustment);
+                                                int adjustmentKey = Converter.CastToInt(accountAdjustment);
                                                 this.CallChildApplet("Welririx.Billing.AdjustmentInfoviewerApplet", null, adjustmentKey);
                                             }
                                         }
@@ -1345,7 +1345,7 @@ namespace Welririx.Billing
             whereForReviewAdjustments = new DBOperativeCollection();
 
             //Fields
-            bool noAmountEval = NullDefault.BoolDefault;
+            bool evalNextBelowAmount = NullDefault.BoolDefault;
             int highAccessApprovalSetupKey = NullDefault.IntDefault;
             int nextBelowApprovalSetupKey = NullDefault.IntDefault;
             int lineItemSetupKey = NullDefault.IntDefault;
@@ -1411,7 +1411,7 @@ namespace Welririx.Billing
                 PendingAdjustmentsReviewType loadType = (PendingAdjustmentsReviewType)Enum.Parse(typeof(PendingAdjustmentsReviewType), Converter.CastToString(this.GetStateValue(m_svLoadType)));
                 if (loadType == PendingAdjustmentsReviewType.LoadOwn)
                 {
-                    noAmountEval = true;
+                    evalNextBelowAmount = true;
                 }
 
                 if (result.IsSuccess)
@@ -1432,9 +1432,9 @@ namespace Welririx.Billing
 
                         if (result.IsSuccess && nextBelowApprovalSetupKey != NullDefault.IntDefault)
                         {
-                            // The lower bound is looked up only for the Load type; otherwise
+                            // The lower bound is looked up only for the LoadOwn type; otherwise
                             // nextBelowAmount stays at its default for the band.
-                            if (noAmountEval)
+                            if (evalNextBelowAmount)
                             {
                                 result += apComponents.GetApprovalAmount(lineItemSetupKey, nextBelowApprovalSetupKey, ref nextBelowAmount);
                             }
@@ -1447,18 +1447,18 @@ namespace Welririx.Billing
                             DBOperativeCollection whereClause3 = new DBOperativeCollection();
 
                             //Where Criteria
-                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsGTEqualToValue, (decimal)nextBelowAmount));
+                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsGTEqualToValue, nextBelowAmount));
                             // Each line item setup allows a positive band nextBelowAmount <=
                             // Amount <= highAccessAmount. For example, with 100 and 500 this
                             // matches 100 through 500.
-                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsLTEqualToValue, (decimal)highAccessAmount));
+                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsLTEqualToValue, highAccessAmount));
                             whereClause3.Add(new IDOpNestCollection(whereClause2, Concatinator.AND, Concatinator.AND));
                              //Where Criteria
-                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsGTValue, (decimal)(-highAccessAmount)));
+                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsGTValue, -highAccessAmount));
                             // The mirrored negative band is exclusive: with 100 and 500 it matches
                             // -500 < Amount < -100. The two bands are combined with OR inside
                             // whereClause3.
-                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsLTValue, (decimal)(-nextBelowAmount)));
+                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "AdjustmentApproval.Adjustment.Amount", ComparisonOperator.IsLTValue, -nextBelowAmount));
                             whereClause3.Add(new IDOpNestCollection(whereClause, Concatinator.AND, Concatinator.OR));
 
 
@@ -1507,7 +1507,7 @@ namespace Welririx.Billing
             whereForReviewDepositAdjustments = new DBOperativeCollection();
 
             //Fields
-            bool noAmountEval = NullDefault.BoolDefault;
+            bool evalNextBelowAmount = NullDefault.BoolDefault;
             int highAccessApprovalSetupKey = NullDefault.IntDefault;
             int nextBelowApprovalSetupKey = NullDefault.IntDefault;
             int lineItemSetupKey = NullDefault.IntDefault;
@@ -1526,7 +1526,7 @@ namespace Welririx.Billing
                     result += alsComponents.GetUserHighAccessApprovalSetupKey(ref highAccessApprovalSetupKey);
 
                     // Unlike the account version, the next-below key is always fetched here. The
-                    // deposit lower bound is still used only when noAmountEval is set for Load.
+                    // deposit lower bound is still used only when evalNextBelowAmount is set for LoadOwn.
                     if (result.IsSuccess && highAccessApprovalSetupKey != NullDefault.IntDefault)
                     {
                         result += alsComponents.Clear();
@@ -1565,7 +1565,7 @@ namespace Welririx.Billing
                 PendingAdjustmentsReviewType loadType = (PendingAdjustmentsReviewType)Enum.Parse(typeof(PendingAdjustmentsReviewType), Converter.CastToString(this.GetStateValue(m_svLoadType)));
                 if (loadType == PendingAdjustmentsReviewType.LoadOwn)
                 {
-                    noAmountEval = true;
+                    evalNextBelowAmount = true;
                 }
 
                 if (result.IsSuccess)
@@ -1583,7 +1583,7 @@ namespace Welririx.Billing
 
                         if (result.IsSuccess && nextBelowApprovalSetupKey != NullDefault.IntDefault)
                         {
-                            if (noAmountEval)
+                            if (evalNextBelowAmount)
                             {
                                 result += apComponents.GetApprovalAmount(lineItemSetupKey, nextBelowApprovalSetupKey, ref nextBelowAmount);
                             }
@@ -1596,13 +1596,13 @@ namespace Welririx.Billing
                             DBOperativeCollection whereClause3 = new DBOperativeCollection();
 
                             //Where Criteria
-                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsGTEqualToValue, (decimal)nextBelowAmount));
-                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsLTEqualToValue, (decimal)highAccessAmount));
+                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsGTEqualToValue, nextBelowAmount));
+                            whereClause2.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsLTEqualToValue, highAccessAmount));
                             //Where Criteria
                             whereClause3.Add(new IDOpNestCollection(whereClause2, Concatinator.AND, Concatinator.AND));
                             //Where Criteria
-                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsGTValue, (decimal)(-highAccessAmount)));
-                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsLTValue, (decimal)(-nextBelowAmount)));
+                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsGTValue, -highAccessAmount));
+                            whereClause.Add(new IDOperativeByCommonID(sModIDBilling, "DepositAdjustmentApproval.DepositAdjustment.Amount", ComparisonOperator.IsLTValue, -nextBelowAmount));
                             whereClause3.Add(new IDOpNestCollection(whereClause, Concatinator.AND, Concatinator.OR));
 
                             //Where Criteria
