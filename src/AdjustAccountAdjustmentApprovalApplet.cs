@@ -197,10 +197,10 @@ namespace Welririx.Billing
 		{
 			Result result = Result.Success;
 
-			string strAdjustmentType = NullDefault.StringDefault;
+			string strApprovalText = NullDefault.StringDefault;
 
 
-			result = GetAdvancedApprovalText(adjustment, out strAdjustmentType);
+			result = GetAdvancedApprovalText(adjustment, out strApprovalText);
 
 			if (result.IsSuccess) 
 			{
@@ -208,7 +208,7 @@ namespace Welririx.Billing
 
 				if (lblDescription != null)
 				{
-					lblDescription.Text = strAdjustmentType;
+					lblDescription.Text = strApprovalText;
 				}
 			}
 

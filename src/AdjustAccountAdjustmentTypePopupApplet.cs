@@ -20,7 +20,7 @@ namespace Welririx.Billing
 		// State Values
 		private const string m_STATE_AdjustmentTypeCode = "AdjustmentTypeCode";
 		// Fields
-		private const int i_AdjTypeIndicator = 3;
+		private const int i_AdjTypeIndicator = (int)LineItemSetupTypeIndicator.Adjustment;
 		#endregion
 
 		#region Result Codes
@@ -115,11 +115,11 @@ namespace Welririx.Billing
 		{
 			Result result = Result.Success;
 
-			bool ckEffectiveOnly = (bool)GetControlValue(GetDecoratedName("ckEffectiveOnly"));
+			bool bEffectiveOnly = (bool)GetControlValue(GetDecoratedName("ckEffectiveOnly"));
 			DBOperativeCollection dbWhere = new DBOperativeCollection();
 			dbWhere.Add(new IDOperativeByCommonID("Billing", m_OBJ_LineItemSetup + ".TypeIndicator", ComparisonOperator.Equal, i_AdjTypeIndicator));
 
-			if (ckEffectiveOnly)
+			if (bEffectiveOnly)
 			{
 				BuildEffectiveOnlyWhereClause(ref dbWhere);
 			}
@@ -133,23 +133,23 @@ namespace Welririx.Billing
 				// adds no designation filter; any other value must match exactly.
 				if (strDesignation.Equals("None"))
 				{
-					DBOperativeCollection roDbWhereNone = new DBOperativeCollection();
+					DBOperativeCollection dbWhereNone = new DBOperativeCollection();
 
-					roDbWhereNone.Add(
+					dbWhereNone.Add(
 						new IDOperativeByCommonID(
 						"Billing",
 						m_OBJ_LineItemSetup + ".Designation", 
 						ComparisonOperator.Equal, 
 						strDesignation));
 
-					roDbWhereNone.Add(
+					dbWhereNone.Add(
 						new IDOperativeByCommonID(
 						"Billing",
 						m_OBJ_LineItemSetup + ".Designation", 
 						ComparisonOperator.IsNull,
 						"null"));
 
-					dbWhere.Add(new IDOpNestCollection(roDbWhereNone, Concatinator.Or, Concatinator.And));
+					dbWhere.Add(new IDOpNestCollection(dbWhereNone, Concatinator.Or, Concatinator.And));
 
 
 				}

@@ -48,9 +48,9 @@ namespace Welririx.Billing
         const string m_BILLTYPEDESCRIPTIONEditBox = "ebBillTypeDescription";
         const string m_ADJUSTMENTTYPEEditBox = "ebAdjustmentType";
         const string m_ADJUSTMENTAMOUNTEditBox = "ebTransaction";
-        const string REFUND_REASON_EDITBOX = "ebReason";
-        const string REFUND_PRIORITY_EDITBOX = "ebPriority";
-        const string REFUND_REASON_DESC_EDITBOX = "ebReasonDesc";
+        const string REASON_EDITBOX = "ebReason";
+        const string PRIORITY_EDITBOX = "ebPriority";
+        const string REASON_DESC_EDITBOX = "ebReasonDesc";
         const string PRIORITY_DESCRIPTION_EDITBOX = "ebPriorityDesc";
 
 
@@ -365,7 +365,7 @@ namespace Welririx.Billing
                 // each step runs only if the one before succeeded.
                 objAdjustment.AdjustmentTypeSetup.Code = NullDefault.StringDefault;
                 objAdjustment.AdjustmentTypeSetup.LineItemSetupKey = NullDefault.IntDefault;
-                objAdjustment.Amount = 0;
+                objAdjustment.Amount = NullDefault.DecimalDefault;
                 objAdjustment.Reason.Code = NullDefault.StringDefault;
                 objAdjustment.Priority.Code = NullDefault.StringDefault;
                 objAdjustment.Comments.Text = NullDefault.StringDefault;
@@ -373,7 +373,7 @@ namespace Welririx.Billing
                 result += SetControlValue(GetDecoratedName("ebAdjustmentDesc"), NullDefault.StringDefault);
                 if (result.IsSuccess)
                 {
-                    result += SetControlValue(GetDecoratedName(REFUND_REASON_DESC_EDITBOX), NullDefault.StringDefault);
+                    result += SetControlValue(GetDecoratedName(REASON_DESC_EDITBOX), NullDefault.StringDefault);
                 }
                 if (result.IsSuccess)
                 {
@@ -411,7 +411,7 @@ namespace Welririx.Billing
                     {
                         try
                         {
-                            ArrayList arr = new ArrayList();
+                            ArrayList arrLineItemSetupKeys = new ArrayList();
 
                             // Only setups marked as Adjustment are offered. An empty list means
                             // the bill type has no adjustment types at all, and that is reported
@@ -421,15 +421,15 @@ namespace Welririx.Billing
                                 if (objBillTypeLineItemSetup.LineItemSetup.TypeIndicator ==
                                         LineItemSetupTypeIndicator.Adjustment)
                                 {
-                                    arr.Add(objBillTypeLineItemSetup.LineItemSetup.LineItemSetupKey);
+                                    arrLineItemSetupKeys.Add(objBillTypeLineItemSetup.LineItemSetup.LineItemSetupKey);
                                 }
                             }
-                            if (arr.Count > 0)
+                            if (arrLineItemSetupKeys.Count > 0)
                             {
                                 result += CallChildApplet(m_LINEITEMSEARCHApplet, OnAdjustmentTypePopupClose,
                                     LineItemSetupTypeIndicator.Adjustment,
                                     objAdjustment.AdjustmentTypeSetup.Code,
-                                    true, objAdjustment.BillType.BillingFamily, arr, true);
+                                    true, objAdjustment.BillType.BillingFamily, arrLineItemSetupKeys, true);
                             }
                             else
                             {
@@ -471,11 +471,11 @@ namespace Welririx.Billing
 
                 if (stLineItemSetup.SelectedRows.Count > 0)
                 {
-                    string sAdjustmentSetupcode = Converter.CastToString(stLineItemSetup.SelectedRows[0].Cells["LineItemSetup.Code"].Value);
+                    string sAdjustmentSetupCode = Converter.CastToString(stLineItemSetup.SelectedRows[0].Cells["LineItemSetup.Code"].Value);
                     string sAdjustmentSetupDesc = Converter.CastToString(stLineItemSetup.SelectedRows[0].Cells["LineItemSetup.Description"].Value);
-                    int iAdjustmentKey = Converter.CastToInt(stLineItemSetup.SelectedRows[0].Cells["LineItemSetup.LineItemSetupKey"].Value);
+                    int iAdjustmentSetupKey = Converter.CastToInt(stLineItemSetup.SelectedRows[0].Cells["LineItemSetup.LineItemSetupKey"].Value);
 
-                    result += SetControlValue(m_ADJUSTMENTTYPEEditBox, sAdjustmentSetupcode);
+                    result += SetControlValue(m_ADJUSTMENTTYPEEditBox, sAdjustmentSetupCode);
 
                     if (result.IsSuccess)
                     {
@@ -486,7 +486,7 @@ namespace Welririx.Billing
                     {
                         // Unlike OnAdjustmentTypeChange, this path does not call CheckAmountSign,
                         // so the amount keeps its current sign until OnChangeAmount runs.
-                        result += SetLineItemSetupKey(iAdjustmentKey);
+                        result += SetLineItemSetupKey(iAdjustmentSetupKey);
                     }
                 }
             }
@@ -537,9 +537,9 @@ namespace Welririx.Billing
                 result += SetControlValue(GetDecoratedName("ebAdjustedByName"), NullDefault.StringDefault);
             }
 
-            // Result code 2016 is logged and treated as recoverable: the search popup for the
+            // A multiple-found result is logged and treated as recoverable: the search popup for the
             // adjuster's employee ID opens instead of an error being shown.
-            if (result.Code == 2016L)
+            if (result.Code == BusinessComponent.ResultCodes.MultipleFound)
             {
                 ServerApplication.LogEntry("OnAdjustByChange", result);
                 result = Result.Success;
@@ -634,17 +634,17 @@ namespace Welririx.Billing
                                 }
                                 else
                                 {
-                                    ILineItemSetup objAdjust = (ILineItemSetup)objLineItemColl[0];
-                                    result += SetControlValue(GetDecoratedName(m_ADJUSTMENTTYPEEditBox), objAdjust.Code);
-                                    result += SetControlValue(GetDecoratedName("ebAdjustmentDesc"), objAdjust.Description);
-                                    objAdjustment.AdjustmentTypeSetup.LineItemSetupKey = objAdjust.LineItemSetupKey;
+                                    ILineItemSetup objLineItemSetup = (ILineItemSetup)objLineItemColl[0];
+                                    result += SetControlValue(GetDecoratedName(m_ADJUSTMENTTYPEEditBox), objLineItemSetup.Code);
+                                    result += SetControlValue(GetDecoratedName("ebAdjustmentDesc"), objLineItemSetup.Description);
+                                    objAdjustment.AdjustmentTypeSetup.LineItemSetupKey = objLineItemSetup.LineItemSetupKey;
                                     // The key is set on the component before the sign check;
                                     // CheckAmountSign reads the designation from
                                     // AdjustmentTypeSetup.
                                     CheckAmountSign(objAdjustment);
                                     if (result.IsSuccess)
                                     {
-                                        result += SetLineItemSetupKey(objAdjust.LineItemSetupKey);
+                                        result += SetLineItemSetupKey(objLineItemSetup.LineItemSetupKey);
                                     }
                                 }
                             }
@@ -654,7 +654,7 @@ namespace Welririx.Billing
 
                                 if (result.IsSuccess)
                                 {
-                                    result += SetLineItemSetupKey(0);
+                                    result += SetLineItemSetupKey(NullDefault.IntDefault);
                                     result += SetLocalValidationMessage(m_ADJUSTMENTTYPEEditBox, "InvalidAdjustmentType");                                 
                                 }
                             }
@@ -721,7 +721,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            string sReasonCode = GetControlValue(GetDecoratedName(REFUND_REASON_EDITBOX)).ToString();
+            string sReasonCode = GetControlValue(GetDecoratedName(REASON_EDITBOX)).ToString();
             // This method and OnPriorityChange follow the same pattern: a blank code clears the
             // description; a failed load or an unknown code clears it as well, and an unknown code
             // also flags the code box.
@@ -743,25 +743,25 @@ namespace Welririx.Billing
                     // failure through IsNoDataFound.
                     if (!result.IsNoDataFound)
                     {
-                        result += SetControlValue(GetDecoratedName(REFUND_REASON_DESC_EDITBOX), objReason.Description);
+                        result += SetControlValue(GetDecoratedName(REASON_DESC_EDITBOX), objReason.Description);
                     }
                     else
                     {
-                        result += SetControlValue(GetDecoratedName(REFUND_REASON_DESC_EDITBOX), NullDefault.StringDefault);
+                        result += SetControlValue(GetDecoratedName(REASON_DESC_EDITBOX), NullDefault.StringDefault);
                         if (result.IsSuccess)
                         {
-                            result += SetLocalValidationMessage(REFUND_REASON_EDITBOX, "InvalidReason");
+                            result += SetLocalValidationMessage(REASON_EDITBOX, "InvalidReason");
                         }
                     }
                 }
                 else
                 {
-                    result += SetControlValue(GetDecoratedName(REFUND_REASON_DESC_EDITBOX), NullDefault.StringDefault);
+                    result += SetControlValue(GetDecoratedName(REASON_DESC_EDITBOX), NullDefault.StringDefault);
                 }
             }
             else
             {
-                result += SetControlValue(GetDecoratedName(REFUND_REASON_DESC_EDITBOX), NullDefault.StringDefault);
+                result += SetControlValue(GetDecoratedName(REASON_DESC_EDITBOX), NullDefault.StringDefault);
             }
 
             return result;
@@ -771,7 +771,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            string sPriorityCode = GetControlValue(GetDecoratedName(REFUND_PRIORITY_EDITBOX)).ToString();
+            string sPriorityCode = GetControlValue(GetDecoratedName(PRIORITY_EDITBOX)).ToString();
             if (!sPriorityCode.IsNullOrWhitespace())
             {
                 IApprovalPriority objPriority = NewComponent<IApprovalPriority>(CurrentUser);
@@ -795,7 +795,7 @@ namespace Welririx.Billing
                         result += SetControlValue(GetDecoratedName(PRIORITY_DESCRIPTION_EDITBOX), NullDefault.StringDefault);
                         if (result.IsSuccess)
                         {
-                            result += SetLocalValidationMessage(REFUND_PRIORITY_EDITBOX, "InvalidPriority");
+                            result += SetLocalValidationMessage(PRIORITY_EDITBOX, "InvalidPriority");
                         }
                     }
                 }
@@ -839,7 +839,7 @@ namespace Welririx.Billing
                         result += objAdjustment.Reason.LoadByKey();
                         if (result.IsSuccess)
                         {
-                            result += SetControlValueContaining(REFUND_REASON_DESC_EDITBOX, objAdjustment.Reason.Description);
+                            result += SetControlValueContaining(REASON_DESC_EDITBOX, objAdjustment.Reason.Description);
                         }
                     }
                     else
@@ -1051,7 +1051,7 @@ namespace Welririx.Billing
                                                                            out bool p_bIsLineItemAssociated)
         {
             Result result = Result.Success;
-            bool bIsLIuneItemSetupAssociated = false;
+            bool bIsLineItemSetupAssociated = false;
                        
             // The bill type is reloaded by key so the association is checked against the stored
             // setups, not against setups cached by an earlier lookup.
@@ -1065,7 +1065,7 @@ namespace Welririx.Billing
                     {
                         if (objBillTypeLineItemSetup.LineItemSetup.LineItemSetupKey == p_objAdjustment.AdjustmentTypeSetup.LineItemSetupKey)
                         {
-                            bIsLIuneItemSetupAssociated = true;
+                            bIsLineItemSetupAssociated = true;
                             break;
                         }
                     }
@@ -1077,7 +1077,7 @@ namespace Welririx.Billing
                 }
             }
 
-            p_bIsLineItemAssociated = bIsLIuneItemSetupAssociated;
+            p_bIsLineItemAssociated = bIsLineItemSetupAssociated;
 
             return result;
         }

@@ -188,7 +188,7 @@ namespace Welririx.Billing
 		protected Result GetAdvancedApprovalText(IAdjustment adjustment, out string approvalText)
 		{
 			Result result = Result.Success;
-			string strAdjustmentType = NullDefault.StringDefault;
+			string strApprovalText = NullDefault.StringDefault;
 
 			if (adjustment.ApprovalLevel.ApprovalLevelKey > 1)
 			{
@@ -203,15 +203,15 @@ namespace Welririx.Billing
 				}
 				if (adjustment.IsParentAdjustment)
 				{
-					strAdjustmentType = LoadLocalString("AdvancedPackageApprovalRequired", adjustment.ApprovalAmount.ToString("C"), sbAdjustmentType.ToString());
+					strApprovalText = LoadLocalString("AdvancedPackageApprovalRequired", adjustment.ApprovalAmount.ToString("C"), sbAdjustmentType.ToString());
 				}
 				else
 				{
-					strAdjustmentType = LoadLocalString("AdvancedApprovalRequired", adjustment.Amount.ToString("C"), sbAdjustmentType.ToString());
+					strApprovalText = LoadLocalString("AdvancedApprovalRequired", adjustment.Amount.ToString("C"), sbAdjustmentType.ToString());
 				}
 			}
 
-			approvalText = strAdjustmentType;
+			approvalText = strApprovalText;
 			return  result;
 		}
 		#endregion
