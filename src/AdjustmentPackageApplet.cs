@@ -322,7 +322,7 @@ namespace Welririx.Billing
         }
 
         /// <summary>
-        /// This method is called from secondary popup applet AdjustmentPackageApprovalApplet
+        /// This method is called from secondary popup applet PackagedAdjustmentApprovalApplet
         /// On popup close adjustment package is added
         /// </summary>
         /// <param name="arrInfo">params coming in</param>
@@ -647,12 +647,12 @@ namespace Welririx.Billing
                 string billNo = NullDefault.StringDefault;
                 string billType = NullDefault.StringDefault;
                 string designator = NullDefault.StringDefault;
-                bool isAdjAmtValid = true;
-                string gridData = NullDefault.StringDefault;
+                bool isAdjTypeValid = true;
+                string rowKey = NullDefault.StringDefault;
 
                 foreach (GridState.GridRow innerRow in grid.UpdatedRows)
                 {
-                    gridData = Converter.CastToString(innerRow.Cells[grid.PrimaryColumn].Value);
+                    rowKey = Converter.CastToString(innerRow.Cells[grid.PrimaryColumn].Value);
 
                     adjustmentTypeCode = NullDefault.StringDefault;
                     designator = NullDefault.StringDefault;
@@ -718,15 +718,15 @@ namespace Welririx.Billing
                     // the previous row's data.
                     Result loadResult = lineItemSetup.Load<ILineItemSetup>(x => x.Code == adjustmentTypeCode);
                     result += loadResult;
-                    isAdjAmtValid = loadResult.IsSuccess && !loadResult.IsNoDataFound;
-                    if (isAdjAmtValid)
+                    isAdjTypeValid = loadResult.IsSuccess && !loadResult.IsNoDataFound;
+                    if (isAdjTypeValid)
                     {
                         adjustmentTypeCode = lineItemSetup.Code;
-                        result += ValidateAdjustmentType(grid.ID + "!" + "gcAdjustmentType", billType, adjustmentTypeCode, false, out isAdjAmtValid);
+                        result += ValidateAdjustmentType(grid.ID + "!" + "gcAdjustmentType", billType, adjustmentTypeCode, false, out isAdjTypeValid);
                     }
                     // No type with an amount of zero is left without a message. A missing type is
                     // an error only when an amount was entered.
-                    if (!isAdjAmtValid)
+                    if (!isAdjTypeValid)
                     {
                         if (adjustmentTypeCode.IsNullOrWhitespace() && adjustmentAmount != 0)
                         {
@@ -741,7 +741,7 @@ namespace Welririx.Billing
                     }
                     else
                     {
-                        UpdateGridAdjustmentType(Converter.CastToInt(gridData), designator, lineItemSetup.Code, lineItemSetup.LineItemSetupKey);
+                        UpdateGridAdjustmentType(Converter.CastToInt(rowKey), designator, lineItemSetup.Code, lineItemSetup.LineItemSetupKey);
                         if (innerRow.Cells["gcAdjustmentAmount"] != null)
                         {
                             // Credit adjustment types always store a negative amount, whatever
@@ -761,7 +761,7 @@ namespace Welririx.Billing
                             result += ValidateAdjustmentAmount(grid, lineItemAmount, lineItem, adjustmentAmount, originalAmount, billNo, designator, out amountValid);
                             // The sign-corrected amount is written back even when the amount check
                             // failed, so the grid shows what was validated.
-                            UpdateGridAmount(Converter.CastToInt(gridData), designator, adjustmentAmount);
+                            UpdateGridAmount(Converter.CastToInt(rowKey), designator, adjustmentAmount);
                             if (amountValid == false)
                             {
                                 isValid = false;
@@ -770,19 +770,19 @@ namespace Welririx.Billing
                     }
                 }
 
-                // These calls act on gridData, designator and amounts left over from the last
+                // These calls act on rowKey, designator and amounts left over from the last
                 // edited row only. With no updated rows, they use the default values.
                 if (isValid)
                 {
                     if (adjustmentAmount.Equals(0.00M))
                     {
-                        UpdateGridAmount(Converter.CastToInt(gridData), designator, adjustmentAmount);
+                        UpdateGridAmount(Converter.CastToInt(rowKey), designator, adjustmentAmount);
                     }
                     if (adjustmentTypeCode.IsNullOrWhitespace())
                     {
                         // Type key 1 marks a row with no adjustment type. Other code here treats
                         // key 1 as not set.
-                        UpdateGridAdjustmentType(Converter.CastToInt(gridData), designator, "", 1);
+                        UpdateGridAdjustmentType(Converter.CastToInt(rowKey), designator, "", 1);
                     }
 
                     if (result.IsSuccess)
@@ -924,7 +924,7 @@ namespace Welririx.Billing
         /// zero or more, only a negative amount is bounded. For example, with a maximum of 50, an
         /// amount of -60 fails and -40 passes. Positive amounts are never bounded here.
         /// </summary>
-        private Result ValidateAdjustmentAmount(GridState gs, decimal lineItemAmount, string adjustmentTypeSetupCode
+        private Result ValidateAdjustmentAmount(GridState gs, decimal lineItemAmount, string lineItem
             , decimal adjustmentAmount, decimal maxAdjustmentAmount, string billNo, string designator, out bool isValid)
         {
             Result result = Result.Success;
@@ -937,13 +937,13 @@ namespace Welririx.Billing
                 {
                     if (Math.Abs(adjustmentAmount) > Math.Abs(maxAdjustmentAmount))
                     {
-                        result += SetValidationMessage(gs.ID + "!" + "gcAdjustmentAmount", LoadLocalString("InvalidAdjustmentAmount", billNo, adjustmentTypeSetupCode, designator));
+                        result += SetValidationMessage(gs.ID + "!" + "gcAdjustmentAmount", LoadLocalString("InvalidAdjustmentAmount", billNo, lineItem, designator));
                         isValid = false;
                     }
                 }
                 else if (adjustmentAmount < decimal.Zero)  // Credit to a credit
                 {
-                    result += SetValidationMessage(gs.ID + "!" + "gcAdjustmentAmount", LoadLocalString("InvalidCreditToCredit", billNo, adjustmentTypeSetupCode, designator));
+                    result += SetValidationMessage(gs.ID + "!" + "gcAdjustmentAmount", LoadLocalString("InvalidCreditToCredit", billNo, lineItem, designator));
                     isValid = false;
                 }
             }
@@ -951,7 +951,7 @@ namespace Welririx.Billing
             {
                 if (adjustmentAmount < decimal.Zero && Math.Abs(adjustmentAmount) > Math.Abs(maxAdjustmentAmount))  //Debiting/Crediting positive Line Item
                 {
-                    result += SetValidationMessage(gs.ID + "!" + "gcAdjustmentAmount", LoadLocalString("InvalidAdjustmentAmount", billNo, adjustmentTypeSetupCode, designator));
+                    result += SetValidationMessage(gs.ID + "!" + "gcAdjustmentAmount", LoadLocalString("InvalidAdjustmentAmount", billNo, lineItem, designator));
                     isValid = false;
                 }
             }
@@ -972,7 +972,7 @@ namespace Welririx.Billing
 
             if (grid != null)
             {
-                int adjustmentKey = 0;
+                int rowNumber = 0;
                 var transactionDesignator = NullDefault.StringDefault;
                 bool validDesignation = false;
                 int lineItemKey = 0;
@@ -1041,7 +1041,7 @@ namespace Welririx.Billing
                                         returnTable.Rows.Add(billKey, adjustment.LineItem.LineItemKey, 1, tmpBillTypeCode
                                         , NullDefault.DateTimeDefault, string.Empty, string.Empty, NullDefault.DecimalDefault
                                         , Converter.CastToString(dr["gcLineItem"]), string.Empty, string.Empty, string.Empty, string.Empty, 1, 0
-                                        , 0, adjustment.Amount, string.Empty, transactionDesignator, ++adjustmentKey);
+                                        , 0, adjustment.Amount, string.Empty, transactionDesignator, ++rowNumber);
 
                                         break;
 
@@ -1529,10 +1529,10 @@ namespace Welririx.Billing
                 result += GetValidAdjustmentTypes(billTypeCode, out billtype);
                 if (result.IsSuccess && billtype != null && billtype.BillTypeLineItemSetups.Count > 0)
                 {
-                    var ary = new System.Collections.ArrayList();
+                    var allowedSetupKeys = new System.Collections.ArrayList();
                     foreach (IBillTypeLineItemSetup setup in billtype.BillTypeLineItemSetups)
                     {
-                        ary.Add(setup.LineItemSetup.LineItemSetupKey);
+                        allowedSetupKeys.Add(setup.LineItemSetup.LineItemSetupKey);
                     }
                     // The search box of the clicked cell seeds the lookup. The lookup is limited
                     // to the setups allowed for that row's bill type.
@@ -1543,7 +1543,7 @@ namespace Welririx.Billing
                                     , searchcode
                                     , true
                                     , billtype.BillingFamily
-                                    , ary
+                                    , allowedSetupKeys
                                     , true);
                 }
             }
@@ -1571,8 +1571,7 @@ namespace Welririx.Billing
                     string sCode = Converter.CastToString(grid.SelectedRows[0].Cells["LineItemSetup.Code"].Value);
                     int iLineItemSetupKey = Converter.ConvertToInt32(grid.SelectedRows[0].Cells["LineItemSetup.LineItemSetupKey"].Value);
                     
-                    string adjcelltype = GetDecoratedName(BILLS_GRID);
-                    var oGrid = (GridState)GetControlValue(adjcelltype);
+                    var oGrid = (GridState)GetControlValue(GetDecoratedName(BILLS_GRID));
                     // "_EDITOR_RECORD_" targets the row currently open in the grid editor.
                     oGrid.SetCellValue("_EDITOR_RECORD_", oGrid.Columns["gcAdjustmentType"], sCode);
                     oGrid.SetCellValue("_EDITOR_RECORD_", oGrid.Columns["gcAdjustmentTypeKey"], iLineItemSetupKey);
@@ -1631,10 +1630,10 @@ namespace Welririx.Billing
                     result += GetValidAdjustmentTypes(billType, out billtype);
                     if (result.IsSuccess && billtype != null && billtype.BillTypeLineItemSetups.Count > 0)
                     {
-                        var ary = new System.Collections.ArrayList();
+                        var allowedSetupKeys = new System.Collections.ArrayList();
                         foreach (IBillTypeLineItemSetup setup in billtype.BillTypeLineItemSetups)
                         {
-                            ary.Add(setup.LineItemSetup.LineItemSetupKey);
+                            allowedSetupKeys.Add(setup.LineItemSetup.LineItemSetupKey);
                         }
                         result += CallChildApplet(LINE_ITEM_SEARCH_APPLET
                                         , new EventDelegate(OnSpecificAdjustmentTypePopupClose)
@@ -1642,7 +1641,7 @@ namespace Welririx.Billing
                                         , sSearchCode
                                         , true
                                         , billtype.BillingFamily
-                                        , ary
+                                        , allowedSetupKeys
                                         , true);
                     }
                 }
@@ -1753,7 +1752,7 @@ namespace Welririx.Billing
         /// </remarks>
         /// <returns>
         /// <para>The <see cref="Result">Result</see> object is returned
-        /// with <paramref name="ccInt">Result.Success</paramref>
+        /// with <c>Result.Success</c>
         /// </para>
         /// </returns>
         public Result OnChangeAmount()
@@ -1798,8 +1797,8 @@ namespace Welririx.Billing
         /// <param name="showPopup">if true:show the popup if there are multiple records in the DB<br/>else:only the first record is considered</param>
         /// <returns>
         /// <para>The <see cref="Result">Result</see> object is returned
-        /// with <paramref name="ccInt">Result.Success</paramref>
-        /// and <paramref name="ccString">out bool isValid</paramref>
+        /// with <c>Result.Success</c>
+        /// and <c>out bool isValid</c>
         /// </para>
         /// </returns>
         private Result LoadAdjustmentTypeRecord(ref IAdjustment adjustment
@@ -1906,10 +1905,10 @@ namespace Welririx.Billing
         /// </summary>
         /// <returns>
         /// <para>The <see cref="Result">Result</see> object is returned
-        /// with <paramref name="ccInt">Result.Success</paramref>
-        /// and <paramref name="ccInt">Result.Failed</paramref>
+        /// with <c>Result.Success</c>
+        /// and <c>Result.Failed</c>
         /// </para>
-        ///<para> <paramref name="ccInt">Result.Failure</paramref>
+        ///<para> <c>Result.Failure</c>
         ///is returned when more than one adjustment record is returned
         /// or when no adjustment record is returned </para>
         /// </returns>
@@ -2145,9 +2144,9 @@ namespace Welririx.Billing
                 int iAccountKey = Converter.CastToInt(GetStateValue(STATE_ACCOUNT_KEY));
                 bool includePenalty = GetStateValue<bool>(STATE_INCLUDE_PENALTY);
                 bool includeInterimBills = GetStateValue<bool>(STATE_INCLUDE_INTERIM_BILLS);
-                int billType = GetStateValue<int>(STATE_BILL_TYPE_KEY);
+                int billTypeKey = GetStateValue<int>(STATE_BILL_TYPE_KEY);
 
-                result += lineItemCollection.LoadLineItemsForAdjustmentPackage(iAccountKey, numberOfBills, includePenalty, includeInterimBills, billType, ref dt);
+                result += lineItemCollection.LoadLineItemsForAdjustmentPackage(iAccountKey, numberOfBills, includePenalty, includeInterimBills, billTypeKey, ref dt);
             }
             return result;
         }
@@ -2330,7 +2329,7 @@ namespace Welririx.Billing
                                         child.TransactionDesignator = (TransactionDesignator)System.Enum.Parse(typeof(TransactionDesignator), Convert.ToString(dr["gcTransactionDesignator"]));
                                     }
 
-                                    child.LineItem.LineItemKey = (long)Converter.ConvertToInt32(dr["gcLineItemKey"]);
+                                    child.LineItem.LineItemKey = Converter.ConvertToInt32(dr["gcLineItemKey"]);
                                     child.Amount = Converter.ConvertToDecimal(dr["gcAdjustmentAmount"]);
                                     child.AdjustmentTypeSetup.LineItemSetupKey = Converter.ConvertToInt32(dr["gcAdjustmentTypeKey"]);
                                     result += adjustments.Add(child);
@@ -2587,7 +2586,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
             object specifierVal = GetControlValueContaining(ADJUSTMENT_TYPE_SPECIFIER_DDB);
-            bool defaultValue = false;
+            bool showSpecificAdjustmentType = false;
             string selection = string.Empty;
             if (specifierVal is string)
             {
@@ -2595,15 +2594,15 @@ namespace Welririx.Billing
                 switch (selection)
                 {
                     case "None": case "LineItemAdjustmentType":
-                        defaultValue = false;
+                        showSpecificAdjustmentType = false;
                         break;
                     case "Specific":
-                        defaultValue = true;
+                        showSpecificAdjustmentType = true;
                         break;
 
                 }
-                result += SetControlAttribute(SPECIFIC_ADJUSTMENT_TYPE_EDITBOX, "Visible", defaultValue);
-                result += SetControlAttribute(SPECIFIC_ADJUSTMENT_TYPE_DESC_EDITBOX, "Visible", defaultValue);
+                result += SetControlAttribute(SPECIFIC_ADJUSTMENT_TYPE_EDITBOX, "Visible", showSpecificAdjustmentType);
+                result += SetControlAttribute(SPECIFIC_ADJUSTMENT_TYPE_DESC_EDITBOX, "Visible", showSpecificAdjustmentType);
             }
             else
             {
