@@ -183,10 +183,10 @@ namespace Welririx.Billing
                 result += new Result(this, ResultCodesApplet.ComponentIsNull, ResultSeverity.Error, "ApprovalLevelSetup is null in OnAddApprovalLevelClick");
             }
 
-            // 6011 and 6007 are the codes this screen treats as a duplicate name or order. They
-            // are shown to the user and logged, then the result is reset to success so the reload
+            // A duplicate on update or on add is what this screen treats as a duplicate name or
+            // order. It is shown to the user and logged, then the result is reset to success so the reload
             // below still runs and the screen does not report an error.
-            if (result.Code == 6011L || result.Code == 6007L)
+            if (result.Code == BusinessComponent.ResultCodes.DuplicateOnUpdate || result.Code == BusinessComponent.ResultCodes.DuplicateOnAdd)
             {
                 result += DisplayMessage("DuplicateNameOrder");
                 ServerApplication.LogEntry("OnAddApprovalLevelClick", result);
@@ -263,7 +263,7 @@ namespace Welririx.Billing
             
             // Same duplicate handling as in OnAddApprovalLevelClick: show a message, log, reset to
             // success.
-            if (result.Code == 6011L || result.Code == 6007L)
+            if (result.Code == BusinessComponent.ResultCodes.DuplicateOnUpdate || result.Code == BusinessComponent.ResultCodes.DuplicateOnAdd)
             {
                 result += DisplayMessage("DuplicateNameOrder");
                 ServerApplication.LogEntry("OnChangeApprovalLevelClick", result);

@@ -90,18 +90,18 @@ namespace Welririx.Billing
         /// it. A null value leaves any existing entry untouched, so clearing to null never removes
         /// a stored preference.
         /// </summary>
-        protected void StorePreferenceForControl(Dictionary<string, object> prefs, string controlId, string perferenceIdentifier)
+        protected void StorePreferenceForControl(Dictionary<string, object> prefs, string controlId, string preferenceIdentifier)
         {
             var value = Converter.CastToString(this.GetControlValContaining(controlId));
             if(value != null)
             {
-                if(prefs.ContainsKey(perferenceIdentifier))
+                if(prefs.ContainsKey(preferenceIdentifier))
                 {
-                    prefs[perferenceIdentifier] = value;
+                    prefs[preferenceIdentifier] = value;
                 }
                 else
                 {
-                    prefs.Add(perferenceIdentifier, value);
+                    prefs.Add(preferenceIdentifier, value);
                 }
             }
         }
