@@ -54,7 +54,7 @@ namespace Welririx.Billing
 
 			if (adjustment != null)
 			{
-				//Save adjustment to state for persistance
+				//Save adjustment to state for persistence
 				SaveStateValue(AdjustmentApprovalAppletBase.STATE_IADJUSTMENT, adjustment);
 			}
 			else

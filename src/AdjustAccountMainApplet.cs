@@ -138,7 +138,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            //Requried Field Validaion 
+            //Required Field Validation 
             if (ValidatePageControls())
             {
                 IAdjustment objAdjustment = (IAdjustment)CompList.GetByID(m_OBJ_Adjustment);

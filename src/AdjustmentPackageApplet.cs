@@ -189,7 +189,7 @@ namespace Welririx.Billing
 
                 if (adjustment != null)
                 {
-                    //check whether the adjustment is null or nill
+                    //check whether the adjustment is null or zero
                     if (adjustment.ApprovalAmount == 0 && adjustment.Amount == 0)
                     {
                         result += new Result(this, ResultCodesApplet.NeedAtLeastOneLineItem, ResultSeverity.Validation, LoadLocalString("NeedAtLeastOneChildAdjustment"));
@@ -1744,7 +1744,7 @@ namespace Welririx.Billing
         /// This method is called when the text box
         /// associated with this method is changed.
         /// It sets the sign of the amount correctly
-        /// based on the AdjustmentDesignation of the adjusment type
+        /// based on the AdjustmentDesignation of the adjustment type
         /// </summary>
         /// <remarks>
         /// Get the adjustment using the ID
@@ -1767,7 +1767,7 @@ namespace Welririx.Billing
         }
 
         /// <summary>
-        /// Based on the the AdjustmentDesignation of the adjusment type
+        /// Based on the AdjustmentDesignation of the adjustment type
         /// this method updates the sign of the amount correctly
         /// </summary>
         /// <param name="adjustment"><see cref="IAdjustment">IAdjustment</see> object</param>
@@ -2062,7 +2062,7 @@ namespace Welririx.Billing
         /// when the code is changed
         /// </summary>
         /// <remarks>
-        /// sets the valuse in the description textbox
+        /// sets the values in the description textbox
         /// </remarks>
         /// <returns>Result</returns>
         public Result OnPriorityChange()

@@ -830,7 +830,7 @@ namespace Welririx.Billing
         //	Disables approve and reject buttons upon such action to disable an accidental batch to
         //  go through (if pressed twice).
         //	</summary>
-        //	<param name="p_bDisable">Indicates whether bts should be disabled or enabled.</param>
+        //	<param name="p_bDisable">Indicates whether buttons should be disabled or enabled.</param>
         //	<returns>Result based on the success of the method.</returns>
         private Result DisableApproveRejectButtons(bool p_bDisable)
         {

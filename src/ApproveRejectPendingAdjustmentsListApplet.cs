@@ -376,7 +376,7 @@ namespace Welririx.Billing
             column.SortMethod = GridColumnSortMethod.Client;
             grdReview.Columns.Add(column);
 
-            //If the site participates in Uility Billing
+            //If the site participates in Utility Billing
             if (CurrentUser.HasPurchasedServerLicense(UTILITY_BILLING_LICENSE))
             {
                 column = new GridColumn("BillingCycle", "Billing Cycle");
@@ -571,7 +571,7 @@ namespace Welririx.Billing
 
         private void translateDataTablePagerColumns(DataTablePager dataTablePager)
         {
-            //added new column for PendingAdjustmentApprovalKey and Type sinces there not exist yet in the DataTablePager.We have to display these columns.
+            //added new column for PendingAdjustmentApprovalKey and Type since they do not exist yet in the DataTablePager. We have to display these columns.
             AddDerivedColumns(dataTablePager);
 
             for (int rowIndex = 0; rowIndex < dataTablePager.Rows.Count; rowIndex++)
@@ -676,7 +676,7 @@ namespace Welririx.Billing
         private static void PreparePagedDataForGrid(DataRow dr)
         {
             string trantable = Convert.ToString(dr["TRANTABLE"]);
-            // concatenating (adjusmentApprovalKey or DepositAdjustmentApprovalKey) with (A for Acc-Adjus or D for Deposit-Adjus)
+            // concatenating (AdjustmentApprovalKey or DepositAdjustmentApprovalKey) with (A for Acc-Adjus or D for Deposit-Adjus)
             dr["PendingAdjustmentApprovalKey"] = trantable + "_" + Convert.ToString(dr["AdjustmentApprovalKey"]);
             // A Bill value of "1" is shown as an empty cell.
             if (dr["Bill"].ToString().Equals("1"))

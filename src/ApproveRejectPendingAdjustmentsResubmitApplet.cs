@@ -247,8 +247,8 @@ namespace Welririx.Billing
                 if (sKeys.Length > 1)
                 {
                     // 1st element is an identifier to determine type of adjustment approval
-                    // = 'D', AdjustmentType.DeposittAdjustment
-                    // = else, AdjusmentType.AccountAdjustment   
+                    // = 'D', AdjustmentType.DepositAdjustment
+                    // = else, AdjustmentType.AccountAdjustment   
                     // 2nd element is the primary key
                     p_iAdjustmentApprovalKey = Converter.CastToInt(sKeys[1]);
 
@@ -667,7 +667,7 @@ namespace Welririx.Billing
             }
             // Bug 53610.2 password protected javascript issue.
             // Sometimes we will get null for above code when we are just updated view
-            // using the old stae value.
+            // using the old state value.
             else
             {
 
@@ -1348,7 +1348,7 @@ namespace Welririx.Billing
                         // setup template for the comments button
                         if (oTextTemplate != null)
                         {
-                            // setup label that wll contain the button
+                            // setup label that will contain the button
                             oLabel.ID = p_sLabelId;
                             oLabel.Text = p_sLabelCaption;
                             oLabel.InfoViewer = p_sInfoviewerMethod;
@@ -1406,7 +1406,7 @@ namespace Welririx.Billing
                             {
                                 // Enable HTML Comments if it is opened
                                 oHTMLComments.Enabled = true;
-                                // setup group area height is it is Opened 
+                                // setup group area height if it is opened 
 
                                 gaInnerComments.Height = 250;
                                 // An expanded, editable section takes 250px and moves the next
@@ -1418,7 +1418,7 @@ namespace Welririx.Billing
                             {
                                 oHTMLComments.Enabled = false;
 
-                                // set group area height is it is Closed
+                                // set group area height if it is closed
                                 gaInnerComments.Height = 180;
                                 // A closed section is 180px high but advances the top by 200,
                                 // which leaves a 20px gap. For example, T, then T+200.
@@ -1478,11 +1478,11 @@ namespace Welririx.Billing
                         // setup template for the comments button
                         if (oTextTemplate != null)
                         {
-                            // setup label that wll contain the button
+                            // setup label that will contain the button
                             oLabel.ID = p_sLabelId;
                             oLabel.Text = p_sLabelCaption;
                             oLabel.InfoViewer = p_sInfoviewerMethod;
-                            oLabel.Width = 500; // setup button with to limit the text
+                            oLabel.Width = 500; // setup button width to limit the text
 
                             // add it to the comments template
                             oTextTemplate.ID = p_sTemplateId;
@@ -1568,7 +1568,7 @@ namespace Welririx.Billing
                         oLabel.ID = p_sLabelId;
                         oLabel.Text = p_sLabelCaption;
                         oLabel.InfoViewer = p_sInfoviewerMethod;
-                        oLabel.Width = 500; // setup button with to limit the text
+                        oLabel.Width = 500; // setup button width to limit the text
 
                         // add it to the comments template
                         oTextTemplate.ID = p_sTemplateId;

@@ -931,7 +931,7 @@ namespace Welririx.Billing
 				// Assign the selected key to the component.
 				adjApproval.AdjustmentApprovalKey = p_iSelectedKey;
 
-				// Load all data for the component from the dtb
+				// Load all data for the component from the database
 				result += adjApproval.LoadByKey();
 				// An approval that no longer exists is skipped rather than marked done.
 				if (result.IsSuccess && !result.IsNoDataFound)
@@ -955,7 +955,7 @@ namespace Welririx.Billing
 				// Assign the selected key to the component.
 				depositAdjApproval.DepositAdjustmentApprovalKey = p_iSelectedKey;
 
-				// Load all data for the component from the dtb
+				// Load all data for the component from the database
 				result += depositAdjApproval.LoadByKey();
 				// Same rule as for account approvals: only a found record is marked done.
 				if (result.IsSuccess && !result.IsNoDataFound)

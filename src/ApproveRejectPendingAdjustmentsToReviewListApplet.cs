@@ -864,7 +864,7 @@ namespace Welririx.Billing
         #region Helper Methods
 
         /// <summary>
-        /// This method contains functionalitiies to approve or reject the selected pending adjustments
+        /// This method contains functionalities to approve or reject the selected pending adjustments
         /// </summary>
         /// <param name="pGsToReviewList">Grid state object containing all the adjustments to be resolved.</param>
         /// <param name="pEStatus">Approval or rejection status</param>
